@@ -10,7 +10,7 @@ using System.Drawing.Drawing2D;
 using System.Threading;
 using System.Windows.Forms;
 using Newtonsoft.Json;
-using GAuto_Auto_None.Properties;
+using SymeTia_Auto_None.Properties;
 using Microsoft.VisualBasic;
 using SydeDex.Forms;
 using App;

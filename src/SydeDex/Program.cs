@@ -1,0 +1,20 @@
+using System;
+using System.Diagnostics;
+using System.Windows.Forms;
+using App;
+
+namespace SydeDex
+{
+	internal static class Program
+	{
+		[STAThread]
+		private static void Main()
+		{
+			Application.EnableVisualStyles();
+			Application.SetCompatibleTextRenderingDefault(false);
+			frmLogin.GlobalTimer = Stopwatch.StartNew();
+			frmLogin.GAuto = new AutoController();
+			Application.Run(new frmMain());
+		}
+	}
+}

@@ -1,0 +1,45 @@
+using System;
+using System.Windows.Forms;
+using App;
+using Automation;
+
+namespace SydeDex
+{
+	public partial class frmMain : Form
+	{
+		public static frmMain frmMainInstance;
+		private bool isPopulatingUI;
+
+		public frmMain()
+		{
+			this.InitializeComponent();
+			this.SetupToolTips();
+			frmMainInstance = this;
+		}
+
+		public void BuySupplies(QuestBot auto)
+		{
+			throw new NotImplementedException("Main window and its forms");
+		}
+
+		public bool ClearPhuBanFlags(QuestBot h)
+		{
+			throw new NotImplementedException("Main window and its forms");
+		}
+
+		public static string ConvertIndexToNonIndex(string text)
+		{
+			throw new NotImplementedException("Main window and its forms");
+		}
+
+		public void RefreshUseItemList()
+		{
+			throw new NotImplementedException("Main window and its forms");
+		}
+
+		public void SwitchMode(int arg0)
+		{
+			throw new NotImplementedException("Main window and its forms");
+		}
+	}
+}
