@@ -28,7 +28,7 @@ namespace App
         public float HPPercent;
         public List<int> HoaDaBonArrayGlobal = new List<int>();
         public List<PlayerState.HarvestRecord> HoaThuHoachData = new List<PlayerState.HarvestRecord>();
-        public int HorseType;
+        public int HorseType = -1;
         public int ID;
         public List<PathPoint> InMapPathPoints = new List<PathPoint>();
         public int InPathPointIndex;

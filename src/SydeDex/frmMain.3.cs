@@ -14,6 +14,7 @@ namespace SydeDex
 		{
 			this.InitializeComponent();
 			this.SetupToolTips();
+			this.StartSessionTimer();
 			frmMainInstance = this;
 		}
 

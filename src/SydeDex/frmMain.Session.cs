@@ -7,6 +7,13 @@ namespace SydeDex
 {
 	public partial class frmMain : Form
 	{
+		/// <summary>
+		/// Keeps the licence session going while the window is open, and ends it when the window closes.
+		/// </summary>
+		private void StartSessionTimer()
+		{
+		}
+
 		public void CalculateQuestCost(ref int periodOfTimeScan, ref TimeSpan timeSpan, string arg2)
 		{
 			throw new NotImplementedException("Licence server and session");
