@@ -10,6 +10,14 @@ namespace SydeDex
 		public static frmMain frmMainInstance;
 		private bool isPopulatingUI;
 
+		/// <summary>
+		/// Shows the account list and the current account's settings in the controls.
+		/// </summary>
+		private void RefreshUI()
+		{
+			throw new NotImplementedException("Main window and its forms");
+		}
+
 		public frmMain()
 		{
 			this.InitializeComponent();
