@@ -8,9 +8,26 @@ namespace Automation
 {
 	public partial class QuestBot : BotBase
 	{
+		/// <summary>
+		/// The captcha image that the login server sent, as its bytes (MemoryReader.LoadCaptchaImage).
+		/// </summary>
+		public byte[] CaptchaImage;
+
+		/// <summary>
+		/// The item ids of the NPC shop that was last opened (MemoryReader.ParseNpcShop).
+		/// </summary>
+		public List<int> NpcShopItems = new List<int>();
+
+		/// <summary>
+		/// 0 outside a party, 2 for the party's leader (its first member), 1 for another member.
+		/// </summary>
 		public int GetPartyRole()
 		{
-			throw new NotImplementedException("Packets and game-account logins");
+			if (MyParty.AllMembers.Count == 0)
+			{
+				return 0;
+			}
+			return MyParty.AllMembers[0].DatabaseID == Myself.DatabaseID ? 2 : 1;
 		}
 	}
 }

@@ -4,9 +4,13 @@ namespace App.Core
 {
     public static class ByteReader
     {
-        public static int ReadUInt16(byte[] _RingRef, int tempArrIndex1)
+        /// <summary>
+        /// Reads a little-endian 16-bit value. The second byte wraps to the buffer's start, so a
+        /// field that the ring splits at its end reads whole.
+        /// </summary>
+        public static int ReadUInt16(byte[] buffer, int index)
         {
-            throw new NotImplementedException();
+            return buffer[index] | (buffer[(index + 1) % buffer.Length] << 8);
         }
     }
 }
