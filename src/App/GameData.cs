@@ -78,6 +78,7 @@ namespace App
         public bool NeedHandle;
         public string Server;
         public string Username;
+        public string Password;
     }
 
     public class PackageEntry
