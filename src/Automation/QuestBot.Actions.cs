@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using App;
+using Localization;
 using Native;
 using SydeDex;
 
@@ -8,234 +10,296 @@ namespace Automation
 {
 	public partial class QuestBot : BotBase
 	{
+		// The code of each action that the bot posts to its game client.
+		public const int ActAttackTarget = 1, ActAutoFight = 2, ActAutoMoveToSpot = 3, ActBuyItemKnb = 4,
+			ActClearNgaBuffStatus = 5, ActConfirmBox4 = 6, ActConfirmBox5 = 7, ActConfirmBox7 = 8,
+			ActConfirmBox8 = 9, ActConfirmBox9 = 10, ActConfirmBox10 = 11, ActConfirmBox11 = 12,
+			ActConfirmBox12 = 13, ActConfirmBoxCustom = 14, ActExchangeGoldTicket = 15, ActLogOut = 16,
+			ActMountHorse = 17, ActMoveTo = 18, ActMoveToCoordinateAcrossMap = 19, ActMoveToIfReady = 20,
+			ActMoveToPoint = 21, ActNpcSellItem = 22, ActOpenShopKnb = 23, ActRemoveInventoryItem = 24,
+			ActResetMountState = 25, ActSelectTarget = 26, ActSendAttackTarget = 27, ActSendChat = 28,
+			ActSendRecordChat = 30, ActSendTalkNpc = 31, ActSetSiFlag = 32, ActShowInventoryDetail = 33,
+			ActSummonPet = 34, ActTalkToNearestNpc = 35, ActTalkToNearestNpcQuick = 36, ActToggleMission = 37,
+			ActToggleMount = 38, ActTryFeedPet = 39, ActUseHealingItems = 40, ActUseHealItem = 41,
+			ActUseInventoryItem = 42, ActUseInventoryItems = 43, ActUseNgaMiBuffs = 44;
+
+		/// <summary>
+		/// The account's AI thread (see MemoryReader.AttachClient).
+		/// </summary>
+		public Thread AIThread;
+
+		public QuestBot()
+		{
+			this.Myself = new PlayerState();
+		}
+
 		public void AttackTarget(int iD, int iD1, int arg2, int arg3, bool arg4, bool arg5)
 		{
-			throw new NotImplementedException("Game client and accounts");
+			GameHelper.PostAction(this, true, ActAttackTarget, iD, iD1, arg2, arg3, arg4, arg5);
 		}
 
 		public void AutoFight(int arg0)
 		{
-			throw new NotImplementedException("Game client and accounts");
+			GameHelper.PostAction(this, true, ActAutoFight, arg0);
 		}
 
 		public void AutoMoveToSpot(int arg0, int arg1, int arg2)
 		{
-			throw new NotImplementedException("Game client and accounts");
+			GameHelper.PostAction(this, true, ActAutoMoveToSpot, arg0, arg1, arg2);
 		}
 
 		public void BuyItemKnb(int buySlot, int mapID)
 		{
-			throw new NotImplementedException("Game client and accounts");
+			GameHelper.PostAction(this, true, ActBuyItemKnb, buySlot, mapID);
 		}
 
 		public void ClearNgaBuffStatus()
 		{
-			throw new NotImplementedException("Game client and accounts");
+			GameHelper.PostAction(this, true, ActClearNgaBuffStatus);
 		}
 
 		public void ConfirmBox10(int arg0)
 		{
-			throw new NotImplementedException("Game client and accounts");
+			GameHelper.PostAction(this, true, ActConfirmBox10, arg0);
 		}
 
 		public void ConfirmBox11(int synthTab)
 		{
-			throw new NotImplementedException("Game client and accounts");
+			GameHelper.PostAction(this, true, ActConfirmBox11, synthTab);
 		}
 
 		public void ConfirmBox12()
 		{
-			throw new NotImplementedException("Game client and accounts");
+			GameHelper.PostAction(this, true, ActConfirmBox12);
 		}
 
 		public void ConfirmBox4()
 		{
-			throw new NotImplementedException("Game client and accounts");
+			GameHelper.PostAction(this, true, ActConfirmBox4);
 		}
 
 		public void ConfirmBox5()
 		{
-			throw new NotImplementedException("Game client and accounts");
+			GameHelper.PostAction(this, true, ActConfirmBox5);
 		}
 
 		public void ConfirmBox7()
 		{
-			throw new NotImplementedException("Game client and accounts");
+			GameHelper.PostAction(this, true, ActConfirmBox7);
 		}
 
 		public void ConfirmBox8(int row, int column)
 		{
-			throw new NotImplementedException("Game client and accounts");
+			GameHelper.PostAction(this, true, ActConfirmBox8, row, column);
 		}
 
 		public void ConfirmBox9(int arg0)
 		{
-			throw new NotImplementedException("Game client and accounts");
+			GameHelper.PostAction(this, true, ActConfirmBox9, arg0);
 		}
 
 		public void ConfirmBoxCustom(int arg0, int arg1)
 		{
-			throw new NotImplementedException("Game client and accounts");
+			GameHelper.PostAction(this, true, ActConfirmBoxCustom, arg0, arg1);
 		}
 
 		public void ExchangeGoldTicket(int arg0)
 		{
-			throw new NotImplementedException("Game client and accounts");
+			GameHelper.PostAction(this, true, ActExchangeGoldTicket, arg0);
 		}
 
 		public void LogOut()
 		{
-			throw new NotImplementedException("Game client and accounts");
+			GameHelper.PostAction(this, true, ActLogOut);
 		}
 
 		public void MountHorseIfNeeded()
 		{
-			throw new NotImplementedException("Game client and accounts");
+			// HorseType -1 means not mounted.
+			if (this.Myself.HorseType == -1)
+			{
+				GameHelper.PostAction(this, true, ActMountHorse);
+			}
 		}
 
 		public void MoveTo(int targetX, int targetY)
 		{
-			throw new NotImplementedException("Game client and accounts");
+			GameHelper.PostAction(this, true, ActMoveTo, targetX, targetY);
 		}
 
 		public void MoveToCoordinateAcrossMap(int destX, int destY, int arg2)
 		{
-			throw new NotImplementedException("Game client and accounts");
+			GameHelper.PostAction(this, true, ActMoveToCoordinateAcrossMap, destX, destY, arg2);
 		}
 
 		public void MoveToIfReady(int gatePosX, int gatePosY)
 		{
-			throw new NotImplementedException("Game client and accounts");
+			// ActionStatus 5 is an action under way, which the callers wait out before moving.
+			if (this.Myself.ActionStatus != 5)
+			{
+				GameHelper.PostAction(this, true, ActMoveToIfReady, gatePosX, gatePosY);
+			}
 		}
 
 		public void MoveToPoint(int destX, int destY, bool arg2)
 		{
-			throw new NotImplementedException("Game client and accounts");
+			GameHelper.PostAction(this, true, ActMoveToPoint, destX, destY, arg2);
 		}
 
 		public void NpcSellItem(int slot, int sellNpcId, int mapID)
 		{
-			throw new NotImplementedException("Game client and accounts");
+			GameHelper.PostAction(this, true, ActNpcSellItem, slot, sellNpcId, mapID);
 		}
 
 		public void OpenShopKnb(int shopNpc, int shopTab)
 		{
-			throw new NotImplementedException("Game client and accounts");
+			GameHelper.PostAction(this, true, ActOpenShopKnb, shopNpc, shopTab);
 		}
 
 		public void RemoveInventoryItem(int slot)
 		{
-			throw new NotImplementedException("Game client and accounts");
+			GameHelper.PostAction(this, true, ActRemoveInventoryItem, slot);
 		}
 
+		/// <summary>
+		/// Forgets the last event message, so the next one can be waited for.
+		/// </summary>
 		public void ResetEventState()
 		{
-			throw new NotImplementedException("Game client and accounts");
+			this.Myself.EventString = StringTable.d();
 		}
 
 		public void ResetMountState()
 		{
-			throw new NotImplementedException("Game client and accounts");
+			GameHelper.PostAction(this, true, ActResetMountState);
 		}
 
+		/// <summary>
+		/// Forgets the last packet message, so the next one can be waited for.
+		/// </summary>
 		public void ResetPacket()
 		{
-			throw new NotImplementedException("Game client and accounts");
+			this.Myself.PacketMsg = StringTable.d();
 		}
 
+		/// <summary>
+		/// Drops the client's received-packet ring and this account's copy of it: both start over
+		/// at write position 0, where the caller puts the read index.
+		/// </summary>
 		public void ResetRing()
 		{
-			throw new NotImplementedException("Game client and accounts");
+			GameClient client = GameClient.Find(this.Target.ProcessID);
+			if (client != null)
+			{
+				lock (client.Ring)
+				{
+					Array.Clear(client.Ring, 0, client.Ring.Length);
+					client.WriteIndex = 0;
+				}
+			}
+			Array.Clear(this.Target._RingRef, 0, this.Target._RingRef.Length);
+			this.Myself.PacketWriteIndex = 0;
 		}
 
 		public void SelectTarget(int npcID)
 		{
-			throw new NotImplementedException("Game client and accounts");
+			GameHelper.PostAction(this, true, ActSelectTarget, npcID);
 		}
 
 		public void SendAttackTarget(int iD)
 		{
-			throw new NotImplementedException("Game client and accounts");
+			GameHelper.PostAction(this, true, ActSendAttackTarget, iD);
 		}
 
 		public void SendChat(int arg0, string arg1, bool arg2, string arg3)
 		{
-			throw new NotImplementedException("Game client and accounts");
+			GameHelper.PostAction(this, true, ActSendChat, arg0, arg1, arg2, arg3);
 		}
 
 		public void SendRecordChat()
 		{
-			throw new NotImplementedException("Game client and accounts");
+			if (this.MyFlag.ChatRecorded)
+			{
+				GameHelper.PostAction(this, true, ActSendRecordChat, this.Myself.ChatRecordedMessage);
+			}
 		}
 
 		public void SendTalkNpc(int arg0, int arg1, int nPC_ID, bool arg3, bool arg4)
 		{
-			throw new NotImplementedException("Game client and accounts");
+			GameHelper.PostAction(this, true, ActSendTalkNpc, arg0, arg1, nPC_ID, arg3, arg4);
 		}
 
 		public void SetSiFlag(int arg0)
 		{
-			throw new NotImplementedException("Game client and accounts");
+			GameHelper.PostAction(this, true, ActSetSiFlag, arg0);
 		}
 
 		public void ShowInventoryDetail(int i)
 		{
-			throw new NotImplementedException("Game client and accounts");
+			GameHelper.PostAction(this, true, ActShowInventoryDetail, i);
 		}
 
 		public void SummonPet(string alwaysActivePetName)
 		{
-			throw new NotImplementedException("Game client and accounts");
+			GameHelper.PostAction(this, true, ActSummonPet, alwaysActivePetName);
 		}
 
 		public void TalkToNearestNpc(int arg0, int arg1, int destX, int destY, bool arg4)
 		{
-			throw new NotImplementedException("Game client and accounts");
+			GameHelper.PostAction(this, true, ActTalkToNearestNpc, arg0, arg1, destX, destY, arg4);
 		}
 
 		public void TalkToNearestNpcQuick(int arg0, int skillid, int arg2, int arg3, bool arg4)
 		{
-			throw new NotImplementedException("Game client and accounts");
+			GameHelper.PostAction(this, true, ActTalkToNearestNpcQuick, arg0, skillid, arg2, arg3, arg4);
 		}
 
 		public void ToggleMission(int arg0)
 		{
-			throw new NotImplementedException("Game client and accounts");
+			GameHelper.PostAction(this, true, ActToggleMission, arg0);
 		}
 
 		public void ToggleMount()
 		{
-			throw new NotImplementedException("Game client and accounts");
+			GameHelper.PostAction(this, true, ActToggleMount);
 		}
 
 		public void TryFeedPet()
 		{
-			throw new NotImplementedException("Game client and accounts");
+			// Only a pet that is out can be fed.
+			if (this.MyPet.ActivePetID != 0)
+			{
+				GameHelper.PostAction(this, true, ActTryFeedPet, this.MyPet.ActivePetID);
+			}
 		}
 
 		public void UseHealingItems()
 		{
-			throw new NotImplementedException("Game client and accounts");
+			GameHelper.PostAction(this, true, ActUseHealingItems);
 		}
 
 		public void UseHealItem(bool arg0)
 		{
-			throw new NotImplementedException("Game client and accounts");
+			GameHelper.PostAction(this, true, ActUseHealItem, arg0);
 		}
 
 		public void UseInventoryItem(int itemSlot, int iD, int arg2 = 0, int arg3 = 0, int arg4 = 0, int arg5 = 0)
 		{
-			throw new NotImplementedException("Game client and accounts");
+			GameHelper.PostAction(this, true, ActUseInventoryItem, itemSlot, iD, arg2, arg3, arg4, arg5);
 		}
 
 		public void UseInventoryItems(int arg0)
 		{
-			throw new NotImplementedException("Game client and accounts");
+			GameHelper.PostAction(this, true, ActUseInventoryItems, arg0);
 		}
 
 		public void UseNgaMiBuffs()
 		{
-			throw new NotImplementedException("Game client and accounts");
+			// The buff setting is what the licence turns off (SessionManager.EnforceFreeLimits).
+			if (this.Settings.cboxNMBuff && SessionManager.CanUseNgaMiBuff())
+			{
+				GameHelper.PostAction(this, true, ActUseNgaMiBuffs);
+			}
 		}
 	}
 }

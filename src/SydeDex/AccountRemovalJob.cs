@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using App.Core;
 
 namespace SydeDex
 {
@@ -9,7 +10,11 @@ namespace SydeDex
 
 		public void RemoveSelectedIndices()
 		{
-			throw new NotImplementedException("Game client and accounts");
+			// The indices come sorted ascending: removing the last first keeps the others valid.
+			for (int k = this.indexRemove.Count - 1; k >= 0; k--)
+			{
+				MemoryReader.ResetAccount(this.indexRemove[k], true, false);
+			}
 		}
 	}
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Windows.Forms;
 using App;
 using Automation;
@@ -9,15 +10,44 @@ namespace SydeDex
 	{
 		/// <summary>
 		/// Shows one row per account in lvAllAccounts (Tag = ProcessID, text = the character's name).
+		/// Callable from any thread; the selected rows stay selected.
 		/// </summary>
-		private void RefreshAccountList()
+		public void RefreshAccountList()
 		{
-			throw new NotImplementedException("Game client and accounts");
+			if (this.InvokeRequired)
+			{
+				this.BeginInvoke(new MethodInvoker(this.RefreshAccountList));
+				return;
+			}
+			List<int> selected = new List<int>();
+			foreach (ListViewItem item in this.lvAllAccounts.SelectedItems)
+			{
+				selected.Add((int)item.Tag);
+			}
+			this.lvAllAccounts.Items.Clear();
+			foreach (QuestBot account in frmLogin.GAuto.AllAutoAccounts)
+			{
+				ListViewItem row = new ListViewItem(account.Myself.Name);
+				row.Tag = account.Target.ProcessID;
+				this.lvAllAccounts.Items.Add(row);
+				row.Selected = selected.Contains(account.Target.ProcessID);
+			}
 		}
 
 		private void OnAccountSelected(object sender, EventArgs e)
 		{
-			throw new NotImplementedException("Game client and accounts");
+			if (this.lvAllAccounts.SelectedItems.Count <= 0)
+			{
+				return;
+			}
+			int processId = (int)this.lvAllAccounts.SelectedItems[0].Tag;
+			foreach (QuestBot account in frmLogin.GAuto.AllAutoAccounts)
+			{
+				if (account.Target.ProcessID == processId)
+				{
+					frmLogin.GAuto.CurrentAuto = account;
+				}
+			}
 		}
 
 		public void LaunchGameProcesses(int count)
