@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using App;
+using App.Core;
 using Automation;
+using Native;
 
 namespace SydeDex
 {
@@ -50,9 +52,15 @@ namespace SydeDex
 			}
 		}
 
+		/// <summary>
+		/// Starts count game clients and makes an account of each.
+		/// </summary>
 		public void LaunchGameProcesses(int count)
 		{
-			throw new NotImplementedException("Game client and accounts");
+			for (int i = 0; i < count; i++)
+			{
+				MemoryReader.AttachClient(GameClient.Launch());
+			}
 		}
 	}
 }
