@@ -18,7 +18,7 @@ namespace SydeDex
 		{
 			if (this.InvokeRequired)
 			{
-				this.BeginInvoke(new MethodInvoker(this.RefreshAccountList));
+				this.Invoke(new MethodInvoker(this.RefreshAccountList));
 				return;
 			}
 			List<int> selected = new List<int>();
