@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Windows.Forms;
 using App;
+using App.Core;
 using Automation;
+using Native;
 
 namespace SydeDex
 {
@@ -9,20 +12,55 @@ namespace SydeDex
 	{
 		/// <summary>
 		/// Shows one row per account in lvAllAccounts (Tag = ProcessID, text = the character's name).
+		/// Callable from any thread; the selected rows stay selected.
 		/// </summary>
-		private void RefreshAccountList()
+		public void RefreshAccountList()
 		{
-			throw new NotImplementedException("Game client and accounts");
+			if (this.InvokeRequired)
+			{
+				this.Invoke(new MethodInvoker(this.RefreshAccountList));
+				return;
+			}
+			List<int> selected = new List<int>();
+			foreach (ListViewItem item in this.lvAllAccounts.SelectedItems)
+			{
+				selected.Add((int)item.Tag);
+			}
+			this.lvAllAccounts.Items.Clear();
+			foreach (QuestBot account in frmLogin.GAuto.AllAutoAccounts)
+			{
+				ListViewItem row = new ListViewItem(account.Myself.Name);
+				row.Tag = account.Target.ProcessID;
+				this.lvAllAccounts.Items.Add(row);
+				row.Selected = selected.Contains(account.Target.ProcessID);
+			}
 		}
 
 		private void OnAccountSelected(object sender, EventArgs e)
 		{
-			throw new NotImplementedException("Game client and accounts");
+			if (this.lvAllAccounts.SelectedItems.Count <= 0)
+			{
+				return;
+			}
+			int processId = (int)this.lvAllAccounts.SelectedItems[0].Tag;
+			foreach (QuestBot account in frmLogin.GAuto.AllAutoAccounts)
+			{
+				if (account.Target.ProcessID == processId)
+				{
+					frmLogin.GAuto.CurrentAuto = account;
+				}
+			}
 		}
 
+		/// <summary>
+		/// Starts count game clients and makes an account of each.
+		/// </summary>
 		public void LaunchGameProcesses(int count)
 		{
-			throw new NotImplementedException("Game client and accounts");
+			for (int i = 0; i < count; i++)
+			{
+				MemoryReader.AttachClient(GameClient.Launch());
+			}
 		}
 	}
 }
