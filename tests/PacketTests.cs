@@ -26,6 +26,7 @@ namespace SydeDex.Tests
             frmLogin.SymeTia = frmLogin.GAuto;
             SessionManager.ClearSession();
             frmGLogin.LoginQueue.Clear();
+            MemoryReader.Exiting = false;
         }
 
         // An account of the given version whose ring a client stand-in fills.
@@ -463,6 +464,55 @@ namespace SydeDex.Tests
             }
             SessionManager.ClearSession();
             frmGLogin.MatchingThread = null;
+        }
+        [Fact]
+        public void ProfileWindowAddsAProfileAndTheMatchingThreadLogsInABatchAtATime()
+        {
+            using (frmMain f = new frmMain())
+            {
+                Call(f, "ShowProfileForm");
+                frmGLogin form = frmLogin.formProfile;
+                form.txtUsername.Text = "u";
+                form.txtPassword.Text = "pw";
+                form.txtServer.Text = "s";
+                form.txtPublisher.Text = StringTable.PublisherKindA();
+                form.btnAdd.PerformClick();
+                form.Close();
+            }
+            List<LoginProfile> list = frmLogin.GAuto.Settings.ListLoginProfile;
+            LoginProfile added = Assert.Single(list);
+            Assert.Equal(new[] { "u", "pw", "s", StringTable.PublisherKindA() }, new[] { added.Username, added.Password, added.Server, added.NPH });
+
+            Profiles(2);
+            list[0].NeedHandle = list[1].NeedHandle = true;
+            frmGLogin.QueueLogin(list[2], -1);
+            frmLogin.GAuto.Settings.optLoginCungLuc = 2;
+            List<QuestBot> accounts = frmLogin.GAuto.AllAutoAccounts;
+            Func<Func<bool>, bool> waitFor = done => SpinWait.SpinUntil(done, 2000);
+            frmGLogin.StartMatchingThread();
+            try
+            {
+                // The queued profile first, then the marked ones in list order, two at a time.
+                Assert.True(waitFor(() => accounts.Count == 2));
+                lock (frmGLogin.LoginQueue)
+                {
+                    Assert.Equal(new[] { list[2], list[0] }, accounts.Select(a => a.AutoProfile));
+                    Assert.All(accounts, a => Assert.True(a.MyFlag.NeedAutoLogin && a.MyFlag.InGameStatus == 3 && a.AutoProfile.IsHandled));
+                    Assert.False(list[1].IsHandled);
+                }
+                // A game login reply frees a place for the last one.
+                GameClient.Find(accounts[0].Target.ProcessID).Deliver(319, new byte[0]);
+                Assert.True(waitFor(() => list[1].IsHandled));
+                Assert.Equal(100, accounts[0].MyFlag.InGameStatus);
+                Assert.Same(list[1], accounts[2].AutoProfile);
+            }
+            finally
+            {
+                SessionManager.StopAllAutoAccounts();
+                frmGLogin.MatchingThread.Join();
+                frmGLogin.MatchingThread = null;
+                MemoryReader.Exiting = false;
+            }
         }
     }
 }
