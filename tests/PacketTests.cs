@@ -112,6 +112,7 @@ namespace SydeDex.Tests
             ParseIncomingPackets(w);
             Assert.Equal(0, w.Myself.PacketReadIndex);
             Assert.Equal(0, w.Myself.stampErrorPacket);
+            Assert.Equal(0, c.WriteIndex);
 
             // A size of 4000 is consumed without its handler; the next packet is handled.
             w = Account(1, out c);
