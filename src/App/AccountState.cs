@@ -114,6 +114,7 @@ namespace App
         public bool waitMsgBox;
         public long xongQstamp;
         public bool xonglinhQ1;
+        public Dictionary<int, long> CooldownStamps = new Dictionary<int, long>();
     }
 
     public class GameTarget

@@ -68,6 +68,7 @@ namespace App
     {
         public int DelaySeconds;
         public string Name;
+        public long LastUseStamp;
     }
 
     public class LoginProfile

@@ -7,64 +7,109 @@ namespace App
 {
     public static partial class GameHelper
     {
+        /// <summary>
+        /// The n-th line of a text (1-based), as a chat message carries one line; blank when the
+        /// text has fewer lines.
+        /// </summary>
         public static string B(string message, int arg1)
         {
-            throw new NotImplementedException("Automation routines");
+            string[] lines = (message ?? string.Empty).Split('\n');
+            return arg1 >= 1 && arg1 <= lines.Length ? lines[arg1 - 1].TrimEnd('\r') : string.Empty;
         }
 
+        /// <summary>
+        /// The map's name in the game data (frmLogin.MyBases), or its id when the data lacks it.
+        /// </summary>
         public static string F(int mapId)
         {
-            throw new NotImplementedException("Automation routines");
+            MapBase map = frmLogin.MyBases.Find(m => m.MapID == mapId);
+            return map != null ? map.Name : mapId.ToString();
         }
 
+        /// <summary>
+        /// The id of the map with this name in the game data; -1 when none has it.
+        /// </summary>
         public static int GetMapIndex(string text)
         {
-            throw new NotImplementedException("Automation routines");
+            MapBase map = frmLogin.MyBases.Find(m => m.Name == text);
+            return map != null ? map.MapID : -1;
         }
 
+        /// <summary>
+        /// The guild's building map is the walled map that the routines enter.
+        /// </summary>
         public static bool IsFortressMap(int mapID)
         {
-            throw new NotImplementedException("Automation routines");
+            return IsHangsu(mapID);
         }
 
+        /// <summary>
+        /// The building map: the routines give it the id 5001. No gate of the game data leads
+        /// there; NavigateToBuildingMap takes the character in.
+        /// </summary>
         public static bool IsHangsu(int mapID)
         {
-            throw new NotImplementedException("Automation routines");
+            return mapID == 5001;
         }
 
+        /// <summary>
+        /// A map that the routines reach on their own rather than by a route, as a(...) tells.
+        /// </summary>
         public static bool IsMapCauHon(int longMoveMapID, QuestBot arg1)
         {
-            throw new NotImplementedException("Automation routines");
+            return a(longMoveMapID, arg1);
         }
 
+        /// <summary>
+        /// Whether any flower may be harvested, not only an ally's: an extended (PRO) feature.
+        /// </summary>
         public static bool O()
         {
-            throw new NotImplementedException("Automation routines");
+            return IsExtendedMode();
         }
 
+        /// <summary>
+        /// Starts the account's quest over: the step and the quest text given, no quest target.
+        /// </summary>
         public static void ResetQuestInfo(QuestBot auto, int arg1, string arg2)
         {
-            throw new NotImplementedException("Automation routines");
+            auto.Myself.QuestStep = arg1;
+            auto.Myself.QuestInfo = arg2;
+            auto.Myself.QuestInfoHex = arg2;
+            auto.Myself.NhiemVuMapID = -1;
+            auto.Myself.NhiemVuPosX = 0;
+            auto.Myself.NhiemVuPosY = 0;
         }
 
         public static bool e(int mapID)
         {
-            throw new NotImplementedException("Automation routines");
+            return IsHangsu(mapID);
         }
 
+        /// <summary>
+        /// Whether the extra error lines are logged: in extended (PRO) mode, as MemoryReader's.
+        /// </summary>
         public static bool n()
         {
-            throw new NotImplementedException("Automation routines");
+            return IsExtendedMode();
         }
 
+        /// <summary>
+        /// A map that the routines handle on their own, where no return to town or trip to town
+        /// starts: the building map, or a restricted map that the account stands on.
+        /// </summary>
         public static bool a(int mapID, QuestBot arg1)
         {
-            throw new NotImplementedException("Automation routines");
+            return IsHangsu(mapID) || (arg1 != null && arg1.Myself.MapID == mapID && arg1.IsInRestrictedMap());
         }
 
+        /// <summary>
+        /// The account's client layout: sub-version 10 has towns of its own, whose vendors and
+        /// forges stand elsewhere.
+        /// </summary>
         public static int d(QuestBot arg0)
         {
-            throw new NotImplementedException("Automation routines");
+            return arg0.Target.SubVersion;
         }
     }
 }

@@ -11,7 +11,53 @@ namespace Automation
 		/// </summary>
 		public void RunSelectedRoutines()
 		{
-			throw new NotImplementedException("Automation routines");
+			if (this.Myself.IsTrungAc)
+			{
+				this.RunEventQuest();
+			}
+			if (this.Myself.IsLuyenKim)
+			{
+				this.ProcessLuyenKim();
+			}
+			if (this.Myself.IsXayDung)
+			{
+				this.RunConstructionCycle();
+			}
+			if (this.Myself.IsCheDo)
+			{
+				this.ProcessCraftingQuest();
+			}
+			if (this.Myself.isBonHoa || this.Myself.isThuHoach)
+			{
+				this.PollinateFlowers();
+			}
+			if (this.Myself.IsLongMove || this.Myself.MoveLongTrigger)
+			{
+				this.ProcessLongMove();
+				this.ContinueLongMove();
+			}
+			if (this.Settings.AIMode != BotBase.AIMode2.DANHQUANHDIEM)
+			{
+				return;
+			}
+			// Hunting around the spot: sell and return to town when needed, travel back to the
+			// spot's map when away from it (not while a move or a sale is on), and play the skills
+			// on the current target while the skill option is on.
+			this.HandleAutoSell();
+			this.CheckReturnToCity(false);
+			int spotMapID = (this.Settings.MapID >= 0) ? this.Settings.MapID : this.Myself.SavedMapID;
+			if (spotMapID >= 0 && spotMapID != this.Myself.MapID && !this.Myself.IsLongMove && !this.Myself.MoveLongTrigger && !this.Myself.isBanDoChoNPC && this.Myself.sellItemFlag == 0)
+			{
+				this.StartLongMoveTo();
+			}
+			Monster target = this.Myself.CurrentTarget;
+			if (this.Settings.cboxSkillOnOff && target != null)
+			{
+				foreach (SkillEntry skill in this.Settings.SkillPlayList.ToArray())
+				{
+					this.UseSkill(skill, target.ID);
+				}
+			}
 		}
 	}
 }
