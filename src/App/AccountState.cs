@@ -186,7 +186,7 @@ namespace App
 
     public class SkillInfo
     {
-        public int DelayIndex;
+        public int DelayIndex = -1;
         public int ID;
         public string Name;
         public int RageRequired;

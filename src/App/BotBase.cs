@@ -30,5 +30,12 @@ namespace App
         public PetInfo Pets = new PetInfo();
         public BotSettings Settings = new BotSettings();
         public GameTarget Target = new GameTarget();
+
+        public BotBase()
+        {
+            // BocList and Pets are other names of MyBoc and MyPet: one object each.
+            this.BocList = this.MyBoc;
+            this.Pets = this.MyPet;
+        }
     }
 }

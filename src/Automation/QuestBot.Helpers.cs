@@ -95,38 +95,37 @@ namespace Automation
 		}
 
 		/// <summary>
-		/// Fights the nearest monster that IsTargetAttackable accepts, with the given skill: by name
-		/// when one is given, within range tiles when range is above 0. A living target already
-		/// taken is kept.
+		/// Attacks the nearest monster that IsTargetAttackable accepts, with the given skill: by
+		/// name when one is given, within range tiles when range is above 0. While the target taken
+		/// lives, the fight goes on by itself.
 		/// </summary>
 		public void FarmNearbyTargets(int skillID, int range, bool arg2, string name)
 		{
-			Monster target = this.Myself.CurrentTarget;
-			if (target == null || !this.MyQuai.AllQuai.Contains(target) || !this.IsTargetAttackable(target))
+			if (this.MyQuai.AllQuai.Contains(this.Myself.CurrentTarget) && this.IsTargetAttackable(this.Myself.CurrentTarget))
 			{
-				target = null;
-				double nearest = double.MaxValue;
-				foreach (Monster monster in this.MyQuai.AllQuai.ToArray())
-				{
-					if (!this.IsTargetAttackable(monster) || (!string.IsNullOrEmpty(name) && (monster.Name == null || !monster.Name.Contains(name))))
-					{
-						continue;
-					}
-					double distance = GameHelper.A(this.Myself.PosX, this.Myself.PosY, monster.PosX, monster.PosY);
-					if ((range <= 0 || distance <= range) && distance < nearest)
-					{
-						nearest = distance;
-						target = monster;
-					}
-				}
-				if (target == null)
-				{
-					return;
-				}
-				this.Myself.CurrentTarget = target;
-				this.SelectTarget(target.ID);
+				return;
 			}
-			this.AttackTarget(target.ID, skillID, 0, 0, false, false);
+			Monster target = null;
+			double nearest = double.MaxValue;
+			foreach (Monster monster in this.MyQuai.AllQuai.ToArray())
+			{
+				if (!this.IsTargetAttackable(monster) || (!string.IsNullOrEmpty(name) && (monster.Name == null || !monster.Name.Contains(name))))
+				{
+					continue;
+				}
+				double distance = GameHelper.A(this.Myself.PosX, this.Myself.PosY, monster.PosX, monster.PosY);
+				if ((range <= 0 || distance <= range) && distance < nearest)
+				{
+					nearest = distance;
+					target = monster;
+				}
+			}
+			this.Myself.CurrentTarget = target;
+			if (target != null)
+			{
+				this.SelectTarget(target.ID);
+				this.AttackTarget(target.ID, skillID, 0, 0, false, false);
+			}
 		}
 
 		/// <summary>
@@ -370,22 +369,26 @@ namespace Automation
 		}
 
 		/// <summary>
-		/// True once the character stands within 2.5 tiles of (x, y) on mapID; until then each
-		/// call moves it there, across maps when it is elsewhere.
+		/// True once the character stands within 2.5 tiles of (x, y) on mapID; until then it is
+		/// moved there, across maps when it is elsewhere.
 		/// </summary>
 		public bool ReachPosition(int x, int y, int mapID)
 		{
+			bool there = this.Myself.MapID == mapID && GameHelper.A(this.Myself.PosX, this.Myself.PosY, x, y) <= 2.5;
+			// ActionStatus 2 is a walk under way, which is not given again.
+			if (there || this.Myself.ActionStatus == 2)
+			{
+				return there;
+			}
 			if (this.Myself.MapID != mapID)
 			{
 				this.MoveToCoordinateAcrossMap(x, y, mapID);
-				return false;
 			}
-			if (GameHelper.A(this.Myself.PosX, this.Myself.PosY, x, y) > 2.5)
+			else
 			{
 				this.MoveToPoint(x, y, false);
-				return false;
 			}
-			return true;
+			return false;
 		}
 
 		/// <summary>

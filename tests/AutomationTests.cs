@@ -1,0 +1,415 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using App;
+using Automation;
+using Localization;
+using Native;
+using Xunit;
+
+namespace SydeDex.Tests
+{
+    /// <summary>
+    /// The automation routines played through the client stand-in: an account bound to a launched
+    /// client (no thread started), its state set as the game would, one tick or routine call, then
+    /// the actions that the client recorded and the account's state.
+    /// </summary>
+    public class AutomationTests : IDisposable
+    {
+        private readonly GameClient client;
+        private readonly QuestBot bot;
+
+        public AutomationTests()
+        {
+            TestSetup.StartProgramState();
+            SessionManager.ClearSession();
+            frmLogin.MyBases.Clear();
+            this.client = GameClient.Launch();
+            this.bot = new QuestBot();
+            this.bot.Target.ProcessID = this.client.ProcessId;
+            this.bot.IsAIEnabled = true;
+            this.bot.Myself.ID = 7;
+            this.bot.Myself.Name = "Me";
+            this.bot.Myself.HPPercent = 100;
+            this.bot.Myself.MPPercent = 100;
+        }
+
+        public void Dispose()
+        {
+            this.client.Exit();
+            frmLogin.MyBases.Clear();
+            SessionManager.ClearSession();
+        }
+
+        private static long Now
+        {
+            get { return frmLogin.GlobalTimer.ElapsedMilliseconds; }
+        }
+
+        private static string Act(int code, params object[] args)
+        {
+            return new ClientAction(code, args).ToString();
+        }
+
+        private List<string> Actions()
+        {
+            return this.client.Actions.Select(a => a.ToString()).ToList();
+        }
+
+        private void At(int mapID, float x, float y)
+        {
+            this.bot.Myself.MapID = mapID;
+            this.bot.Myself.PosX = x;
+            this.bot.Myself.PosY = y;
+        }
+
+        /// <summary>
+        /// Runs the action on a thread until the client records the action awaited, then ends the
+        /// routine's sleep that follows it.
+        /// </summary>
+        private void RunUntil(Action routine, string awaited)
+        {
+            Thread thread = new Thread(() =>
+            {
+                try
+                {
+                    routine();
+                }
+                catch (ThreadInterruptedException)
+                {
+                }
+            });
+            thread.Start();
+            Stopwatch watch = Stopwatch.StartNew();
+            while (!this.Actions().Contains(awaited) && watch.ElapsedMilliseconds < 3000)
+            {
+                Thread.Sleep(5);
+            }
+            thread.Interrupt();
+            Assert.True(thread.Join(1000));
+        }
+
+        private static InventoryItem Equipment(int itemID)
+        {
+            return new InventoryItem { ItemID = itemID, ItemCount = 1, ItemType = StringTable.bZ() };
+        }
+
+        private static void Gates()
+        {
+            // Map 10 has a portal at (50, 60) to map 11; map 11 a run gate at (20, 20) to map 12
+            // through NPC 77's menu 5, entry 1.
+            frmLogin.MyBases.Add(new MapBase { MapID = 10, Links = { new AutoPathEntry { MapID = 11, GatePosX = 50, GatePosY = 60, GateType = GateKind.Portal } } });
+            frmLogin.MyBases.Add(new MapBase { MapID = 11, Links = { new AutoPathEntry { MapID = 12, GatePosX = 20, GatePosY = 20, GateType = GateKind.Run, NPC_ID = 77, NPCMenuTypeID_1 = 5, NPCMenuIndex_1 = 1, NPCMenuTypeID_2 = -1, NPCMenuIndex_2 = -1, NPCMenuTypeID_3 = -1, NPCMenuIndex_3 = -1 } } });
+            frmLogin.MyBases.Add(new MapBase { MapID = 12 });
+        }
+
+        private void LongMoveTo(int mapID, int x, int y)
+        {
+            this.bot.Settings.AIMode = BotBase.AIMode2.NHIEMVU;
+            this.bot.Myself.IsLongMove = true;
+            this.bot.Myself.LongMoveMapID = mapID;
+            this.bot.Myself.LongMoveX = x;
+            this.bot.Myself.LongMoveY = y;
+        }
+
+        [Fact]
+        public void AutoSellFarmsWhileTheBagHasRoomThenSellsAtTheTownVendorKeepingProtectedItems()
+        {
+            this.At(0, 276, 295);
+            this.bot.Settings.cboxTuMuaBan = true;
+            this.bot.MyQuai.AllQuai.Add(new Monster { ID = 500, Name = "m", HPPercent = 100, PosX = 280, PosY = 295 });
+            this.bot.MyInventory.AllItems[3] = Equipment(10100001);
+            this.bot.MyInventory.AllItems[4] = Equipment(10300001);
+            this.bot.MyInventory.AllItems[5] = new InventoryItem { ItemID = 30601004, ItemCount = 5 };
+
+            this.bot.RunSelectedRoutines();
+            Assert.Equal(new[] { Act(QuestBot.ActSelectTarget, 500), Act(QuestBot.ActAttackTarget, 500, 809, 0, 0, false, false) }, this.Actions());
+            Assert.False(this.bot.Myself.isBanDoChoNPC);
+
+            // A full bag switches to selling; the next tick reaches the vendor of map 0 (NPC 49),
+            // talks to it and sells the one item that IsProtectedItem does not keep.
+            this.client.ClearActions();
+            this.bot.Myself.FlagFullBoc = true;
+            this.bot.RunSelectedRoutines();
+            Assert.True(this.bot.Myself.isBanDoChoNPC);
+            this.bot.RunSelectedRoutines();
+            Assert.Equal(new[] { Act(QuestBot.ActSendTalkNpc, 0, 0, 49, false, false), Act(QuestBot.ActSendTalkNpc, 101, 0, 49, false, false), Act(QuestBot.ActNpcSellItem, 3, 49, 0) }, this.Actions());
+            Assert.Equal(2, this.bot.Myself.sellItemFlag);
+            this.bot.RunSelectedRoutines();
+            Assert.Equal(0, this.bot.Myself.sellItemFlag);
+            Assert.False(this.bot.Myself.isBanDoChoNPC);
+
+            // Away from town, the vendor trip is dropped.
+            this.client.ClearActions();
+            this.At(50, 10, 10);
+            this.bot.Myself.isBanDoChoNPC = true;
+            this.bot.Myself.sellItemFlag = 1;
+            this.bot.Myself.Status = BotBase.PlayerStatus.GOGOGO;
+            this.bot.RunSelectedRoutines();
+            Assert.Empty(this.Actions());
+            Assert.Equal(0, this.bot.Myself.sellItemFlag);
+            Assert.Equal(BotBase.PlayerStatus.IDLE, this.bot.Myself.Status);
+        }
+
+        [Fact]
+        public void LongMoveWalksIntoAPortalFallsBackToAutoMoveWithoutARouteAndEndsWithinTwoTiles()
+        {
+            Gates();
+            this.At(10, 0, 0);
+            this.LongMoveTo(12, 30, 40);
+            this.bot.RunSelectedRoutines();
+            Assert.Equal(new[] { Act(QuestBot.ActMountHorse), Act(QuestBot.ActMoveToIfReady, 50, 60) }, this.Actions());
+            Assert.Equal(11, this.bot.Myself.TargetMapID);
+
+            // Without a route in the game data the long move falls back to the client's own
+            // move across maps (once its one-second step has come).
+            frmLogin.MyBases.Clear();
+            this.client.ClearActions();
+            this.bot.Myself.MoveLongTrigger = true;
+            this.bot.Myself.TargetX = 30;
+            this.bot.Myself.TargetY = 40;
+            this.bot.Myself.TargetMapID = 12;
+            typeof(Stopwatch).GetField("elapsed", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(this.bot.Myself.CalcPathStamp, 2 * Stopwatch.Frequency);
+            this.bot.RunSelectedRoutines();
+            Assert.Equal(new[] { Act(QuestBot.ActMountHorse), Act(QuestBot.ActMountHorse), Act(QuestBot.ActMoveToCoordinateAcrossMap, 30, 40, 12) }, this.Actions());
+            Assert.True(this.bot.Myself.UseAutoMove);
+            Assert.False(this.bot.Myself.IsLongMove);
+
+            // On the destination map, within 2 tiles of the spot, the move ends.
+            this.At(12, 31, 40);
+            this.LongMoveTo(12, 30, 40);
+            this.bot.Myself.Status = BotBase.PlayerStatus.GOGOGO;
+            this.bot.RunSelectedRoutines();
+            Assert.False(this.bot.Myself.IsLongMove);
+            Assert.False(this.bot.Myself.MoveLongTrigger);
+            Assert.Equal(BotBase.PlayerStatus.IDLE, this.bot.Myself.Status);
+        }
+
+        [Fact]
+        public void LongMoveTalksToARunGatesNpcWithItsMenus()
+        {
+            Gates();
+            this.At(11, 21, 20);
+            this.LongMoveTo(12, 30, 40);
+            string menu = Act(QuestBot.ActSendTalkNpc, 5, 1, 77, true, false);
+            this.RunUntil(this.bot.RunSelectedRoutines, menu);
+            Assert.Equal(new[] { Act(QuestBot.ActMountHorse), Act(QuestBot.ActSendTalkNpc, 0, 0, 77, true, false), menu }, this.Actions());
+            Assert.Equal(12, this.bot.Myself.TargetMapID);
+        }
+
+        [Fact]
+        public void SkillsOnTheTargetGoByCooldownRageAndMpAreaSkillsNeedMonstersNearAndQueueOnce()
+        {
+            this.At(30, 100, 100);
+            Monster target = new Monster { ID = 600, Name = "m", HPPercent = 100, PosX = 110, PosY = 100 };
+            this.bot.MyQuai.AllQuai.Add(target);
+            this.bot.Myself.CurrentTarget = target;
+            this.bot.MySkills.SkillDelays.Add(new SkillDelayInfo { SkillID = 102, RageRequired = 50 });
+            SkillEntry cooling = new SkillEntry { IsEnabled = true, SkillDelayInSecond = 3, LastPlayTimeStamp = Now, SkillItem = { ID = 100 } };
+            this.bot.Settings.SkillPlayList.Add(cooling);
+            this.bot.Settings.SkillPlayList.Add(new SkillEntry { IsEnabled = true, SkillItem = { ID = 101 } });
+            this.bot.Settings.SkillPlayList.Add(new SkillEntry { IsEnabled = true, SkillItem = { ID = 102 } });
+            this.bot.Settings.SkillPlayList.Add(new SkillEntry { IsEnabled = true, SkillItem = { ID = 312, Special = 1 } });
+            this.bot.Settings.SkillPlayList.Add(new SkillEntry { IsEnabled = false, SkillItem = { ID = 103 } });
+            Func<IEnumerable<int>> queued = () => this.bot.MySkills.SkillBuffer.Select(b => b.SkillID);
+
+            // With the skill option off, nothing is played.
+            this.bot.RunSelectedRoutines();
+            Assert.Empty(queued());
+
+            // The target 10 tiles away: the area skill waits, the rage skill lacks rage.
+            this.bot.Settings.cboxSkillOnOff = true;
+            this.bot.Myself.Rage = 10;
+            this.bot.RunSelectedRoutines();
+            Assert.Equal(new[] { 101 }, queued());
+
+            // At 1% MP only the skill whose rage is met goes; the monster is near now.
+            target.PosX = 102;
+            this.bot.Myself.Rage = 60;
+            this.bot.Myself.MPPercent = 1;
+            this.bot.RunSelectedRoutines();
+            Assert.Equal(new[] { 101, 102 }, queued());
+
+            this.bot.Myself.MPPercent = 100;
+            this.bot.RunSelectedRoutines();
+            Assert.Equal(new[] { 101, 102, 312 }, queued());
+            Assert.Equal(-1, this.bot.MySkills.SkillBuffer[2].TargetID);
+            Assert.Equal(600, this.bot.MySkills.SkillBuffer[0].TargetID);
+
+            cooling.LastPlayTimeStamp = Now - 3000;
+            this.bot.RunSelectedRoutines();
+            Assert.Equal(new[] { 101, 102, 312, 100 }, queued());
+            Assert.Empty(this.Actions());
+        }
+
+        [Fact]
+        public void BuildPathGivesTheChainOfGatesTheDestinationAloneOrNull()
+        {
+            Gates();
+            List<AutoPathEntry> path = this.bot.BuildPath(10, 12, false);
+            Assert.Equal(new[] { 10, 11, 12 }, path.Select(p => p.MapID));
+            Assert.Equal(50, path[0].GatePosX);
+            Assert.Equal(77, path[1].NPC_ID);
+            // The entries are copies: the walk writes into them, not into the game data.
+            path[0].GatePosX = 1;
+            Assert.Equal(50, frmLogin.MyBases[0].Links[0].GatePosX);
+            Assert.Equal(new[] { 12 }, this.bot.BuildPath(12, 12, false).Select(p => p.MapID));
+            Assert.Null(this.bot.BuildPath(12, 10, false));
+            Assert.Null(this.bot.BuildPath(10, -1, false));
+        }
+
+        [Fact]
+        public void StartLongMoveToUsesATravelItemBoundToTheMapElseStartsACrossMapMoveAndWithoutASpotGoesIdle()
+        {
+            this.At(10, 5, 5);
+            this.bot.Myself.Status = BotBase.PlayerStatus.GOGOGO;
+            this.bot.StartLongMoveTo();
+            Assert.Empty(this.Actions());
+            Assert.Equal(BotBase.PlayerStatus.IDLE, this.bot.Myself.Status);
+            Assert.EndsWith(StringTable.bLm(), GameHelper.LogLines.Last());
+
+            this.bot.Settings.MapID = 12;
+            this.bot.Settings.CenterX = 30;
+            this.bot.Settings.CenterY = 40;
+            this.bot.StartLongMoveTo();
+            Assert.Equal(new[] { Act(QuestBot.ActMountHorse) }, this.Actions());
+            Assert.True(this.bot.Myself.IsLongMove && this.bot.Myself.MoveLongTrigger);
+            Assert.Equal(12, this.bot.Myself.LongMoveMapID);
+            Assert.Equal(30, this.bot.Myself.LongMoveX);
+            Assert.Equal(BotBase.PlayerStatus.GOGOGO, this.bot.Myself.Status);
+
+            // A travel item bound to another map is passed over; the one bound to map 12 is used.
+            this.client.ClearActions();
+            this.bot.MyInventory.AllItems[1] = new InventoryItem { ItemID = 30008007, ItemMapID = 13 };
+            this.bot.MyInventory.AllItems[2] = new InventoryItem { ItemID = 30008007, BTDMapID = 12 };
+            string use = Act(QuestBot.ActUseInventoryItem, 2, 7, 0, 0, 0, 0);
+            this.RunUntil(this.bot.StartLongMoveTo, use);
+            Assert.Equal(new[] { use }, this.Actions());
+            Assert.True(this.bot.MyFlag.dungphuStamp > 0);
+        }
+
+        [Fact]
+        public void EventQuestTickWalksToItsNpcAndNotWhenDeadOrInARestrictedMap()
+        {
+            frmLogin.GAuto.Settings.TrungAcItemID = 30900001;
+            this.bot.Settings.AIMode = BotBase.AIMode2.NHIEMVU;
+            this.bot.Settings.cboxTANhanNV = true;
+            this.bot.Myself.IsTrungAc = true;
+            this.At(1, 100, 100);
+            this.bot.RunSelectedRoutines();
+            Assert.Equal(new[] { Act(QuestBot.ActToggleMount), Act(QuestBot.ActMoveTo, 224, 226) }, this.Actions());
+
+            this.client.ClearActions();
+            this.bot.Myself.CheckLenhBaiTAStamp = 0;
+            this.At(140, 100, 100);
+            this.bot.RunSelectedRoutines();
+            Assert.Equal(new[] { Act(QuestBot.ActMoveToIfReady, 12, 24) }, this.Actions());
+
+            this.client.ClearActions();
+            this.At(1, 100, 100);
+            this.bot.Myself.HPPercent = 0;
+            this.bot.RunSelectedRoutines();
+            Assert.Empty(this.Actions());
+        }
+
+        [Fact]
+        public void LuyenKimTickWalksToTheQuestGiverOnTheBuildingMapAndNotWhenDead()
+        {
+            this.bot.Settings.AIMode = BotBase.AIMode2.NHIEMVU;
+            this.bot.Settings.cboxLKTuNhanNV = true;
+            this.bot.Myself.IsLuyenKim = true;
+            this.bot.Myself.LuyenKimStamp = Now - 1000;
+            this.At(5001, 200, 200);
+            this.bot.RunSelectedRoutines();
+            Assert.Equal(new[] { Act(QuestBot.ActMoveToPoint, 66, 134, false) }, this.Actions());
+
+            this.client.ClearActions();
+            this.bot.Myself.LuyenKimStamp = Now - 1000;
+            this.bot.Myself.HPPercent = 0;
+            this.bot.RunSelectedRoutines();
+            Assert.Empty(this.Actions());
+        }
+
+        [Fact]
+        public void ConstructionTickReadsTheQuestTargetAndWalksToTheGiverAndNotWhenDeadOrInARestrictedMap()
+        {
+            this.bot.Settings.AIMode = BotBase.AIMode2.NHIEMVU;
+            this.bot.Myself.IsXayDung = true;
+            this.bot.Myself.XayDungStamp = Now - 1000;
+            this.bot.Myself.XayDungStamp2 = Now - 20000;
+            this.bot.Myself.QuestInfo = StringTable.bkT() + StringTable.bkU() + "120,85,3" + StringTable.BUy();
+            this.At(5001, 200, 200);
+            this.bot.RunSelectedRoutines();
+            Assert.Equal(new[] { Act(QuestBot.ActToggleMission, 1), Act(QuestBot.ActToggleMission, 2), Act(QuestBot.ActMountHorse), Act(QuestBot.ActMoveToPoint, 99, 54, false) }, this.Actions());
+            Assert.Equal(new[] { 120, 85, 3 }, new[] { this.bot.Myself.NhiemVuPosX, this.bot.Myself.NhiemVuPosY, this.bot.Myself.NhiemVuMapID });
+            Assert.True(this.bot.Myself.XayDungCheckQ);
+
+            this.client.ClearActions();
+            this.bot.Myself.XayDungStamp = Now - 1000;
+            this.At(145, 200, 200);
+            this.bot.RunSelectedRoutines();
+            Assert.Equal(new[] { Act(QuestBot.ActMoveToIfReady, 12, 24) }, this.Actions());
+
+            this.client.ClearActions();
+            this.bot.Myself.XayDungStamp = Now - 1000;
+            this.At(5001, 200, 200);
+            this.bot.Myself.HPPercent = 0;
+            this.bot.RunSelectedRoutines();
+            Assert.Empty(this.Actions());
+        }
+
+        [Fact]
+        public void CraftingTickWalksToTheForgeAndNotWhenDead()
+        {
+            this.bot.Settings.AIMode = BotBase.AIMode2.NHIEMVU;
+            this.bot.Myself.IsCheDo = true;
+            this.bot.Myself.DiPhuBanStamp = Now - 1000;
+            this.At(0, 100, 100);
+            this.bot.RunSelectedRoutines();
+            Assert.Equal(new[] { Act(QuestBot.ActMoveToPoint, 347, 250, false) }, this.Actions());
+            Assert.Equal(0, this.bot.Myself.QuestStep);
+
+            this.client.ClearActions();
+            this.bot.Myself.DiPhuBanStamp = Now - 1000;
+            this.bot.Myself.HPPercent = 0;
+            this.bot.RunSelectedRoutines();
+            Assert.Empty(this.Actions());
+        }
+
+        [Fact]
+        public void FlowerTicksGoToTheFlowerMapAndHarvestAnAllysFlowerAndNotWhenDead()
+        {
+            this.bot.Settings.AIMode = BotBase.AIMode2.NHIEMVU;
+            this.bot.Myself.isBonHoa = true;
+            this.bot.Myself.DiPhuBanStamp = Now - 1000;
+            this.At(5, 10, 10);
+            this.bot.RunSelectedRoutines();
+            Assert.Equal(new[] { Act(QuestBot.ActMoveToCoordinateAcrossMap, 252, 122, 2) }, this.Actions());
+
+            // Harvesting only: the selected flower that this character planted is harvested.
+            this.client.ClearActions();
+            this.bot.Myself.isBonHoa = false;
+            this.bot.Myself.isThuHoach = true;
+            this.bot.Myself.DiPhuBanStamp = Now - 1000;
+            this.bot.MyFlag.NoTrongHoaBonHoaStamp = Now + 60000;
+            this.At(2, 100, 100);
+            this.bot.MyQuai.AllQuai.Add(new Monster { ID = 900, Name = StringTable.bNA(), DanhHieu = "Other", PosX = 101, PosY = 100 });
+            this.bot.MyQuai.AllQuai.Add(new Monster { ID = 901, Name = StringTable.bNA(), DanhHieu = "Me", PosX = 101, PosY = 101 });
+            this.bot.MyQuai.TargetID = 900;
+            this.bot.RunSelectedRoutines();
+            this.bot.MyQuai.TargetID = 901;
+            this.bot.Myself.DiPhuBanStamp = Now - 1000;
+            this.bot.RunSelectedRoutines();
+            Assert.Equal(new[] { Act(QuestBot.ActSendAttackTarget, 901) }, this.Actions());
+
+            this.client.ClearActions();
+            this.bot.Myself.DiPhuBanStamp = Now - 1000;
+            this.bot.Myself.HPPercent = 0;
+            this.bot.RunSelectedRoutines();
+            Assert.Empty(this.Actions());
+        }
+    }
+}
