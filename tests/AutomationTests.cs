@@ -271,10 +271,15 @@ namespace SydeDex.Tests
             Assert.Equal(BotBase.PlayerStatus.IDLE, this.bot.Myself.Status);
             Assert.EndsWith(StringTable.bLm(), GameHelper.LogLines.Last());
 
+            // The hunting tick starts it only away from the spot's map.
             this.bot.Settings.MapID = 12;
             this.bot.Settings.CenterX = 30;
             this.bot.Settings.CenterY = 40;
-            this.bot.StartLongMoveTo();
+            this.At(12, 5, 5);
+            this.bot.RunSelectedRoutines();
+            Assert.False(this.bot.Myself.IsLongMove);
+            this.At(10, 5, 5);
+            this.bot.RunSelectedRoutines();
             Assert.Equal(new[] { Act(QuestBot.ActMountHorse) }, this.Actions());
             Assert.True(this.bot.Myself.IsLongMove && this.bot.Myself.MoveLongTrigger);
             Assert.Equal(12, this.bot.Myself.LongMoveMapID);
