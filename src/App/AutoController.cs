@@ -16,7 +16,7 @@ namespace App
 
     public class GlobalSettings
     {
-        public Automation2 Account;
+        public Automation2 Account = new Automation2();
         public int AliveFailedCounts;
         public BotBase.AppMode3 AppMode;
         public BotBase.AppMode3 AppMode2;
@@ -80,11 +80,17 @@ namespace App
         public List<LicenseFeature> ListTinhNang = new List<LicenseFeature>();
         public int CountSlots(string item)
         {
-            throw new NotImplementedException();
+            return GetLimit(item);
         }
+        /// <summary>Accounts that the licence server granted for this licence kind.</summary>
         public int GetLimit(string hKID)
         {
-            throw new NotImplementedException();
+            int slots = 0;
+            foreach (LicenseFeature feature in ListTinhNang)
+            {
+                if (feature.Key == hKID) slots += feature.Slots;
+            }
+            return slots;
         }
     }
 }

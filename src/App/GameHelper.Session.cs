@@ -1,25 +1,44 @@
 using System;
 using System.Collections.Generic;
+using System.Windows.Forms;
+using App.Core;
 using Automation;
+using Newtonsoft.Json;
 using SydeDex;
 
 namespace App
 {
     public static partial class GameHelper
     {
+        /// <summary>
+        /// True while PRO time is left.
+        /// </summary>
         public static bool XemThoiHan()
         {
-            throw new NotImplementedException("Licence server and session");
+            return SessionManager.HasValidPro();
         }
 
+        /// <summary>
+        /// Ends the program: the automation stops and every window closes.
+        /// </summary>
         public static void a(bool arg0)
         {
-            throw new NotImplementedException("Licence server and session");
+            MemoryReader.Exiting = true;
+            Application.Exit();
         }
 
+        /// <summary>
+        /// Loads the bases of the session's bundle into frmLogin.MyBases: a JSON list of maps, each
+        /// {"MapID", "Name", "Links": [gates as AutoPathEntry]}.
+        /// </summary>
         public static void d(string myBaseJson)
         {
-            throw new NotImplementedException("Licence server and session");
+            List<MapBase> bases = JsonConvert.DeserializeObject<List<MapBase>>(myBaseJson ?? "");
+            frmLogin.MyBases.Clear();
+            if (bases != null)
+            {
+                frmLogin.MyBases.AddRange(bases);
+            }
         }
 
         /// <summary>
@@ -27,7 +46,13 @@ namespace App
         /// </summary>
         public static void A(string title, string text, QuestBot account, int durationMs, params object[] args)
         {
-            throw new NotImplementedException("Licence server and session");
+            string body = (args != null && args.Length > 0) ? text + " " + string.Join(" ", args) : text;
+            frmMain mainForm = frmMain.frmMainInstance;
+            if (mainForm != null && !mainForm.IsDisposed)
+            {
+                mainForm.ShowNotice(title, body, durationMs);
+            }
+            A(title + ": " + body, account);
         }
     }
 }

@@ -14,7 +14,13 @@ namespace SydeDex
 			Application.SetCompatibleTextRenderingDefault(false);
 			frmLogin.GlobalTimer = Stopwatch.StartNew();
 			frmLogin.GAuto = new AutoController();
-			Application.Run(new frmMain());
+			frmMain mainForm = new frmMain();
+			string error;
+			if (!SessionManager.TryBootstrap(out error))
+			{
+				GameHelper.A("GalvoLio", error, null, 8000);
+			}
+			Application.Run(mainForm);
 		}
 	}
 }
