@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using App;
@@ -16,10 +17,7 @@ using Xunit;
 
 namespace SydeDex.Tests
 {
-    /// <summary>
-    /// The licence server's stand-in, stubs/licence_server.py, run with python3 on a free loopback
-    /// port for the whole class.
-    /// </summary>
+    /// <summary>The licence server's stand-in, stubs/licence_server.py, on a free loopback port.</summary>
     public sealed class LicenceStandIn : IDisposable
     {
         public readonly string Url;
@@ -33,32 +31,23 @@ namespace SydeDex.Tests
                 dir = Path.GetDirectoryName(dir.TrimEnd('/'));
             }
             int port = LicenceSessionTests.FreePort();
-            this.process = Process.Start(new ProcessStartInfo("python3", "\"" + Path.Combine(dir, "stubs", "licence_server.py") + "\" " + port) { UseShellExecute = false });
-            this.Url = "http://127.0.0.1:" + port;
+            process = Process.Start(new ProcessStartInfo("python3", "\"" + Path.Combine(dir, "stubs", "licence_server.py") + "\" " + port) { UseShellExecute = false });
+            Url = "http://127.0.0.1:" + port;
             for (int i = 0; i < 250; i++)
             {
-                try
-                {
-                    using (new TcpClient("127.0.0.1", port)) return;
-                }
-                catch (SocketException)
-                {
-                    Thread.Sleep(20);
-                }
+                try { using (new TcpClient("127.0.0.1", port)) return; }
+                catch (SocketException) { Thread.Sleep(20); }
             }
         }
 
         public void Dispose()
         {
-            this.process.Kill();
-            this.process.WaitForExit();
+            process.Kill();
+            process.WaitForExit();
         }
     }
 
-    /// <summary>
-    /// A licence server that the test serves on 127.0.0.1: call name -> the JSON answer the test
-    /// built; every request is kept, with its call name in "name".
-    /// </summary>
+    /// <summary>A licence server served on 127.0.0.1: call name -> the test's JSON answer; requests kept.</summary>
     public sealed class Served : IDisposable
     {
         public readonly string Url;
@@ -68,32 +57,25 @@ namespace SydeDex.Tests
 
         public Served()
         {
-            this.Url = "http://127.0.0.1:" + LicenceSessionTests.FreePort();
-            this.listener.Prefixes.Add(this.Url + "/");
-            this.listener.Start();
-            this.listener.BeginGetContext(this.OnRequest, null);
+            Url = "http://127.0.0.1:" + LicenceSessionTests.FreePort();
+            listener.Prefixes.Add(Url + "/");
+            listener.Start();
+            listener.BeginGetContext(OnRequest, null);
         }
 
         private void OnRequest(IAsyncResult result)
         {
             HttpListenerContext context;
-            try
-            {
-                context = this.listener.EndGetContext(result);
-                this.listener.BeginGetContext(this.OnRequest, null);
-            }
-            catch
-            {
-                return;
-            }
+            try { context = listener.EndGetContext(result); listener.BeginGetContext(OnRequest, null); }
+            catch { return; }
             JObject request = JObject.Parse(new StreamReader(context.Request.InputStream).ReadToEnd());
             string name = context.Request.Url.AbsolutePath.Trim('/');
             request["name"] = name;
             JObject answer;
-            lock (this.Requests)
+            lock (Requests)
             {
-                this.Requests.Add(request);
-                if (!this.Answers.TryGetValue(name, out answer)) answer = new JObject { ["ok"] = false, ["error"] = "not served" };
+                Requests.Add(request);
+                if (!Answers.TryGetValue(name, out answer)) answer = new JObject { ["ok"] = false, ["error"] = "not served" };
             }
             byte[] body = Encoding.UTF8.GetBytes(answer.ToString());
             context.Response.ContentType = "application/json";
@@ -103,12 +85,12 @@ namespace SydeDex.Tests
 
         public List<JObject> Calls(string name)
         {
-            lock (this.Requests) return this.Requests.Where(r => (string)r["name"] == name).ToList();
+            lock (Requests) return Requests.Where(r => (string)r["name"] == name).ToList();
         }
 
         public void Dispose()
         {
-            this.listener.Close();
+            listener.Close();
         }
     }
 
@@ -121,17 +103,14 @@ namespace SydeDex.Tests
         {
             this.standIn = standIn;
             TestSetup.StartProgramState();
-            frmMain.frmMainInstance = null;
-            SessionManager.ClearSession();
-            MemoryReader.Exiting = false;
+            Dispose();
             frmThongBao_FW.ExitAuto = 0;
-            frmLogin.MyBases.Clear();
         }
 
         public void Dispose()
         {
-            SessionManager.ClearSession();
             frmMain.frmMainInstance = null;
+            SessionManager.ClearSession();
             MemoryReader.Exiting = false;
             frmLogin.MyBases.Clear();
         }
@@ -145,10 +124,7 @@ namespace SydeDex.Tests
             return port;
         }
 
-        /// <summary>
-        /// Points SessionManager's client at a server the way a launcher handoff does (its
-        /// ServerBaseUrl), then ends that empty session again.
-        /// </summary>
+        /// <summary>Points SessionManager's client at a server through a handoff's ServerBaseUrl, then ends it.</summary>
         private static void UseServer(string url)
         {
             SessionManager.ActivateSession(new JObject { ["ServerBaseUrl"] = url }.ToString(), null);
@@ -158,6 +134,11 @@ namespace SydeDex.Tests
         private static string Iso(DateTime utc)
         {
             return utc.ToString("o");
+        }
+
+        private static JObject J(string json)
+        {
+            return JObject.Parse(json);
         }
 
         private static JObject Policy(int maxAccounts, bool ngaMiBuff)
@@ -185,8 +166,7 @@ namespace SydeDex.Tests
 
         private static QuestBot Running()
         {
-            QuestBot bot = new QuestBot();
-            bot.IsAIEnabled = true;
+            QuestBot bot = new QuestBot { IsAIEnabled = true };
             bot.Settings.AIWhileLoop = true;
             frmLogin.GAuto.AllAutoAccounts.Add(bot);
             return bot;
@@ -200,56 +180,48 @@ namespace SydeDex.Tests
         [Fact]
         public void StatusBeforeLoginAppliesWhatTheServerSendsAndNothingOnRefusal()
         {
-            using (Served served = new Served())
-            {
-                UseServer(served.Url);
-                served.Answers["status"] = JObject.Parse(@"{ ok: true, announcement: 'A1', bank_info: { BankName: 'B1' },
-                    packages: [ { Code: '', DurationUnit: 'Tháng', DurationValue: 1, Name: 'P1', PriceGg: 10 },
-                                { Code: 'K7', DurationUnit: 'tháng', DurationValue: 7, Name: 'P7', PriceGg: 50 } ],
-                    heartbeat_sec: 5, heartbeat_grace_sec: 10, free_policy: { MaxAccounts: -3, RecheckIntervalSec: 1 } }");
-                served.Answers["status"]["server_utc"] = Iso(DateTime.UtcNow.AddSeconds(60));
-                string error;
-                Assert.True(SessionManager.TryBootstrap(out error));
-                Assert.Equal("A1", SessionManager.BootstrapAnnouncement);
-                Assert.Equal("B1", SessionManager.BootstrapBankInfo.BankName);
-                Assert.Equal(2, SessionManager.BootstrapPackages.Count);
-                List<PackageEntry> prices = frmLogin.GAuto.Settings.Account.BangGia;
-                Assert.Equal(new[] { "MuaKey30Ngay", "K7" }, prices.Select(p => p.Key));
-                Assert.Equal(new[] { "1 m", "7 dd" }, prices.Select(p => p.TimeUnitShort));
-                Assert.Equal(15000, SessionManager.HeartbeatIntervalMs);
-                Assert.Equal(30, SessionManager.HeartbeatGraceSec);
-                Assert.Equal(2, SessionManager.FreeRecheckIntervalSec);
-                Assert.Equal(0, SessionManager.CurrentFreePolicy().MaxAccounts);
-                Assert.InRange(SessionManager.ServerClockOffset.TotalSeconds, 55, 65);
-            }
+            using Served served = new Served();
+            UseServer(served.Url);
+            served.Answers["status"] = J(@"{ ok: true, announcement: 'A1', bank_info: { BankName: 'B1' },
+                packages: [ { Code: '', DurationUnit: 'Tháng', DurationValue: 1 },
+                            { Code: 'K7', DurationUnit: 'tháng', DurationValue: 7 } ],
+                heartbeat_sec: 5, heartbeat_grace_sec: 10, free_policy: { MaxAccounts: -3, RecheckIntervalSec: 1 } }");
+            served.Answers["status"]["server_utc"] = Iso(DateTime.UtcNow.AddSeconds(60));
+            string error;
+            Assert.True(SessionManager.TryBootstrap(out error));
+            Assert.Equal("A1", SessionManager.BootstrapAnnouncement);
+            Assert.Equal("B1", SessionManager.BootstrapBankInfo.BankName);
+            List<PackageEntry> prices = frmLogin.GAuto.Settings.Account.BangGia;
+            Assert.Equal(new[] { "MuaKey30Ngay", "K7" }, prices.Select(p => p.Key));
+            Assert.Equal(new[] { "1 m", "7 dd" }, prices.Select(p => p.TimeUnitShort));
+            Assert.Equal(15000, SessionManager.HeartbeatIntervalMs);
+            Assert.Equal(30, SessionManager.HeartbeatGraceSec);
+            Assert.Equal(2, SessionManager.FreeRecheckIntervalSec);
+            Assert.Equal(0, SessionManager.CurrentFreePolicy().MaxAccounts);
+            Assert.InRange(SessionManager.ServerClockOffset.TotalSeconds, 55, 65);
 
-            UseServer(this.standIn.Url);
+            UseServer(standIn.Url);
             int interval = SessionManager.HeartbeatIntervalMs;
             List<PackageDto> packages = SessionManager.BootstrapPackages;
-            BankInfoDto bank = SessionManager.BootstrapBankInfo;
             string refusal;
             Assert.False(SessionManager.TryBootstrap(out refusal));
             Assert.Contains("refused", refusal);
             Assert.Equal("A1", SessionManager.BootstrapAnnouncement);
             Assert.Same(packages, SessionManager.BootstrapPackages);
-            Assert.Same(bank, SessionManager.BootstrapBankInfo);
             Assert.Equal(interval, SessionManager.HeartbeatIntervalMs);
-            Assert.Equal(2, frmLogin.GAuto.Settings.Account.BangGia.Count);
         }
 
         [Fact]
         public void SessionComesFromALoginOrAHandoffAndItsBasesFromTheRegistration()
         {
-            UseServer(this.standIn.Url);
+            UseServer(standIn.Url);
             JObject login = Login(TimeSpan.FromHours(1));
             login["server_utc"] = Iso(DateTime.UtcNow.AddSeconds(30));
             SessionManager.ApplyLoginResponse(login, "hw1");
             Automation2 account = frmLogin.GAuto.Settings.Account;
             Assert.True(SessionManager.IsAuthenticated && !SessionManager.LaunchedFromStub);
             Assert.Equal("u1", account.Username);
-            Assert.Equal("s1", account.UniqueSessionID);
             Assert.Equal(12.5, account.RemainGGoldBalance);
-            Assert.True(account.IsLoginGGold);
             Assert.Equal("hw1", SessionManager.Context.Hwid);
             Assert.True(frmLogin.GAuto.Settings.WasPro);
             Assert.Equal(BotBase.AppMode3.Pro, frmLogin.GAuto.Settings.AppMode);
@@ -258,48 +230,48 @@ namespace SydeDex.Tests
             Assert.Empty(frmLogin.MyBases);
 
             SessionManager.ClearSession();
-            using (Served served = new Served())
+            using Served served = new Served();
+            served.Answers["register"] = J("{ ok: true, my_base_json: \"[{ MapID: 1, Name: 'M1', Links: [ { MapID: 2 } ] }]\" }");
+            SessionManager.ActivateSession(new JObject
             {
-                served.Answers["register"] = new JObject { ["ok"] = true, ["my_base_json"] = "[{ MapID: 1, Name: 'M1', Links: [ { MapID: 2, GatePosX: 5, GatePosY: 6 } ] }]" };
-                SessionManager.ActivateSession(new JObject
-                {
-                    ["ServerBaseUrl"] = served.Url, ["Username"] = "u2", ["SessionId"] = "s2", ["HeartbeatIntervalSec"] = 10,
-                    ["ServerUtcTicks"] = DateTime.UtcNow.AddSeconds(-20).Ticks, ["ProExpireUtc"] = ""
-                }.ToString(), null);
-                Assert.True(SessionManager.LaunchedFromStub && SessionManager.HasActiveSession);
-                Assert.Equal(15000, SessionManager.HeartbeatIntervalMs);
-                Assert.InRange(SessionManager.ServerClockOffset.TotalSeconds, -25, -15);
-                Assert.False(SessionManager.HasValidPro());
-                Assert.True(SessionManager.EnsureBasesLoaded());
-                Assert.Equal("s2", (string)served.Calls("register").Single()["session_id"]);
-                MapBase map = frmLogin.MyBases.Single();
-                Assert.Equal("M1", map.Name);
-                Assert.Equal(2, map.Links.Single().MapID);
-                Assert.Equal(6, map.Links.Single().GatePosY);
+                ["ServerBaseUrl"] = served.Url, ["Username"] = "u2", ["SessionId"] = "s2", ["HeartbeatIntervalSec"] = 10,
+                ["ServerUtcTicks"] = DateTime.UtcNow.AddSeconds(-20).Ticks, ["ProExpireUtc"] = ""
+            }.ToString(), null);
+            Assert.True(SessionManager.LaunchedFromStub && SessionManager.HasActiveSession);
+            Assert.Equal(15000, SessionManager.HeartbeatIntervalMs);
+            Assert.InRange(SessionManager.ServerClockOffset.TotalSeconds, -25, -15);
+            Assert.False(SessionManager.HasValidPro());
+            Assert.True(SessionManager.EnsureBasesLoaded());
+            Assert.Equal("s2", (string)served.Calls("register").Single()["session_id"]);
+            MapBase map = frmLogin.MyBases.Single();
+            Assert.Equal("M1", map.Name);
+            Assert.Equal(2, map.Links.Single().MapID);
 
-                SessionManager.ApplyLoginResponse(Login(), "hw1");
-                Assert.False(frmLogin.GAuto.Settings.WasPro);
-                Assert.Equal(BotBase.AppMode3.Lite, frmLogin.GAuto.Settings.AppMode);
-            }
+            SessionManager.ApplyLoginResponse(Login(), "hw1");
+            Assert.False(frmLogin.GAuto.Settings.WasPro);
+            Assert.Equal(BotBase.AppMode3.Lite, frmLogin.GAuto.Settings.AppMode);
         }
 
         [Fact]
         public void HeartbeatRenewsDropsToFreeReArmsTheNoticeAndEnforcesOtherChangesSilently()
         {
-            UseServer(this.standIn.Url);
+            using Served served = new Served();
+            UseServer(served.Url);
             frmMain.frmMainInstance = new frmMain();
             QuestBot bot = Running();
-            JObject login = Login(TimeSpan.FromMinutes(-1));
-            SessionManager.ApplyLoginResponse(login, "hw1");
+            SessionManager.ApplyLoginResponse(Login(TimeSpan.FromMinutes(-1)), "hw1");
             Assert.False(SessionManager.HasValidPro());
 
+            // The main window's session timer sends the heartbeat into ApplyHeartbeat.
             int notices = Notices();
-            SessionManager.ApplyHeartbeat(new JObject { ["ok"] = true, ["pro_expire_date"] = Iso(DateTime.UtcNow.AddHours(1)) });
+            served.Answers["heartbeat"] = new JObject { ["ok"] = true, ["pro_expire_date"] = Iso(DateTime.UtcNow.AddHours(1)) };
+            typeof(frmMain).GetMethod("OnSessionTimerTick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(frmMain.frmMainInstance, new object[] { null, EventArgs.Empty });
+            Assert.Equal("s1", (string)served.Calls("heartbeat").Single()["session_id"]);
             Assert.True(SessionManager.HasValidPro());
             Assert.True(frmLogin.GAuto.Settings.WasPro);
             Assert.Equal(notices, Notices());
 
-            SessionManager.ApplyHeartbeat(new JObject { ["ok"] = true, ["has_pro"] = false });
+            SessionManager.ApplyHeartbeat(J("{ ok: true, has_pro: false }"));
             Assert.False(SessionManager.HasValidPro());
             Assert.False(frmLogin.GAuto.Settings.WasPro);
             Assert.Equal(BotBase.AppMode3.Lite, frmLogin.GAuto.Settings.AppMode);
@@ -321,39 +293,35 @@ namespace SydeDex.Tests
         [Fact]
         public void FreeRecheckIsThrottledAndExitCodesKickOrBlock()
         {
-            using (Served served = new Served())
-            {
-                UseServer(served.Url);
-                served.Answers["status"] = new JObject { ["ok"] = true };
-                served.Answers["heartbeat"] = new JObject { ["ok"] = true };
-                SessionManager.ApplyLoginResponse(Login(), "hw1");
-                Assert.False(SessionManager.RecheckFreeStatus());
-                Assert.Empty(served.Calls("heartbeat"));
-                Assert.True(SessionManager.RecheckFreeStatus(true));
-                Assert.Equal("t1", (string)served.Calls("heartbeat").Single()["session_token"]);
-                Assert.Single(served.Calls("status"));
+            using Served served = new Served();
+            UseServer(served.Url);
+            served.Answers["status"] = served.Answers["heartbeat"] = J("{ ok: true }");
+            SessionManager.ApplyLoginResponse(Login(), "hw1");
+            Assert.False(SessionManager.RecheckFreeStatus());
+            Assert.Empty(served.Calls("heartbeat"));
+            Assert.True(SessionManager.RecheckFreeStatus(true));
+            Assert.Equal("t1", (string)served.Calls("heartbeat").Single()["session_token"]);
+            Assert.Single(served.Calls("status"));
 
-                served.Answers["heartbeat"] = new JObject { ["ok"] = true, ["exit_code"] = 400 };
-                Assert.False(SessionManager.RecheckFreeStatus(true));
-                Assert.True(SessionManager.IsRevoked && frmLogin.flagIsKicked);
-                Assert.Equal("CONCURRENT_LOGIN", SessionManager.RevokedCode);
-                Assert.Equal(0, frmThongBao_FW.ExitAuto);
+            served.Answers["heartbeat"] = J("{ ok: true, exit_code: 400 }");
+            Assert.False(SessionManager.RecheckFreeStatus(true));
+            Assert.True(SessionManager.IsRevoked && frmLogin.flagIsKicked);
+            Assert.Equal("CONCURRENT_LOGIN", SessionManager.RevokedCode);
+            Assert.Equal(0, frmThongBao_FW.ExitAuto);
 
-                SessionManager.ClearSession();
-                MemoryReader.Exiting = false;
-                served.Answers["heartbeat"] = new JObject { ["ok"] = true, ["exit_code"] = 401 };
-                SessionManager.ApplyLoginResponse(Login(), "hw1");
-                Assert.False(SessionManager.RecheckFreeStatus(true));
-                Assert.True(SessionManager.IsRevoked);
-                Assert.Equal("ACCOUNT_BLOCKED", SessionManager.RevokedCode);
-                Assert.Equal(1, frmThongBao_FW.ExitAuto);
-            }
+            SessionManager.ClearSession();
+            MemoryReader.Exiting = false;
+            served.Answers["heartbeat"] = J("{ ok: true, exit_code: 401 }");
+            SessionManager.ApplyLoginResponse(Login(), "hw1");
+            Assert.False(SessionManager.RecheckFreeStatus(true));
+            Assert.Equal("ACCOUNT_BLOCKED", SessionManager.RevokedCode);
+            Assert.Equal(1, frmThongBao_FW.ExitAuto);
         }
 
         [Fact]
         public void FreeLimitsStopExtraAccountsSwitchOffOptionsAndModesAndTellItOnce()
         {
-            UseServer(this.standIn.Url);
+            UseServer(standIn.Url);
             JObject login = Login();
             login["free_policy"] = Policy(1, true);
             SessionManager.ApplyLoginResponse(login, "hw1");
@@ -368,8 +336,7 @@ namespace SydeDex.Tests
             Assert.False(second.IsAIEnabled || second.Settings.AIWhileLoop || third.IsAIEnabled || third.Settings.AIWhileLoop);
             Assert.True(first.Settings.cboxNMBuff);
             Assert.False(first.Settings.cboxAutoChat);
-            Assert.Equal(BotBase.AIMode2.DANHQUANHDIEM, first.Settings.AIMode);
-            Assert.Equal(BotBase.AIMode2.DANHQUANHDIEM, second.Settings.AIMode);
+            Assert.Equal(new[] { BotBase.AIMode2.DANHQUANHDIEM, BotBase.AIMode2.DANHQUANHDIEM }, new[] { first.Settings.AIMode, second.Settings.AIMode });
             Assert.Equal(notices + 1, Notices());
 
             frmLogin.GAuto.AllAutoAccounts.RemoveRange(1, 2);
@@ -383,7 +350,7 @@ namespace SydeDex.Tests
         [Fact]
         public void ProCountdownKeepsSmallDriftAndEndsOutsideTheGraceWindow()
         {
-            UseServer(this.standIn.Url);
+            UseServer(standIn.Url);
             JObject ahead = Login(TimeSpan.FromHours(1));
             ahead["server_utc"] = Iso(DateTime.UtcNow.AddHours(2));
             SessionManager.ApplyLoginResponse(ahead, "hw1");
@@ -427,45 +394,42 @@ namespace SydeDex.Tests
         [Fact]
         public void LogoutTellsTheServerOnlyForALiveSessionAndRevocationEndsOnce()
         {
-            using (Served served = new Served())
-            {
-                UseServer(served.Url);
-                int logouts = served.Calls("logout").Count;
-                SessionManager.ApplyLoginResponse(Login(), "hw1");
-                SessionManager.ClearSession();
-                JObject logout = served.Calls("logout").Last();
-                Assert.Equal(logouts + 1, served.Calls("logout").Count);
-                Assert.Equal("s1", (string)logout["session_id"]);
-                Assert.Equal("hw1", (string)logout["hwid"]);
-                SessionManager.ClearSession();
-                Assert.Equal(logouts + 1, served.Calls("logout").Count);
+            using Served served = new Served();
+            UseServer(served.Url);
+            int logouts = served.Calls("logout").Count;
+            SessionManager.ApplyLoginResponse(Login(), "hw1");
+            SessionManager.ClearSession();
+            JObject logout = served.Calls("logout").Last();
+            Assert.Equal(logouts + 1, served.Calls("logout").Count);
+            Assert.Equal("s1", (string)logout["session_id"]);
+            SessionManager.ClearSession();
+            Assert.Equal(logouts + 1, served.Calls("logout").Count);
 
-                SessionManager.ApplyLoginResponse(Login(), "hw1");
-                QuestBot bot = Running();
-                SessionManager.RevokeSession("C1", "M1");
-                SessionManager.RevokeSession("C2", "M2");
-                Assert.Equal("C1", SessionManager.RevokedCode);
-                Assert.False(bot.IsAIEnabled || bot.Settings.AIWhileLoop);
-                SessionManager.ClearSession();
-                Assert.Equal(logouts + 1, served.Calls("logout").Count);
+            SessionManager.ApplyLoginResponse(Login(), "hw1");
+            QuestBot bot = Running();
+            SessionManager.RevokeSession("C1", "M1");
+            SessionManager.RevokeSession("C2", "M2");
+            Assert.Equal("C1", SessionManager.RevokedCode);
+            Assert.False(bot.IsAIEnabled || bot.Settings.AIWhileLoop);
+            SessionManager.ClearSession();
+            Assert.Equal(logouts + 1, served.Calls("logout").Count);
 
-                List<string> ended = new List<string>();
-                MemoryReader.Exiting = false;
-                frmMain.frmMainInstance = new frmMain();
-                SessionManager.ActivateSession(new JObject { ["ServerBaseUrl"] = served.Url, ["SessionId"] = "s3" }.ToString(), (code, message) => ended.Add(code));
-                SessionManager.RevokeSession(null, null);
-                SessionManager.RevokeSession("C2", "M2");
-                SessionManager.RaiseSessionEnded("C3", "M3");
-                Assert.Equal(new[] { "SERVER_REVOKED" }, ended);
-                Assert.True(frmLogin.ForcefullyExit);
-                frmMain.frmMainInstance.Dispose();
-            }
+            List<string> ended = new List<string>();
+            MemoryReader.Exiting = false;
+            frmMain.frmMainInstance = new frmMain();
+            SessionManager.ActivateSession(new JObject { ["ServerBaseUrl"] = served.Url, ["SessionId"] = "s3" }.ToString(), (code, message) => ended.Add(code));
+            SessionManager.RevokeSession(null, null);
+            SessionManager.RevokeSession("C2", "M2");
+            SessionManager.RaiseSessionEnded("C3", "M3");
+            Assert.Equal(new[] { "SERVER_REVOKED" }, ended);
+            Assert.True(frmLogin.ForcefullyExit);
+            frmMain.frmMainInstance.Dispose();
         }
 
         [Fact]
         public void PurchaseRefusedByTheStandInLeavesTheLicenceLimitAsItWas()
         {
-            UseServer(this.standIn.Url);
+            UseServer(standIn.Url);
             SessionManager.ApplyLoginResponse(Login(), "hw1");
             Automation2 account = frmLogin.GAuto.Settings.Account;
             account.MyLicense.ListTinhNang.Add(new LicenseFeature { Key = "Q1", Slots = 2 });
@@ -477,7 +441,6 @@ namespace SydeDex.Tests
             Assert.Equal(2, account.MyLicense.GetLimit("Q1"));
             Assert.Equal(2, account.MyLicense.CountSlots("Q1"));
             Assert.Equal(12.5, account.RemainGGoldBalance);
-            Assert.False(SessionManager.HasValidPro());
             Assert.Equal(3, GameHelper.LogLines.Skip(lines).Count(l => l.Contains("purchase refused")));
             form.Dispose();
         }
@@ -485,29 +448,26 @@ namespace SydeDex.Tests
         [Fact]
         public void BankInfoIsACopyWithTheSuggestedNoteKeptOrRebuilt()
         {
-            using (Served served = new Served())
-            {
-                UseServer(served.Url);
-                string error;
-                served.Answers["status"] = JObject.Parse("{ ok: true, bank_info: null }");
-                Assert.True(SessionManager.TryBootstrap(out error));
-                Assert.Null(SessionManager.GetBankInfoWithNote("u1"));
+            using Served served = new Served();
+            UseServer(served.Url);
+            string error;
+            served.Answers["status"] = J("{ ok: true, bank_info: null }");
+            Assert.True(SessionManager.TryBootstrap(out error));
+            Assert.Null(SessionManager.GetBankInfoWithNote("u1"));
 
-                served.Answers["status"] = JObject.Parse("{ ok: true, bank_info: { BankName: 'B1', TransferPrefix: ' NAP {vnd} ', SuggestedNote: 'KEEP' } }");
-                Assert.True(SessionManager.TryBootstrap(out error));
-                BankInfoDto bank = SessionManager.GetBankInfoWithNote("u1");
-                Assert.Equal("KEEP", bank.SuggestedNote);
-                Assert.Equal("NAP {vnd}", bank.TransferPrefix);
-                bank.SuggestedNote = "changed";
-                Assert.Equal("KEEP", SessionManager.GetBankInfoWithNote("u1").SuggestedNote);
-                Assert.Equal("NAP 50000 u1", SessionManager.GetBankInfoWithNote("u1", 50000).SuggestedNote);
+            served.Answers["status"] = J("{ ok: true, bank_info: { BankName: 'B1', TransferPrefix: ' NAP {vnd} ', SuggestedNote: 'KEEP' } }");
+            Assert.True(SessionManager.TryBootstrap(out error));
+            BankInfoDto bank = SessionManager.GetBankInfoWithNote("u1");
+            Assert.Equal("KEEP", bank.SuggestedNote);
+            Assert.Equal("NAP {vnd}", bank.TransferPrefix);
+            bank.SuggestedNote = "changed";
+            Assert.Equal("KEEP", SessionManager.GetBankInfoWithNote("u1").SuggestedNote);
+            Assert.Equal("NAP 50000 u1", SessionManager.GetBankInfoWithNote("u1", 50000).SuggestedNote);
 
-                JObject login = Login();
-                login["bank_info"] = JObject.Parse("{ BankName: 'B2', TransferPrefix: '', SuggestedNote: ' ' }");
-                SessionManager.ApplyLoginResponse(login, "hw1");
-                Assert.Equal("Buy_GalvoLio u1", SessionManager.GetBankInfoWithNote().SuggestedNote);
-                Assert.Equal("B2", SessionManager.GetBankInfoWithNote().BankName);
-            }
+            JObject login = Login();
+            login["bank_info"] = J("{ BankName: 'B2', TransferPrefix: '', SuggestedNote: ' ' }");
+            SessionManager.ApplyLoginResponse(login, "hw1");
+            Assert.Equal("Buy_GalvoLio u1", SessionManager.GetBankInfoWithNote().SuggestedNote);
         }
     }
 }

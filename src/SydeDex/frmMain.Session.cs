@@ -77,7 +77,8 @@ namespace SydeDex
 		}
 
 		/// <summary>
-		/// Closes the program without asking, after the caller has reported the end of the session.
+		/// Closes the program without asking. With a window the exit is queued, so that the caller
+		/// reports the end of the session before closing the window clears it.
 		/// </summary>
 		public void ExitSilentlyFromStub()
 		{
