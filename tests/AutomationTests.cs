@@ -8,6 +8,8 @@ using App;
 using Automation;
 using Localization;
 using Native;
+using Newtonsoft.Json.Linq;
+using SydeDex.Licensing;
 using Xunit;
 
 namespace SydeDex.Tests
@@ -118,6 +120,7 @@ namespace SydeDex.Tests
         [Fact]
         public void AutoSellFarmsWhileTheBagHasRoomThenSellsAtTheTownVendorKeepingProtectedItems()
         {
+            StartSession();
             this.At(0, 276, 295);
             this.bot.Settings.cboxTuMuaBan = true;
             this.bot.MyQuai.AllQuai.Add(new Monster { ID = 500, Name = "m", HPPercent = 100, PosX = 280, PosY = 295 });
@@ -200,9 +203,98 @@ namespace SydeDex.Tests
             Assert.Equal(12, this.bot.Myself.TargetMapID);
         }
 
+        /// <summary>
+        /// A login that the licence server granted, with the free tier's options allowed. The
+        /// game data is in place, so no bundle is asked for.
+        /// </summary>
+        private static void StartSession()
+        {
+            frmLogin.MyBases.Add(new MapBase { MapID = 30 });
+            FeaturePolicy policy = new FeaturePolicy { AllowCoBanExt = true, AllowTabKyNang = true, AllowTabVatPham = true, MaxAccounts = 1, RecheckIntervalSec = 3600 };
+            SessionManager.ApplyLoginResponse(new JObject { ["ok"] = true, ["username"] = "u1", ["session_id"] = "s1", ["session_token"] = "t1", ["free_policy"] = JObject.FromObject(policy) }, "hw1");
+            Assert.True(SessionManager.CanUseAnyFeature());
+        }
+
+        private int ReturnsToTown()
+        {
+            return this.Actions().Count(a => a == Act(QuestBot.ActUseHealItem, true));
+        }
+
+        [Fact]
+        public void ReturnToTownStartsOnLowHpNoFoodNoBnmOrAFullBagSavesTheSpotAndPausesAfterArrival()
+        {
+            StartSession();
+            this.bot.Settings.MapID = 30;
+            this.bot.Settings.CenterX = 40;
+            this.bot.Settings.CenterY = 45;
+            this.bot.MyInventory.AllItems[0] = new InventoryItem { ItemID = 30601004, ItemCount = 3 };
+            this.bot.MyInventory.AllItems[1] = new InventoryItem { ItemID = 30602001, ItemCount = 3 };
+            this.At(30, 50, 60);
+
+            // Low HP returns only with a heal map set; on the hunting map its center is saved.
+            this.bot.Settings.cboxVeThanhHetMau = true;
+            this.bot.Settings.numVeThanhHP = 30;
+            this.bot.Myself.HPPercent = 20;
+            this.bot.CheckReturnToCity(false);
+            Assert.Equal(0, this.ReturnsToTown());
+            this.bot.Settings.HealMapID = 0;
+            this.bot.CheckReturnToCity(false);
+            Assert.Equal(1, this.ReturnsToTown());
+            Assert.Equal(new[] { 30f, 40f, 45f }, new[] { this.bot.Myself.SavedMapID, this.bot.Myself.SavedPosX, this.bot.Myself.SavedPosY });
+            this.bot.Myself.HPPercent = 100;
+
+            // Without 30601004, then without pet food.
+            this.bot.Settings.cboxVeThanhHetBNM = true;
+            this.bot.Settings.cboxVeThanhHetThucAn = true;
+            this.bot.CheckReturnToCity(false);
+            Assert.Equal(1, this.ReturnsToTown());
+            this.bot.MyInventory.AllItems[0] = new InventoryItem();
+            this.bot.CheckReturnToCity(false);
+            Assert.Equal(2, this.ReturnsToTown());
+            this.bot.MyInventory.AllItems[0] = new InventoryItem { ItemID = 30601004, ItemCount = 3 };
+            this.bot.MyInventory.AllItems[1] = new InventoryItem();
+            this.bot.CheckReturnToCity(false);
+            Assert.Equal(3, this.ReturnsToTown());
+            this.bot.MyInventory.AllItems[1] = new InventoryItem { ItemID = 30602999, ItemCount = 3 };
+
+            // A full bag, except in NHIEMVU mode; away from the hunting map, this spot is saved.
+            this.bot.Settings.cboxFullThungVE = true;
+            this.bot.Myself.FullThungRoi = true;
+            this.bot.Settings.AIMode = BotBase.AIMode2.NHIEMVU;
+            this.bot.CheckReturnToCity(false);
+            Assert.Equal(3, this.ReturnsToTown());
+            this.bot.Settings.AIMode = BotBase.AIMode2.DANHQUANHDIEM;
+            this.At(31, 7, 8);
+            this.bot.CheckReturnToCity(false);
+            Assert.Equal(4, this.ReturnsToTown());
+            Assert.False(this.bot.Myself.FullThungRoi);
+            Assert.Equal(new[] { 31f, 7f, 8f }, new[] { this.bot.Myself.SavedMapID, this.bot.Myself.SavedPosX, this.bot.Myself.SavedPosY });
+
+            // In town nothing returns.
+            this.bot.Myself.FullThungRoi = true;
+            this.At(1, 7, 8);
+            this.bot.CheckReturnToCity(false);
+            Assert.Equal(4, this.ReturnsToTown());
+
+            // Back on the hunting map the triggers pause, and come back after VeThanhRecheck.
+            this.At(30, 40, 45);
+            this.bot.Myself.Status = BotBase.PlayerStatus.VETHANH;
+            this.bot.Myself.VeThanhRecheck = 60000;
+            this.bot.Myself.HPPercent = 20;
+            this.bot.CheckReturnToCity(false);
+            Assert.Equal(BotBase.PlayerStatus.IDLE, this.bot.Myself.Status);
+            Assert.False(this.bot.Settings.cboxVeThanhHetMau || this.bot.Settings.cboxVeThanhHetBNM || this.bot.Settings.cboxVeThanhHetThucAn || this.bot.Settings.cboxFullThungVE);
+            Assert.Equal(4, this.ReturnsToTown());
+            this.bot.Myself.VeThanhRecheck = 0;
+            this.bot.CheckReturnToCity(false);
+            Assert.True(this.bot.Settings.cboxVeThanhHetMau && this.bot.Settings.cboxVeThanhHetBNM && this.bot.Settings.cboxVeThanhHetThucAn && this.bot.Settings.cboxFullThungVE);
+            Assert.Equal(5, this.ReturnsToTown());
+        }
+
         [Fact]
         public void SkillsOnTheTargetGoByCooldownRageAndMpAreaSkillsNeedMonstersNearAndQueueOnce()
         {
+            StartSession();
             this.At(30, 100, 100);
             Monster target = new Monster { ID = 600, Name = "m", HPPercent = 100, PosX = 110, PosY = 100 };
             this.bot.MyQuai.AllQuai.Add(target);
