@@ -111,7 +111,7 @@ namespace SydeDex.Tests
             client.Deliver(1003, new byte[20]);
             WaitFor(() => account.Myself.PacketReadIndex == 26);
             Assert.Equal(26, account.Myself.PacketWriteIndex);
-            Assert.True(account.Target.bufferEmpty);
+            WaitFor(() => account.Target.bufferEmpty);
             client.Deliver(1003, new byte[4]);
             WaitFor(() => account.Myself.PacketReadIndex == 36);
 

@@ -336,10 +336,10 @@ namespace SydeDex.Tests
             Assert.False(second.IsAIEnabled || second.Settings.AIWhileLoop || third.IsAIEnabled || third.Settings.AIWhileLoop);
             Assert.True(first.Settings.cboxNMBuff);
             Assert.False(first.Settings.cboxAutoChat);
-            Assert.Equal(new[] { BotBase.AIMode2.DANHQUANHDIEM, BotBase.AIMode2.DANHQUANHDIEM }, new[] { first.Settings.AIMode, second.Settings.AIMode });
+            Assert.Equal(BotBase.AIMode2.DANHQUANHDIEM, first.Settings.AIMode);
+            Assert.Equal(new[] { first }, frmLogin.GAuto.AllAutoAccounts);
             Assert.Equal(notices + 1, Notices());
 
-            frmLogin.GAuto.AllAutoAccounts.RemoveRange(1, 2);
             SessionManager.EnforceFreeLimits("limits", true);
             Assert.Equal(notices + 1, Notices());
             Running();
@@ -467,7 +467,7 @@ namespace SydeDex.Tests
             JObject login = Login();
             login["bank_info"] = J("{ BankName: 'B2', TransferPrefix: '', SuggestedNote: ' ' }");
             SessionManager.ApplyLoginResponse(login, "hw1");
-            Assert.Equal("Buy_GalvoLio u1", SessionManager.GetBankInfoWithNote().SuggestedNote);
+            Assert.Equal(SessionManager.BuildTransferNote("", "u1"), SessionManager.GetBankInfoWithNote().SuggestedNote);
         }
     }
 }

@@ -18,7 +18,7 @@ namespace SydeDex
 			string error;
 			if (!SessionManager.TryBootstrap(out error))
 			{
-				GameHelper.A("GalvoLio", error, null, 8000);
+				GameHelper.A(Application.ProductName, error, null, 8000);
 			}
 			Application.Run(mainForm);
 		}

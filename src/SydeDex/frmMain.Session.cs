@@ -160,7 +160,7 @@ namespace SydeDex
 			JObject response = SessionManager.GetOrCreateApiClient().Purchase(context?.SessionId, context?.SessionToken, context?.Hwid, item, units, out error);
 			if (response == null)
 			{
-				GameHelper.A("GalvoLio", error, null, 5000);
+				GameHelper.A(Application.ProductName, error, null, 5000);
 				return;
 			}
 			if (response["features"] != null)
