@@ -44,8 +44,8 @@ namespace App
         }
 
         /// <summary>
-        /// The building map: the routines give it the id 5001. No gate of the game data leads
-        /// there; NavigateToBuildingMap takes the character in.
+        /// The building map: the routines give it the id 5001, and NavigateToBuildingMap takes
+        /// the character in.
         /// </summary>
         public static bool IsHangsu(int mapID)
         {
