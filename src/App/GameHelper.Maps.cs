@@ -11,10 +11,10 @@ namespace App
         /// The n-th line of a text (1-based), as a chat message carries one line; blank when the
         /// text has fewer lines.
         /// </summary>
-        public static string B(string message, int arg1)
+        public static string B(string message, int line)
         {
             string[] lines = (message ?? string.Empty).Split('\n');
-            return arg1 >= 1 && arg1 <= lines.Length ? lines[arg1 - 1].TrimEnd('\r') : string.Empty;
+            return line >= 1 && line <= lines.Length ? lines[line - 1].TrimEnd('\r') : string.Empty;
         }
 
         /// <summary>
@@ -55,9 +55,9 @@ namespace App
         /// <summary>
         /// A map that the routines reach on their own rather than by a route, as a(...) tells.
         /// </summary>
-        public static bool IsMapCauHon(int longMoveMapID, QuestBot arg1)
+        public static bool IsMapCauHon(int longMoveMapID, QuestBot account)
         {
-            return a(longMoveMapID, arg1);
+            return a(longMoveMapID, account);
         }
 
         /// <summary>
@@ -71,11 +71,11 @@ namespace App
         /// <summary>
         /// Starts the account's quest over: the step and the quest text given, no quest target.
         /// </summary>
-        public static void ResetQuestInfo(QuestBot auto, int arg1, string arg2)
+        public static void ResetQuestInfo(QuestBot auto, int questStep, string questInfo)
         {
-            auto.Myself.QuestStep = arg1;
-            auto.Myself.QuestInfo = arg2;
-            auto.Myself.QuestInfoHex = arg2;
+            auto.Myself.QuestStep = questStep;
+            auto.Myself.QuestInfo = questInfo;
+            auto.Myself.QuestInfoHex = questInfo;
             auto.Myself.NhiemVuMapID = -1;
             auto.Myself.NhiemVuPosX = 0;
             auto.Myself.NhiemVuPosY = 0;
@@ -98,18 +98,18 @@ namespace App
         /// A map that the routines handle on their own, where no return to town or trip to town
         /// starts: the building map, or a restricted map that the account stands on.
         /// </summary>
-        public static bool a(int mapID, QuestBot arg1)
+        public static bool a(int mapID, QuestBot account)
         {
-            return IsHangsu(mapID) || (arg1 != null && arg1.Myself.MapID == mapID && arg1.IsInRestrictedMap());
+            return IsHangsu(mapID) || (account != null && account.Myself.MapID == mapID && account.IsInRestrictedMap());
         }
 
         /// <summary>
         /// The account's client layout: sub-version 10 has towns of its own, whose vendors and
         /// forges stand elsewhere.
         /// </summary>
-        public static int d(QuestBot arg0)
+        public static int d(QuestBot account)
         {
-            return arg0.Target.SubVersion;
+            return account.Target.SubVersion;
         }
     }
 }

@@ -33,19 +33,19 @@ namespace Automation
 			this.Myself = new PlayerState();
 		}
 
-		public void AttackTarget(int iD, int iD1, int arg2, int arg3, bool arg4, bool arg5)
+		public void AttackTarget(int targetId, int skillId, int posX, int posY, bool arg4, bool arg5)
 		{
-			GameHelper.PostAction(this, true, ActAttackTarget, iD, iD1, arg2, arg3, arg4, arg5);
+			GameHelper.PostAction(this, true, ActAttackTarget, targetId, skillId, posX, posY, arg4, arg5);
 		}
 
-		public void AutoFight(int arg0)
+		public void AutoFight(int durationMs)
 		{
-			GameHelper.PostAction(this, true, ActAutoFight, arg0);
+			GameHelper.PostAction(this, true, ActAutoFight, durationMs);
 		}
 
-		public void AutoMoveToSpot(int arg0, int arg1, int arg2)
+		public void AutoMoveToSpot(int posX, int posY, int mapId)
 		{
-			GameHelper.PostAction(this, true, ActAutoMoveToSpot, arg0, arg1, arg2);
+			GameHelper.PostAction(this, true, ActAutoMoveToSpot, posX, posY, mapId);
 		}
 
 		public void BuyItemKnb(int buySlot, int mapID)
@@ -58,9 +58,9 @@ namespace Automation
 			GameHelper.PostAction(this, true, ActClearNgaBuffStatus);
 		}
 
-		public void ConfirmBox10(int arg0)
+		public void ConfirmBox10(int choice)
 		{
-			GameHelper.PostAction(this, true, ActConfirmBox10, arg0);
+			GameHelper.PostAction(this, true, ActConfirmBox10, choice);
 		}
 
 		public void ConfirmBox11(int synthTab)
@@ -93,19 +93,19 @@ namespace Automation
 			GameHelper.PostAction(this, true, ActConfirmBox8, row, column);
 		}
 
-		public void ConfirmBox9(int arg0)
+		public void ConfirmBox9(int choice)
 		{
-			GameHelper.PostAction(this, true, ActConfirmBox9, arg0);
+			GameHelper.PostAction(this, true, ActConfirmBox9, choice);
 		}
 
-		public void ConfirmBoxCustom(int arg0, int arg1)
+		public void ConfirmBoxCustom(int boxId, int choice)
 		{
-			GameHelper.PostAction(this, true, ActConfirmBoxCustom, arg0, arg1);
+			GameHelper.PostAction(this, true, ActConfirmBoxCustom, boxId, choice);
 		}
 
-		public void ExchangeGoldTicket(int arg0)
+		public void ExchangeGoldTicket(int count)
 		{
-			GameHelper.PostAction(this, true, ActExchangeGoldTicket, arg0);
+			GameHelper.PostAction(this, true, ActExchangeGoldTicket, count);
 		}
 
 		public void LogOut()
@@ -127,9 +127,9 @@ namespace Automation
 			GameHelper.PostAction(this, true, ActMoveTo, targetX, targetY);
 		}
 
-		public void MoveToCoordinateAcrossMap(int destX, int destY, int arg2)
+		public void MoveToCoordinateAcrossMap(int destX, int destY, int mapId)
 		{
-			GameHelper.PostAction(this, true, ActMoveToCoordinateAcrossMap, destX, destY, arg2);
+			GameHelper.PostAction(this, true, ActMoveToCoordinateAcrossMap, destX, destY, mapId);
 		}
 
 		public void MoveToIfReady(int gatePosX, int gatePosY)
@@ -206,14 +206,14 @@ namespace Automation
 			GameHelper.PostAction(this, true, ActSelectTarget, npcID);
 		}
 
-		public void SendAttackTarget(int iD)
+		public void SendAttackTarget(int targetId)
 		{
-			GameHelper.PostAction(this, true, ActSendAttackTarget, iD);
+			GameHelper.PostAction(this, true, ActSendAttackTarget, targetId);
 		}
 
-		public void SendChat(int arg0, string arg1, bool arg2, string arg3)
+		public void SendChat(int channel, string message, bool arg2, string receiver)
 		{
-			GameHelper.PostAction(this, true, ActSendChat, arg0, arg1, arg2, arg3);
+			GameHelper.PostAction(this, true, ActSendChat, channel, message, arg2, receiver);
 		}
 
 		public void SendRecordChat()
@@ -224,14 +224,14 @@ namespace Automation
 			}
 		}
 
-		public void SendTalkNpc(int arg0, int arg1, int nPC_ID, bool arg3, bool arg4)
+		public void SendTalkNpc(int menuType, int menuIndex, int npcId, bool arg3, bool arg4)
 		{
-			GameHelper.PostAction(this, true, ActSendTalkNpc, arg0, arg1, nPC_ID, arg3, arg4);
+			GameHelper.PostAction(this, true, ActSendTalkNpc, menuType, menuIndex, npcId, arg3, arg4);
 		}
 
-		public void SetSiFlag(int arg0)
+		public void SetSiFlag(int value)
 		{
-			GameHelper.PostAction(this, true, ActSetSiFlag, arg0);
+			GameHelper.PostAction(this, true, ActSetSiFlag, value);
 		}
 
 		public void ShowInventoryDetail(int i)
@@ -244,19 +244,19 @@ namespace Automation
 			GameHelper.PostAction(this, true, ActSummonPet, alwaysActivePetName);
 		}
 
-		public void TalkToNearestNpc(int arg0, int arg1, int destX, int destY, bool arg4)
+		public void TalkToNearestNpc(int npcId, int menuIndex, int destX, int destY, bool arg4)
 		{
-			GameHelper.PostAction(this, true, ActTalkToNearestNpc, arg0, arg1, destX, destY, arg4);
+			GameHelper.PostAction(this, true, ActTalkToNearestNpc, npcId, menuIndex, destX, destY, arg4);
 		}
 
-		public void TalkToNearestNpcQuick(int arg0, int skillid, int arg2, int arg3, bool arg4)
+		public void TalkToNearestNpcQuick(int npcId, int menuIndex, int destX, int destY, bool arg4)
 		{
-			GameHelper.PostAction(this, true, ActTalkToNearestNpcQuick, arg0, skillid, arg2, arg3, arg4);
+			GameHelper.PostAction(this, true, ActTalkToNearestNpcQuick, npcId, menuIndex, destX, destY, arg4);
 		}
 
-		public void ToggleMission(int arg0)
+		public void ToggleMission(int step)
 		{
-			GameHelper.PostAction(this, true, ActToggleMission, arg0);
+			GameHelper.PostAction(this, true, ActToggleMission, step);
 		}
 
 		public void ToggleMount()
@@ -283,14 +283,14 @@ namespace Automation
 			GameHelper.PostAction(this, true, ActUseHealItem, arg0);
 		}
 
-		public void UseInventoryItem(int itemSlot, int iD, int arg2 = 0, int arg3 = 0, int arg4 = 0, int arg5 = 0)
+		public void UseInventoryItem(int itemSlot, int targetId, int arg2 = 0, int arg3 = 0, int arg4 = 0, int arg5 = 0)
 		{
-			GameHelper.PostAction(this, true, ActUseInventoryItem, itemSlot, iD, arg2, arg3, arg4, arg5);
+			GameHelper.PostAction(this, true, ActUseInventoryItem, itemSlot, targetId, arg2, arg3, arg4, arg5);
 		}
 
-		public void UseInventoryItems(int arg0)
+		public void UseInventoryItems(int slot)
 		{
-			GameHelper.PostAction(this, true, ActUseInventoryItems, arg0);
+			GameHelper.PostAction(this, true, ActUseInventoryItems, slot);
 		}
 
 		public void UseNgaMiBuffs()
