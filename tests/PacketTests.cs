@@ -23,7 +23,6 @@ namespace SydeDex.Tests
         public PacketTests()
         {
             TestSetup.StartProgramState();
-            frmLogin.SymeTia = frmLogin.GAuto;
             SessionManager.ClearSession();
             frmGLogin.LoginQueue.Clear();
             MemoryReader.Exiting = false;
@@ -310,6 +309,12 @@ namespace SydeDex.Tests
             Assert.Equal(4, w[2].MyFlag.InGameStatus);
         }
 
+        // A login that the licence server granted with a day of PRO.
+        private static void StartProSession()
+        {
+            SessionManager.ApplyLoginResponse(JObject.FromObject(new { username = "u", session_id = "s", pro_expire_date = DateTime.UtcNow.AddDays(1).ToString("o") }), "hw");
+        }
+
         // A chat packet of opcode 986: kind 3 is a private line, kind 4 with byte 8 = 64 a public one.
         private static byte[] Chat(int kind, string text)
         {
@@ -338,8 +343,7 @@ namespace SydeDex.Tests
             Run(w, c, 986, Chat(4, ban));
             Assert.False(w.MyFlag.IsBlockedChat);
 
-            frmLogin.GAuto.Settings.Account = new Automation2();
-            SessionManager.ApplyLoginResponse(JObject.FromObject(new { username = "u", session_id = "s", pro_expire_date = DateTime.UtcNow.AddDays(1).ToString("o") }), "hw");
+            StartProSession();
             try
             {
                 Run(w, c, 986, Chat(4, ban));
@@ -436,30 +440,43 @@ namespace SydeDex.Tests
             List<LoginProfile> list = Profiles(2);
             list[0].IsHandled = true;
             frmGLogin.MatchingThread = new Thread(() => { });
-            List<string> shown = new List<string>();
+            ToolStripMenuItem free = new ToolStripMenuItem("u1 - s1");
+            int shown = 0;
             using (frmMain f = new frmMain())
-            using (System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer { Interval = 50 })
             {
-                closer.Tick += (s, e) =>
+                // Clicks run on a thread of their own, whose message queue no earlier test used;
+                // a timer there closes each message box that shows.
+                Action<ToolStripMenuItem> click = item =>
                 {
-                    foreach (Form box in Application.OpenForms.Cast<Form>().Where(x => x.GetType().Name.Contains("MessageBox")).ToArray())
+                    Thread ui = new Thread(() =>
                     {
-                        shown.Add(box.Text);
-                        box.Close();
-                    }
+                        using (System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer { Interval = 50 })
+                        {
+                            closer.Tick += (s, e) =>
+                            {
+                                foreach (Form box in Application.OpenForms.Cast<Form>().Where(x => x.GetType().Name.Contains("MessageBox")).ToArray())
+                                {
+                                    shown++;
+                                    box.Close();
+                                }
+                            };
+                            closer.Start();
+                            Call(f, "LoginProfileMenuClick", item);
+                        }
+                    });
+                    ui.Start();
+                    ui.Join();
                 };
-                closer.Start();
-                ToolStripMenuItem free = new ToolStripMenuItem("u1 - s1");
-                Call(f, "LoginProfileMenuClick", free);
-                Assert.Single(shown);
+                click(free);
+                Assert.Equal(1, shown);
                 Assert.False(list[1].NeedHandle);
                 Assert.Empty(frmGLogin.LoginQueue);
 
-                SessionManager.ApplyLoginResponse(JObject.FromObject(new { username = "u", session_id = "s", pro_expire_date = DateTime.UtcNow.AddDays(1).ToString("o") }), "hw");
-                Call(f, "LoginProfileMenuClick", new ToolStripMenuItem("u0 - s0"));
-                Call(f, "LoginProfileMenuClick", free);
-                Call(f, "LoginProfileMenuClick", free);
-                Assert.Single(shown);
+                StartProSession();
+                click(new ToolStripMenuItem("u0 - s0"));
+                click(free);
+                click(free);
+                Assert.Equal(1, shown);
                 Assert.Equal(new[] { list[1] }, frmGLogin.LoginQueue.Select(q => q.Key));
                 Assert.True(list[1].NeedHandle);
             }
