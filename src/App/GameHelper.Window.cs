@@ -1,20 +1,27 @@
 using System;
 using System.Collections.Generic;
 using Automation;
+using Localization;
 using SydeDex;
 
 namespace App
 {
     public static partial class GameHelper
     {
+        /// <summary>
+        /// True when the licence server granted crafting slots to the session's account.
+        /// </summary>
         public static bool HasCheDoAccess()
         {
-            throw new NotImplementedException("Main window and its forms");
+            return frmLogin.GAuto.Settings.Account != null && frmLogin.GAuto.Settings.Account.MyLicense.GetLimit(StringTable.CheDoLicenseKey()) > 0;
         }
 
+        /// <summary>
+        /// True while a live session lets the licence server count the slots in use.
+        /// </summary>
         public static bool IsRemoteCheckActive()
         {
-            throw new NotImplementedException("Main window and its forms");
+            return SessionManager.HasActiveSession && !SessionManager.IsRevoked;
         }
 
         public static void ShowAccountMessage(string langCheDoAdded, QuestBot auto, params object[] args)

@@ -1,4 +1,6 @@
 using System;
+using System.Windows.Forms;
+using SydeDex.Forms;
 
 namespace SydeDex
 {
@@ -6,9 +8,13 @@ namespace SydeDex
 	{
 		public static BackgroundRunner Instance = new BackgroundRunner();
 
+		/// <summary>
+		/// Runs a new hotkey window, bound to the current account, on the calling thread until it
+		/// is closed.
+		/// </summary>
 		public void OpenHotKeyForm()
 		{
-			throw new NotImplementedException("Main window and its forms");
+			Application.Run(new frmHotKey { myAccount = frmLogin.GAuto.CurrentAuto });
 		}
 	}
 }

@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
+using Localization;
 using SymeTia_Auto_None.Properties;
 
 namespace SydeDex
@@ -767,10 +768,12 @@ namespace SydeDex
 			this.cboQ12Xong.Name = "cboQ12Xong";
 			this.cboLocDuoc.Name = "cboLocDuoc";
 			this.cboxNMUutienboc.Text = "cboxNMUutienboc";
+			this.cboQ12Xong.Items.AddRange(new object[] { StringTable.bmp(), StringTable.bmQ(), StringTable.bmR(), StringTable.bmS() });
 			this.cboxNMUutienboc.Name = "cboxNMUutienboc";
 			this.cboxNMUutienboc.AutoSize = true;
 			this.lvItemUse.View = View.Details;
 			this.lvItemUse.Columns.Add("lvItemUse", 150);
+			this.lvItemUse.Columns.Add("numItemUse", 60);
 			this.lvItemUse.Size = new Size(250, 120);
 			this.lvItemUse.FullRowSelect = true;
 			this.btnIdentifyAll.Text = "btnIdentifyAll";
@@ -833,7 +836,7 @@ namespace SydeDex
 			this.cboQ12Xong.SelectedIndexChanged += new EventHandler(this.Q12CompletedChanged);
 			this.cboxChoParty.CheckedChanged += new EventHandler(this.ChoPartyChanged);
 			this.tựĐăngNhậpToolStripMenuItem.DropDownOpening += new EventHandler(this.RefreshLoginProfileMenu);
-			this.cboLocDuoc.SelectedIndexChanged += new EventHandler(this.LocDuocChanged);
+			this.cboLocDuoc.TextChanged += new EventHandler(this.LocDuocChanged);
 			this.btnItemUse.Click += new EventHandler(this.UpdateItemToUse);
 			this.lvItemUse.MouseDown += new MouseEventHandler(this.OnItemListMouseDown);
 			this.lvItemUse.MouseDoubleClick += new MouseEventHandler(this.RemoveItemToUseOnClick);
@@ -851,6 +854,9 @@ namespace SydeDex
 			this.titleMenu.DropDownOpening += new EventHandler(this.SyncTitleMenuCheck);
 			this.gcafeMenu.DropDownOpening += new EventHandler(this.SyncGCafeMenuCheck);
 			this.cboxScheduler.CheckedChanged += new EventHandler(this.ScheduledChanged);
+			this.cboxCauNguyen.CheckedChanged += new EventHandler(this.OnCauNguyenCheckedChanged);
+			this.cboxIsQ1.CheckedChanged += new EventHandler(this.OnQ1CheckedChanged);
+			this.cboxIsYTO.CheckedChanged += new EventHandler(this.OnYtoCheckedChanged);
 			this.profileFormToolStripMenuItem.Click += new EventHandler(this.ShowProfileForm);
 			this.btnIdentifyAll.Click += new EventHandler(this.OnIdentifyAllClick);
 			this.btnForceQuestStep.Click += new EventHandler(this.OnForceQuestStepClick);
