@@ -19,8 +19,22 @@ namespace SydeDex
 		private void RefreshUI()
 		{
 			this.RefreshAccountList();
+			this.ShowCurrentAccount();
+		}
+
+		/// <summary>
+		/// Selecting an account's row (after OnAccountSelected has made it the current account)
+		/// shows its settings.
+		/// </summary>
+		private void OnAccountRowSelected(object sender, EventArgs e)
+		{
+			this.ShowCurrentAccount();
+		}
+
+		private void ShowCurrentAccount()
+		{
 			QuestBot auto = frmLogin.GAuto.CurrentAuto;
-			if (auto == null || auto.Myself == null)
+			if (auto == null)
 			{
 				return;
 			}
