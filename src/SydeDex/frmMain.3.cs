@@ -187,19 +187,32 @@ namespace SydeDex
 			auto.Settings.AIMode = mode;
 		}
 
+		/// <summary>
+		/// The three task boxes whose toggles take a QuestBot. Filling the boxes for an account
+		/// does not run them, even when the account has a scheduled or hotkey flag pending.
+		/// </summary>
 		private void OnCauNguyenCheckedChanged(object sender, EventArgs e)
 		{
-			ToggleCauNguyenTask(frmLogin.GAuto.CurrentAuto);
+			if (!isPopulatingUI)
+			{
+				ToggleCauNguyenTask(frmLogin.GAuto.CurrentAuto);
+			}
 		}
 
 		private void OnQ1CheckedChanged(object sender, EventArgs e)
 		{
-			ToggleQ1(frmLogin.GAuto.CurrentAuto);
+			if (!isPopulatingUI)
+			{
+				ToggleQ1(frmLogin.GAuto.CurrentAuto);
+			}
 		}
 
 		private void OnYtoCheckedChanged(object sender, EventArgs e)
 		{
-			ToggleYtoMode(frmLogin.GAuto.CurrentAuto);
+			if (!isPopulatingUI)
+			{
+				ToggleYtoMode(frmLogin.GAuto.CurrentAuto);
+			}
 		}
 
 		/// <summary>

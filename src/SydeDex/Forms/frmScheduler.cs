@@ -78,17 +78,18 @@ namespace SydeDex.Forms
 		/// </summary>
 		private void OnTimerTick(object sender, EventArgs e)
 		{
-			for (int i = entries.Count - 1; i >= 0; i--)
+			List<Entry> due = entries.FindAll(entry => entry.At <= DateTime.Now);
+			if (due.Count == 0)
 			{
-				Entry entry = entries[i];
-				if (entry.At <= DateTime.Now)
+				return;
+			}
+			entries.RemoveAll(due.Contains);
+			ShowEntries();
+			foreach (Entry entry in due)
+			{
+				if (entry.Account.Myself.IsScheduled && frmLogin.GAuto.AllAutoAccounts.Contains(entry.Account))
 				{
-					entries.RemoveAt(i);
-					ShowEntries();
-					if (entry.Account.Myself.IsScheduled && frmLogin.GAuto.AllAutoAccounts.Contains(entry.Account))
-					{
-						SydeDex.frmMain.frmMainInstance.RunScheduledTask(entry.Account, entry.Task);
-					}
+					SydeDex.frmMain.frmMainInstance.RunScheduledTask(entry.Account, entry.Task);
 				}
 			}
 		}
