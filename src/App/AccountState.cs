@@ -114,6 +114,7 @@ namespace App
         public bool waitMsgBox;
         public long xongQstamp;
         public bool xonglinhQ1;
+        public Dictionary<int, long> CooldownStamps = new Dictionary<int, long>();
     }
 
     public class GameTarget
@@ -185,7 +186,7 @@ namespace App
 
     public class SkillInfo
     {
-        public int DelayIndex;
+        public int DelayIndex = -1;
         public int ID;
         public string Name;
         public int RageRequired;
