@@ -28,7 +28,6 @@ namespace SydeDex
         public static long PKFormStamp;
         public static long SchedulerStamp;
         public static string Separator = " ";
-        public static AutoController SymeTia => GAuto;
         public static AutoController SymeTia { get { return GAuto; } }
         public static List<string> TKMinorServers = new List<string>();
         public static List<string> TKServers = new List<string>();
