@@ -13,7 +13,7 @@ namespace App
         /// </summary>
         public static bool HasCheDoAccess()
         {
-            return frmLogin.GAuto.Settings.Account != null && frmLogin.GAuto.Settings.Account.MyLicense.GetLimit(StringTable.CheDoLicenseKey()) > 0;
+            return frmLogin.GAuto.Settings.Account.MyLicense.GetLimit(StringTable.CheDoLicenseKey()) > 0;
         }
 
         /// <summary>
