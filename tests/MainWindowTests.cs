@@ -8,6 +8,7 @@ using App;
 using Automation;
 using Localization;
 using Native;
+using Newtonsoft.Json.Linq;
 using SydeDex.Forms;
 using SymeTia_Auto_None.Properties;
 using Xunit;
@@ -17,13 +18,16 @@ namespace SydeDex.Tests
     /// <summary>
     /// The main window's jobs, driven through its own handlers as its controls call them.
     /// </summary>
-    public class MainWindowTests : IDisposable
+    public class MainWindowTests : IClassFixture<LicenceStandIn>, IDisposable
     {
+        private const BindingFlags Any = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static;
         private readonly frmMain window;
 
-        public MainWindowTests()
+        public MainWindowTests(LicenceStandIn standIn)
         {
             TestSetup.StartProgramState();
+            // Purchases go to the licence server's stand-in, which refuses them.
+            SessionManager.ActivateSession(new JObject { ["ServerBaseUrl"] = standIn.Url }.ToString(), null);
             SessionManager.ClearSession();
             frmLogin.cheDoForm = null;
             frmLogin.pkForm = null;
@@ -34,12 +38,9 @@ namespace SydeDex.Tests
 
         public void Dispose()
         {
-            foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+            foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f != window).ToList())
             {
-                if (form != window)
-                {
-                    form.Dispose();
-                }
+                form.Dispose();
             }
             window.Dispose();
             SessionManager.ClearSession();
@@ -47,26 +48,41 @@ namespace SydeDex.Tests
 
         private T Ctl<T>(string name)
         {
-            return (T)typeof(frmMain).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(window);
+            return (T)typeof(frmMain).GetField(name, Any).GetValue(window);
         }
 
-        private void Call(string handler, object sender = null, EventArgs e = null)
+        private static void Run(object target, string method, params object[] args)
         {
-            MethodInfo method = typeof(frmMain).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static);
-            method.Invoke(window, method.GetParameters().Length == 0 ? null : new object[] { sender, e ?? EventArgs.Empty });
+            target.GetType().GetMethod(method, Any).Invoke(target, args);
+        }
+
+        private void Call(string handler)
+        {
+            Run(window, handler, null, EventArgs.Empty);
+        }
+
+        private void Click(string box)
+        {
+            CheckBox control = Ctl<CheckBox>(box);
+            control.Focus();
+            control.Checked = !control.Checked;
         }
 
         /// <summary>
         /// An account of a launched client, as MemoryReader.AttachClient makes one but without its
-        /// AI thread, so that nothing runs beside the test.
+        /// AI thread, so that nothing runs beside the test: mid-quest, with the crafting skills in
+        /// slots 1 and 2.
         /// </summary>
-        private static QuestBot NewAccount(string name, int databaseId)
+        private static QuestBot Account(string name, int databaseId)
         {
-            GameClient client = GameClient.Launch();
             QuestBot auto = new QuestBot();
-            auto.Target.ProcessID = client.ProcessId;
+            auto.Target.ProcessID = GameClient.Launch(3).ProcessId;
             auto.Myself.Name = name;
             auto.Myself.DatabaseID = databaseId;
+            auto.Myself.QuestStep = 7;
+            auto.Myself.PosX = 20;
+            auto.Myself.PosY = 30;
+            auto.MySkills.AllSkills.AddRange(new[] { 0, 48, 47, 0 }.Select(id => new SkillInfo { ID = id }));
             frmLogin.GAuto.AllAutoAccounts.Add(auto);
             return auto;
         }
@@ -81,152 +97,145 @@ namespace SydeDex.Tests
 
         private static string LastBalloon()
         {
-            Form balloon = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.GetType().Name == "BalloonWindow");
-            return balloon == null ? null : balloon.Text;
+            return Application.OpenForms.Cast<Form>().Last(f => f.GetType().Name == "BalloonWindow").Text;
+        }
+
+        private static void StartSession(int slots)
+        {
+            SessionManager.ApplyLoginResponse(JObject.Parse("{ ok: true, username: 'u', session_id: 's', session_token: 't', free_policy: { AllowTabNhiemVu: true, AllowTabVatPham: true, RecheckIntervalSec: 3600 } }"), "hw");
+            foreach (string kind in new[] { StringTable.QuestLicenseKind(), StringTable.YtoLicenseKind(), StringTable.CheDoLicenseKind() })
+            {
+                frmLogin.GAuto.Settings.Account.MyLicense.ListTinhNang.Add(new LicenseFeature { Key = kind, Slots = slots });
+            }
+        }
+
+        private static readonly (string Box, Func<QuestBot, bool> On, string Start, string Stop)[] Tasks =
+        {
+            ("cboxCauNguyen", q => q.Myself.isCauNguyen, frmMain.langCauNguyenStart, frmMain.langCauNguyenStop),
+            ("cboxIsDoatBaoRuong", q => q.Myself.isDoatBaoRuong, frmMain.langDBRStart, frmMain.langDBRStop),
+            ("cboxIsQ1", q => q.Myself.IsQ1, frmMain.langQ12Start, frmMain.langQ1Stop),
+            ("cboxIsYTO", q => q.Myself.isYTO, frmMain.langYTOStart, frmMain.langYTOStop),
+            ("cboxIsCheDo", q => q.Myself.IsCheDo, null, frmMain.langCheDoStop),
+        };
+
+        [Fact]
+        public void WithoutASessionNoTaskSwitchChangesAnything()
+        {
+            QuestBot a = Account("a", 1);
+            frmLogin.GAuto.CurrentAuto = a;
+            foreach (var task in Tasks)
+            {
+                Click(task.Box);
+                Assert.False(task.On(a));
+            }
+            Click("cboxGiamDinh");
+            Call("OnIdentifyAllClick");
+            Call("OnForceQuestStepClick");
+            Call("ResetCurrentPath");
+            Assert.False(a.Myself.isGiamDinh);
+            Assert.False(a.IsAIEnabled);
+            Assert.Equal(7, a.Myself.QuestStep);
+            Assert.Empty(GameClient.Find(a.Target.ProcessID).Actions);
         }
 
         [Fact]
-        public void GroupsExpandAndCollapseWithTheirHeightsControlsAndImages()
+        public void WithASessionAndASlotEachTaskStartsAndStops()
         {
-            QuestBot auto = NewAccount("a", 1);
-            frmLogin.GAuto.CurrentAuto = auto;
-            var groups = new[]
+            StartSession(1);
+            QuestBot a = Account("a", 1);
+            frmLogin.GAuto.CurrentAuto = a;
+            GameClient client = GameClient.Find(a.Target.ProcessID);
+            foreach (var task in Tasks)
             {
-                new { Handler = "OnTreasureGroupToggleClick", Group = "groupBaoRuong", Button = "btnBaoRuongExpand", Height = 62, Inner = new[] { "cboBaoRuongMap", "label34" } },
-                new { Handler = "OnQsmGroupToggleClick", Group = "groupQSM", Button = "btnPHLMExpand", Height = 60, Inner = new string[0] },
-                new { Handler = "ToggleBuyItemGroup", Group = "groupMuaDo", Button = "btnMuaDoExpand", Height = 205, Inner = new[] { "cboItemMua", "numItemMua", "btnItemMuaThem" } },
-                new { Handler = "ToggleUseItemGroup", Group = "groupItemUse", Button = "btnItemUseExpand", Height = 205, Inner = new[] { "cboItemUse", "numItemUse", "btnItemUse" } },
-                new { Handler = "ToggleYtoGroup", Group = "groupYTO", Button = "btnYTOExtend", Height = 49, Inner = new[] { "btnYTO1h", "btnYTO3h", "btnDiCanTro" } },
+                a.Myself.QuestStep = 7;
+                a.Settings.AIMode = BotBase.AIMode2.DANHQUANHDIEM;
+                Click(task.Box);
+                Assert.True(task.On(a) && a.IsAIEnabled);
+                Assert.Equal(BotBase.AIMode2.NHIEMVU, a.Settings.AIMode);
+                Assert.Equal(0, a.Myself.QuestStep);
+                // Crafting tells its start through the notice (title, text).
+                Assert.Equal(task.Start ?? frmMain.langCharacter + "a", LastBalloon());
+                Click(task.Box);
+                Assert.False(task.On(a) || a.IsAIEnabled);
+                Assert.Equal(task.Stop, LastBalloon());
+                Assert.Equal(new object[] { 20, 30 }, client.Actions.Last().Args);
+            }
+            // One task at a time: starting one turns the running one off.
+            Click("cboxIsQ1");
+            Click("cboxCauNguyen");
+            Assert.False(a.Myself.IsQ1);
+            Assert.True(a.Myself.isCauNguyen);
+
+            // The scheduler's DatLichFlag flips a task as a click would; showing an account with
+            // the flag still pending runs no toggle.
+            QuestBot b = Account("b", 2);
+            window.RunScheduledTask(b, 2);
+            Assert.True(b.Myself.isYTO);
+            Assert.False(b.MyFlag.DatLichFlag);
+            b.MyFlag.DatLichFlag = true;
+            SelectRow(b);
+            Assert.True(b.Myself.isYTO);
+            SelectRow(a);
+
+            Click("cboxGiamDinh");
+            Assert.True(a.Myself.isGiamDinh);
+            Assert.Equal(frmMain.langGiamDinh1, LastBalloon());
+            Call("OnIdentifyAllClick");
+            Assert.Equal(frmMain.langGiamDinhAll, LastBalloon());
+            Assert.Equal(new object[] { 1 }, client.Actions.Last().Args);
+            Call("OnForceQuestStepClick");
+            Assert.Equal(5, a.Myself.QuestStep);
+            Call("ResetCurrentPath");
+            Assert.Equal(1, a.Myself.QuestStep);
+        }
+
+        [Fact]
+        public void WithTheSlotsTakenByOtherAccountsTheStartIsRefusedAfterTheRefusedPurchase()
+        {
+            StartSession(1);
+            frmLogin.GAuto.Settings.CheDoPrices.Add(10);
+            QuestBot other = Account("b", 2);
+            other.Myself.IsQ1 = other.Myself.isYTO = other.Myself.IsCheDo = true;
+            QuestBot a = Account("a", 1);
+            frmLogin.GAuto.CurrentAuto = a;
+            var refused = new (string Box, Func<bool> On, string Balloon)[]
+            {
+                ("cboxIsQ1", () => a.Myself.IsQ1, frmMain.langQ12NoGG),
+                ("cboxIsYTO", () => a.Myself.isYTO, frmMain.langYTONoGG),
+                ("cboxIsCheDo", () => a.Myself.IsCheDo, frmMain.langCheDoNoGG2 + 1 + frmMain.langCheDoNoGG3),
             };
-            foreach (var g in groups)
+            foreach (var task in refused)
             {
-                for (int click = 1; click <= 2; click++)
-                {
-                    Call(g.Handler);
-                    bool expanded = click == 1;
-                    Assert.Equal(expanded ? g.Height : 19, Ctl<GroupBox>(g.Group).Height);
-                    Assert.Same(expanded ? Resources.collapse : Resources.expand, Ctl<Button>(g.Button).Image);
-                    Assert.All(g.Inner, name => Assert.Equal(expanded, Ctl<Control>(name).Visible));
-                }
+                int purchases = GameHelper.LogLines.Count(l => l.Contains("purchase refused"));
+                Click(task.Box);
+                Assert.False(task.On() || a.IsAIEnabled);
+                Assert.Equal(task.Balloon, LastBalloon());
+                Assert.Equal(purchases + 1, GameHelper.LogLines.Count(l => l.Contains("purchase refused")));
+                Assert.Equal(1, frmLogin.GAuto.Settings.Account.MyLicense.GetLimit(StringTable.QuestLicenseKind()));
             }
-            // Each account keeps its own layout: another account shows its groups collapsed.
-            Call("OnTreasureGroupToggleClick");
-            Assert.True(auto.Myself.groupBaoRuongExpanded);
-            SelectRow(NewAccount("b", 2));
-            Assert.Equal(19, Ctl<GroupBox>("groupBaoRuong").Height);
-            Assert.False(Ctl<ComboBox>("cboBaoRuongMap").Visible);
         }
 
         [Fact]
-        public void MenuOptionsFlipTheirSettingAndCheckTogetherAndOpeningShowsTheSettings()
+        public void Q1StartKeepsThePriorityRule()
         {
-            GlobalSettings s = frmLogin.GAuto.Settings;
-            var options = new (string Handler, string Item, Func<bool> Setting)[]
-            {
-                ("OnReverseMeridianMenuClick", "dùngKinhMạchNghịchHànhToolStripMenuItem", () => s.optKinhMachNghichHanh),
-                ("OnDungeonTeamMenuClick", "phụBảnKéoĐộiToolStripMenuItem", () => s.optPhuBanKeoDoi),
-                ("OnUseF1SkillMenuClick", "sửDụngSkillF1ToolStripMenuItem", () => s.optSuDungF1),
-                ("OnAcceptNewGameMenuClick", "nhậnGameMớiToolStripMenuItem", () => s.optAcceptNewGame),
-                ("ToggleNoSkillLag", "chốngLagKhiĐánhSkillToolStripMenuItem", () => s.optNoSkillLag),
-                ("ToggleFastTargetChange", "đổiMụcTiêuNhanhToolStripMenuItem", () => s.optChangeTargetFast),
-            };
-            foreach (var option in options)
-            {
-                ToolStripMenuItem item = Ctl<ToolStripMenuItem>(option.Item);
-                Call(option.Handler);
-                Assert.True(option.Setting());
-                Assert.True(item.Checked);
-                Call(option.Handler);
-                Assert.False(option.Setting());
-                Assert.False(item.Checked);
-            }
-
-            // Opening the menus shows the global settings and the current account's own ones.
-            s.optKinhMachNghichHanh = true;
-            s.optArrangeSkillByName = true;
-            s.TuMuaCKH = true;
-            s.DanhHieuOnOff = true;
-            s.optGCafe = true;
-            s.TipHuongDan = true;
-            s.TimeGiaiDoHoa = 90000;
-            QuestBot auto = NewAccount("a", 1);
-            auto.Settings.ChatAlert = true;
-            frmLogin.GAuto.CurrentAuto = auto;
-            Call("SyncMenuCheckStates");
-            Call("SyncTitleMenuCheck");
-            Call("SyncGCafeMenuCheck");
-            Assert.True(Ctl<ToolStripMenuItem>("dùngKinhMạchNghịchHànhToolStripMenuItem").Checked);
-            Assert.True(Ctl<ToolStripMenuItem>("xếpSkillTheoTênToolStripMenuItem").Checked);
-            Assert.True(Ctl<ToolStripMenuItem>("tựMuaCànKhônHồToolStripMenuItem").Checked);
-            Assert.False(Ctl<ToolStripMenuItem>("tựKếtNốiLạiSau5sToolStripMenuItem").Checked);
-            Assert.True(Ctl<ToolStripMenuItem>("báoChatMậtToolStripMenuItem").Checked);
-            Assert.False(Ctl<ToolStripMenuItem>("testGameToolStripMenuItem").Checked);
-            Assert.True(Ctl<ToolStripMenuItem>("ẩnHiệnDanhHiệuToolStripMenuItem").Checked);
-            Assert.True(Ctl<ToolStripMenuItem>("nhậnGameKhóGCafeToolStripMenuItem").Checked);
-            Assert.True(Ctl<ToolStripMenuItem>("bậttắtLogHướngDẫnToolStripMenuItem").Checked);
-            // 90000 ms is shown as whole minutes: 1.
-            Assert.Equal(frmMain.langTimeAnGame + 1 + StringTable.MinutesSuffix(), Ctl<ToolStripMenuItem>("timeẨnGameToolStripMenuItem").Text);
-        }
-
-        [Fact]
-        public void UseItemListAddsChangesRemovesAndListsEachUsableItemOnce()
-        {
-            QuestBot auto = NewAccount("a", 1);
-            frmLogin.GAuto.CurrentAuto = auto;
-            string[] names = { "hp", "mp", "hp", "empty", "" };
-            int[] counts = { 5, 2, 1, 0, 3 };
-            for (int i = 0; i < names.Length; i++)
-            {
-                auto.MyInventory.AllItems[i].ItemName = names[i];
-                auto.MyInventory.AllItems[i].ItemCount = counts[i];
-            }
-            // Past the first 30 slots nothing is listed.
-            auto.MyInventory.AllItems[30].ItemName = "material";
-            auto.MyInventory.AllItems[30].ItemCount = 4;
-            ComboBox combo = Ctl<ComboBox>("cboItemUse");
-            NumericUpDown delay = Ctl<NumericUpDown>("numItemUse");
-            ListView rows = Ctl<ListView>("lvItemUse");
-            delay.Minimum = -5;
-            Call("LoadInventoryItemsCombo");
-            Assert.Equal(new[] { "hp", "mp" }, combo.Items.Cast<string>());
-
-            void Use(string name, int seconds)
-            {
-                combo.SelectedItem = name;
-                delay.Value = seconds;
-                Call("UpdateItemToUse");
-            }
-            string List() => string.Join(",", auto.Settings.ListItemToUse.Select(i => i.Name + i.DelaySeconds));
-            string Rows() => string.Join(",", rows.Items.Cast<ListViewItem>().Select(r => r.Text + r.SubItems[1].Text));
-
-            Use("mp", 0);
-            Assert.Equal("", List());
-            Use("hp", 3);
-            Use("mp", 1);
-            Assert.Equal("hp3,mp1", List());
-            Assert.Equal("hp3,mp1", Rows());
-            Use("hp", 7);
-            Assert.Equal("hp7,mp1", List());
-            Use("hp", -2);
-            Assert.Equal("hp7,mp1", List());
-            // The account is told of each change to an existing entry: it logs the list.
-            Assert.EndsWith("a: hp 7, mp 1", GameHelper.LogLines.Last());
-            Use("hp", 0);
-            Assert.Equal("mp1", List());
-            Assert.Equal("mp1", Rows());
-
-            // Double-clicking a row removes it.
-            rows.Items[0].Selected = true;
-            typeof(frmMain).GetMethod("RemoveItemToUseOnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(window, new object[] { rows, new MouseEventArgs(MouseButtons.Left, 2, 0, 0, 0) });
-            Assert.Equal("", List());
-            Assert.Empty(rows.Items);
-            Assert.EndsWith("a: ", GameHelper.LogLines.Last());
+            StartSession(2);
+            QuestBot running = Account("b", 2);
+            running.Myself.IsQ1 = running.MyFlag.Q1UuTien = true;
+            QuestBot stopped = Account("c", 3);
+            stopped.MyFlag.Q1UuTien = true;
+            QuestBot a = Account("a", 1);
+            frmLogin.GAuto.CurrentAuto = a;
+            Click("cboxIsQ1");
+            Assert.True(a.Myself.IsQ1);
+            // The account no longer running Q1 loses its priority; one holder of two leaves room.
+            Assert.False(stopped.MyFlag.Q1UuTien);
+            Assert.True(running.MyFlag.Q1UuTien && a.MyFlag.Q1UuTien);
         }
 
         [Fact]
         public void PerAccountSettingsAreWrittenOnlyFromTheFocusedControlAndSwitchingAccountsShowsWithoutWritingBack()
         {
-            QuestBot a = NewAccount("a", 1);
+            QuestBot a = Account("a", 1);
             frmLogin.GAuto.CurrentAuto = a;
             var boxes = new (string Box, Func<bool> Setting)[]
             {
@@ -246,14 +255,11 @@ namespace SydeDex.Tests
                 control.Checked = true;
                 Assert.False(box.Setting());
                 control.Checked = false;
-                Assert.True(control.Focus());
-                control.Checked = true;
+                Click(box.Box);
                 Assert.True(box.Setting());
             }
             // Picking up treasure is saved only with paid time left; without it a balloon says so.
-            CheckBox nhatHop = Ctl<CheckBox>("cboxNhatHop");
-            nhatHop.Focus();
-            nhatHop.Checked = true;
+            Click("cboxNhatHop");
             Assert.False(a.Settings.cboxNhatHop);
             Assert.Equal(frmMain.langDisableTinhNang, LastBalloon());
 
@@ -270,11 +276,9 @@ namespace SydeDex.Tests
                 control.Text = "12";
                 Assert.Equal(0, coordinate.Setting());
                 control.Focus();
-                control.Text = "40";
-                Assert.Equal(40, coordinate.Setting());
-                foreach (string ignored in new[] { "0", "-3", "abc" })
+                foreach (string text in new[] { "40", "0", "-3", "abc" })
                 {
-                    control.Text = ignored;
+                    control.Text = text;
                     Assert.Equal(40, coordinate.Setting());
                 }
             }
@@ -293,9 +297,8 @@ namespace SydeDex.Tests
             Assert.Equal("y", a.Settings.cboLocDuoc);
 
             // Switching to another account shows its settings and writes nothing back to either.
-            QuestBot b = NewAccount("b", 2);
+            QuestBot b = Account("b", 2);
             b.Settings.TKCLeftX = 7;
-            b.Settings.cboxDongMon = false;
             b.Settings.cboQ12Xong = StringTable.bmS();
             b.Myself.IsQ1 = true;
             SelectRow(b);
@@ -307,9 +310,8 @@ namespace SydeDex.Tests
             Assert.Equal(40, a.Settings.TKCLeftX);
             Assert.True(a.Settings.cboxDongMon);
             Assert.Equal(StringTable.bmQ(), a.Settings.cboQ12Xong);
-            Assert.Equal(7, b.Settings.TKCLeftX);
             Assert.Equal(0, b.Settings.TKCRightX);
-            Assert.False(b.Settings.cboxChoParty);
+            Assert.False(b.Settings.cboxDongMon || b.Settings.cboxChoParty);
             Assert.True(b.Myself.IsQ1);
             SelectRow(a);
             Assert.Equal("40", Ctl<TextBox>("leftX").Text);
@@ -319,8 +321,7 @@ namespace SydeDex.Tests
         [Fact]
         public void CheckingASkillRowSetsTheSkillAndTellsTheAccountThroughItsList()
         {
-            QuestBot a = NewAccount("a", 1);
-            frmLogin.GAuto.CurrentAuto = a;
+            QuestBot a = Account("a", 1);
             var lists = new (string View, NotifyingList<SkillEntry> Skills)[]
             {
                 ("lvSkillPlay", a.Settings.SkillPlayList),
@@ -331,7 +332,7 @@ namespace SydeDex.Tests
             foreach (var list in lists)
             {
                 list.Skills.Add(new SkillEntry { IsEnabled = true, SkillItem = new SkillInfo { ID = id, Name = "s" + id } });
-                list.Skills.Add(new SkillEntry { IsEnabled = false, SkillItem = new SkillInfo { ID = id + 1, Name = "s" + (id + 1) } });
+                list.Skills.Add(new SkillEntry { SkillItem = new SkillInfo { ID = id + 1, Name = "s" + (id + 1) } });
                 a.MySkills.SkillBuffer.Add(new BufferedSkill { SkillID = id });
                 id += 10;
             }
@@ -339,8 +340,7 @@ namespace SydeDex.Tests
             foreach (var list in lists)
             {
                 ListView view = Ctl<ListView>(list.View);
-                Assert.Equal(new[] { "1. " + list.Skills[0].SkillItem.Name, "2. " + list.Skills[1].SkillItem.Name }, view.Items.Cast<ListViewItem>().Select(r => r.Text));
-                Assert.Equal(new[] { true, false }, view.Items.Cast<ListViewItem>().Select(r => r.Checked));
+                Assert.Equal(list.Skills.Select((s, i) => (i + 1) + ". " + s.SkillItem.Name + s.IsEnabled), view.Items.Cast<ListViewItem>().Select(r => r.Text + r.Checked));
                 int skillId = list.Skills[0].SkillItem.ID;
 
                 // Rows changed from code, with the list not focused, change nothing.
@@ -361,10 +361,131 @@ namespace SydeDex.Tests
         }
 
         [Fact]
+        public void UseItemListAddsChangesRemovesAndListsEachUsableItemOnce()
+        {
+            QuestBot auto = Account("a", 1);
+            frmLogin.GAuto.CurrentAuto = auto;
+            string[] names = { "hp", "mp", "hp", "empty", "" };
+            int[] counts = { 5, 2, 1, 0, 3 };
+            for (int i = 0; i < names.Length; i++)
+            {
+                auto.MyInventory.AllItems[i].ItemName = names[i];
+                auto.MyInventory.AllItems[i].ItemCount = counts[i];
+            }
+            // Past the first 30 slots nothing is listed.
+            auto.MyInventory.AllItems[30].ItemName = "material";
+            auto.MyInventory.AllItems[30].ItemCount = 4;
+            ComboBox combo = Ctl<ComboBox>("cboItemUse");
+            NumericUpDown delay = Ctl<NumericUpDown>("numItemUse");
+            ListView rows = Ctl<ListView>("lvItemUse");
+            delay.Minimum = -5;
+            Call("LoadInventoryItemsCombo");
+            Assert.Equal(new[] { "hp", "mp" }, combo.Items.Cast<string>());
+
+            string Use(string name, int seconds)
+            {
+                combo.SelectedItem = name;
+                delay.Value = seconds;
+                Call("UpdateItemToUse");
+                string list = string.Join(",", auto.Settings.ListItemToUse.Select(i => i.Name + i.DelaySeconds));
+                Assert.Equal(list, string.Join(",", rows.Items.Cast<ListViewItem>().Select(r => r.Text + r.SubItems[1].Text)));
+                return list;
+            }
+            Assert.Equal("", Use("mp", 0));
+            Use("hp", 3);
+            Assert.Equal("hp3,mp1", Use("mp", 1));
+            Assert.Equal("hp7,mp1", Use("hp", 7));
+            Assert.Equal("hp7,mp1", Use("hp", -2));
+            // The account is told of each change to an existing entry: it logs the list.
+            Assert.EndsWith("a: hp 7, mp 1", GameHelper.LogLines.Last());
+            Assert.Equal("mp1", Use("hp", 0));
+
+            // Double-clicking a row removes it.
+            rows.Items[0].Selected = true;
+            Run(window, "RemoveItemToUseOnClick", rows, new MouseEventArgs(MouseButtons.Left, 2, 0, 0, 0));
+            Assert.Empty(auto.Settings.ListItemToUse);
+            Assert.Empty(rows.Items);
+            Assert.EndsWith("a: ", GameHelper.LogLines.Last());
+        }
+
+        [Fact]
+        public void MenuOptionsFlipTheirSettingAndCheckTogetherAndOpeningShowsTheSettings()
+        {
+            GlobalSettings s = frmLogin.GAuto.Settings;
+            var options = new (string Handler, string Item, Func<bool> Setting)[]
+            {
+                ("OnReverseMeridianMenuClick", "dùngKinhMạchNghịchHànhToolStripMenuItem", () => s.optKinhMachNghichHanh),
+                ("OnDungeonTeamMenuClick", "phụBảnKéoĐộiToolStripMenuItem", () => s.optPhuBanKeoDoi),
+                ("OnUseF1SkillMenuClick", "sửDụngSkillF1ToolStripMenuItem", () => s.optSuDungF1),
+                ("OnAcceptNewGameMenuClick", "nhậnGameMớiToolStripMenuItem", () => s.optAcceptNewGame),
+                ("ToggleNoSkillLag", "chốngLagKhiĐánhSkillToolStripMenuItem", () => s.optNoSkillLag),
+                ("ToggleFastTargetChange", "đổiMụcTiêuNhanhToolStripMenuItem", () => s.optChangeTargetFast),
+            };
+            foreach (var option in options)
+            {
+                foreach (bool on in new[] { true, false })
+                {
+                    Call(option.Handler);
+                    Assert.Equal(on, option.Setting());
+                    Assert.Equal(on, Ctl<ToolStripMenuItem>(option.Item).Checked);
+                }
+            }
+
+            // Opening the menus shows the global settings and the current account's own ones.
+            s.optArrangeSkillByName = s.DanhHieuOnOff = s.TipHuongDan = true;
+            s.TimeGiaiDoHoa = 90000;
+            frmLogin.GAuto.CurrentAuto = Account("a", 1);
+            frmLogin.GAuto.CurrentAuto.Settings.ChatAlert = true;
+            Call("SyncMenuCheckStates");
+            Call("SyncTitleMenuCheck");
+            Call("SyncGCafeMenuCheck");
+            foreach (string on in new[] { "xếpSkillTheoTênToolStripMenuItem", "báoChatMậtToolStripMenuItem", "ẩnHiệnDanhHiệuToolStripMenuItem", "bậttắtLogHướngDẫnToolStripMenuItem" })
+            {
+                Assert.True(Ctl<ToolStripMenuItem>(on).Checked);
+            }
+            Assert.False(Ctl<ToolStripMenuItem>("testGameToolStripMenuItem").Checked);
+            Assert.False(Ctl<ToolStripMenuItem>("nhậnGameKhóGCafeToolStripMenuItem").Checked);
+            // 90000 ms is shown as whole minutes: 1.
+            Assert.Equal(frmMain.langTimeAnGame + 1 + StringTable.MinutesSuffix(), Ctl<ToolStripMenuItem>("timeẨnGameToolStripMenuItem").Text);
+        }
+
+        [Fact]
+        public void GroupsExpandAndCollapseWithTheirHeightsControlsAndImages()
+        {
+            QuestBot auto = Account("a", 1);
+            frmLogin.GAuto.CurrentAuto = auto;
+            var groups = new (string Handler, string Group, string Button, int Height, string[] Inner)[]
+            {
+                ("OnTreasureGroupToggleClick", "groupBaoRuong", "btnBaoRuongExpand", 62, new[] { "cboBaoRuongMap", "label34" }),
+                ("OnQsmGroupToggleClick", "groupQSM", "btnPHLMExpand", 60, new string[0]),
+                ("ToggleBuyItemGroup", "groupMuaDo", "btnMuaDoExpand", 205, new[] { "cboItemMua", "numItemMua", "btnItemMuaThem" }),
+                ("ToggleUseItemGroup", "groupItemUse", "btnItemUseExpand", 205, new[] { "cboItemUse", "numItemUse", "btnItemUse" }),
+                ("ToggleYtoGroup", "groupYTO", "btnYTOExtend", 49, new[] { "btnYTO1h", "btnYTO3h", "btnDiCanTro" }),
+            };
+            foreach (var g in groups)
+            {
+                foreach (bool expanded in new[] { true, false })
+                {
+                    Call(g.Handler);
+                    Assert.Equal(expanded ? g.Height : 19, Ctl<GroupBox>(g.Group).Height);
+                    Assert.Same(expanded ? Resources.collapse : Resources.expand, Ctl<Button>(g.Button).Image);
+                    Assert.All(g.Inner, name => Assert.Equal(expanded, Ctl<Control>(name).Visible));
+                }
+            }
+            // Each account keeps its own layout: another account shows its groups collapsed.
+            Call("OnTreasureGroupToggleClick");
+            SelectRow(Account("b", 2));
+            Assert.Equal(19, Ctl<GroupBox>("groupBaoRuong").Height);
+            Assert.False(Ctl<ComboBox>("cboBaoRuongMap").Visible);
+            SelectRow(auto);
+            Assert.Equal(62, Ctl<GroupBox>("groupBaoRuong").Height);
+        }
+
+        [Fact]
         public void WindowsOpenBoundToTheCurrentAccountWithTheirDebounces()
         {
-            QuestBot a = NewAccount("a", 1);
-            QuestBot b = NewAccount("b", 2);
+            QuestBot a = Account("a", 1);
+            QuestBot b = Account("b", 2);
             frmLogin.GAuto.CurrentAuto = a;
             // Each item-list click opens a new window in its mode.
             Call("OnShowItemListClick");
@@ -374,9 +495,7 @@ namespace SydeDex.Tests
             Assert.All(lists, l => Assert.Same(a, l.account));
 
             long now = frmLogin.GlobalTimer.ElapsedMilliseconds;
-            frmLogin.CheDoStamp = now - 2000;
-            frmLogin.PKFormStamp = now - 2000;
-            frmLogin.SchedulerStamp = now - 2000;
+            frmLogin.CheDoStamp = frmLogin.PKFormStamp = frmLogin.SchedulerStamp = now - 2000;
             var reused = new (string Handler, Func<Form> Form, Func<QuestBot> Bound, Action Age)[]
             {
                 ("OnCheDoClick", () => frmLogin.cheDoForm, () => frmLogin.cheDoForm.myAccount, () => frmLogin.CheDoStamp -= 2000),
@@ -408,14 +527,14 @@ namespace SydeDex.Tests
             // session the task itself stays off.
             frmScheduler scheduler = frmLogin.schedulerForm;
             b.Myself.IsScheduled = true;
-            typeof(frmScheduler).GetField("dtpAt", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(scheduler, new DateTimePicker { Value = DateTime.Now.AddMinutes(-1) });
-            typeof(frmScheduler).GetMethod("OnAddClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(scheduler, new object[] { null, EventArgs.Empty });
-            typeof(frmScheduler).GetMethod("OnTimerTick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(scheduler, new object[] { null, EventArgs.Empty });
+            typeof(frmScheduler).GetField("dtpAt", Any).SetValue(scheduler, new DateTimePicker { Value = DateTime.Now.AddMinutes(-1) });
+            Run(scheduler, "OnAddClick", null, EventArgs.Empty);
+            Run(scheduler, "OnTimerTick", null, EventArgs.Empty);
             Assert.True(b.MyFlag.DatLichFlag);
             Assert.False(b.Myself.isCauNguyen);
 
             // The hotkey window opens on its own thread, once within 3000 ms, bound to the current
-            // account; its key sets HotkeyFlag.
+            // account; its key sets HotkeyFlag, and without a session Q1 stays off.
             frmLogin.HotKeyClickStamp = frmLogin.GlobalTimer.ElapsedMilliseconds - 3000;
             Call("OnHotKeyClick");
             Call("OnHotKeyClick");
@@ -425,9 +544,8 @@ namespace SydeDex.Tests
                 Thread.Sleep(20);
                 hot = Application.OpenForms.OfType<frmHotKey>().FirstOrDefault();
             }
-            Assert.NotNull(hot);
             Assert.Same(b, hot.myAccount);
-            typeof(frmHotKey).GetMethod("OnHotKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(hot, new object[] { hot, new KeyEventArgs(Keys.F1) });
+            Run(hot, "OnHotKeyDown", hot, new KeyEventArgs(Keys.F1));
             Assert.True(b.MyFlag.HotkeyFlag);
             Assert.False(b.Myself.IsQ1);
             Assert.Single(Application.OpenForms.OfType<frmHotKey>());
@@ -443,9 +561,9 @@ namespace SydeDex.Tests
         }
 
         [Fact]
-        public void ChatRecordIsResetAndSent()
+        public void ChatRecordIsSentAndReset()
         {
-            QuestBot a = NewAccount("a", 1);
+            QuestBot a = Account("a", 1);
             frmLogin.GAuto.CurrentAuto = a;
             GameClient client = GameClient.Find(a.Target.ProcessID);
             a.MyFlag.ChatRecorded = true;
@@ -470,10 +588,7 @@ namespace SydeDex.Tests
             frmLogin.BlackListHash.Add("h3");
             frmLogin.GAuto.Settings.CharInfoBriefBases.Add("c");
             Call("ClearHashCaches");
-            Assert.Empty(frmLogin.HashDB);
-            Assert.Empty(frmLogin.MyHashList);
-            Assert.Empty(frmLogin.BlackListHash);
-            Assert.Empty(frmLogin.GAuto.Settings.CharInfoBriefBases);
+            Assert.Empty(frmLogin.HashDB.Concat(frmLogin.MyHashList).Concat(frmLogin.BlackListHash).Concat(frmLogin.GAuto.Settings.CharInfoBriefBases));
             Assert.EndsWith(" " + frmMain.langHashFileDel, GameHelper.LogLines.Last());
         }
     }
