@@ -92,6 +92,7 @@ namespace SydeDex.Tests
             ListView rows = Ctl<ListView>("lvAllAccounts");
             window.RefreshAccountList();
             rows.Focus();
+            rows.SelectedItems.Clear();
             rows.Items.Cast<ListViewItem>().First(r => (int)r.Tag == auto.Target.ProcessID).Selected = true;
         }
 
@@ -295,6 +296,17 @@ namespace SydeDex.Tests
             locDuoc.Focus();
             locDuoc.Text = "y";
             Assert.Equal("y", a.Settings.cboLocDuoc);
+            // The treasure map is listed by name from the game data and kept as its id.
+            frmLogin.MyBases.Add(new MapBase { MapID = 5, Name = "M5" });
+            SelectRow(a);
+            ComboBox map = Ctl<ComboBox>("cboBaoRuongMap");
+            map.SelectedItem = "M5";
+            Assert.Equal(0, a.Settings.cboBaoRuongMap);
+            map.SelectedIndex = -1;
+            Call("OnTreasureGroupToggleClick");
+            map.Focus();
+            map.SelectedItem = "M5";
+            Assert.Equal(5, a.Settings.cboBaoRuongMap);
 
             // Switching to another account shows its settings and writes nothing back to either.
             QuestBot b = Account("b", 2);
@@ -316,6 +328,8 @@ namespace SydeDex.Tests
             SelectRow(a);
             Assert.Equal("40", Ctl<TextBox>("leftX").Text);
             Assert.True(Ctl<CheckBox>("cboxDongMon").Checked);
+            Assert.Equal("M5", map.Text);
+            frmLogin.MyBases.Clear();
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using App;
@@ -66,6 +67,10 @@ namespace SydeDex
 				cboxGiamDinh.Checked = auto.Myself.isGiamDinh;
 				cboQ12Xong.SelectedItem = auto.Settings.cboQ12Xong;
 				cboLocDuoc.Text = auto.Settings.cboLocDuoc;
+				// The treasure map is kept as a map id and chosen by its name in the game data.
+				cboBaoRuongMap.Items.Clear();
+				cboBaoRuongMap.Items.AddRange(frmLogin.MyBases.Select(map => (object)map.Name).ToArray());
+				cboBaoRuongMap.Text = GameHelper.F(auto.Settings.cboBaoRuongMap);
 				ShowSkillList(lvSkillPlay, auto.Settings.SkillPlayList);
 				ShowSkillList(lvSkillPK, auto.Settings.SkillPKList);
 				ShowSkillList(lvSkillBuff, auto.Settings.SkillBuffList);
