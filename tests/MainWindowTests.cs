@@ -133,6 +133,9 @@ namespace SydeDex.Tests
             Call("OnIdentifyAllClick");
             Call("OnForceQuestStepClick");
             Call("ResetCurrentPath");
+            Call("OnModeOneClick");
+            Call("OnModeTwoClick");
+            Assert.Equal(BotBase.AIMode2.DANHQUANHDIEM, a.Settings.AIMode);
             Assert.False(a.Myself.isGiamDinh);
             Assert.False(a.IsAIEnabled);
             Assert.Equal(7, a.Myself.QuestStep);
@@ -188,6 +191,13 @@ namespace SydeDex.Tests
             Assert.Equal(5, a.Myself.QuestStep);
             Call("ResetCurrentPath");
             Assert.Equal(1, a.Myself.QuestStep);
+
+            // The mode menu: the trader mode needs its own tab, which this session lacks.
+            Call("OnModeZeroClick");
+            Call("OnModeTwoClick");
+            Assert.Equal(BotBase.AIMode2.DANHQUANHDIEM, a.Settings.AIMode);
+            Call("OnModeOneClick");
+            Assert.Equal(BotBase.AIMode2.NHIEMVU, a.Settings.AIMode);
         }
 
         [Fact]
