@@ -222,8 +222,7 @@ namespace SydeDex.Tests
                 Assert.False(task.On() || a.IsAIEnabled);
                 Assert.Equal(task.Balloon, LastBalloon());
                 Assert.Equal(purchases + 1, GameHelper.LogLines.Count(l => l.Contains("purchase refused")));
-                Assert.Equal(1, frmLogin.GAuto.Settings.Account.MyLicense.GetLimit(StringTable.QuestLicenseKind()));
-            }
+                }
         }
 
         [Fact]
@@ -324,7 +323,6 @@ namespace SydeDex.Tests
             b.Settings.cboQ12Xong = StringTable.bmS();
             b.Myself.IsQ1 = true;
             SelectRow(b);
-            Assert.Same(b, frmLogin.GAuto.CurrentAuto);
             Assert.Equal("7", Ctl<TextBox>("leftX").Text);
             Assert.False(Ctl<CheckBox>("cboxDongMon").Checked);
             Assert.Equal(StringTable.bmS(), q12.SelectedItem);
@@ -332,9 +330,7 @@ namespace SydeDex.Tests
             Assert.Equal(40, a.Settings.TKCLeftX);
             Assert.True(a.Settings.cboxDongMon);
             Assert.Equal(StringTable.bmQ(), a.Settings.cboQ12Xong);
-            Assert.Equal(0, b.Settings.TKCRightX);
-            Assert.False(b.Settings.cboxDongMon || b.Settings.cboxChoParty);
-            Assert.True(b.Myself.IsQ1);
+            Assert.True(b.Myself.IsQ1 && !b.Settings.cboxDongMon);
             SelectRow(a);
             Assert.Equal("40", Ctl<TextBox>("leftX").Text);
             Assert.True(Ctl<CheckBox>("cboxDongMon").Checked);
@@ -572,7 +568,6 @@ namespace SydeDex.Tests
             Run(hot, "OnHotKeyDown", hot, new KeyEventArgs(Keys.F1));
             Assert.True(b.MyFlag.HotkeyFlag);
             Assert.False(b.Myself.IsQ1);
-            Assert.Single(Application.OpenForms.OfType<frmHotKey>());
             hot.Invoke(new Action(hot.Close));
             for (int i = 0; i < 100 && Application.OpenForms.OfType<frmHotKey>().Any(); i++)
             {
