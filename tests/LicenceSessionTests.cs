@@ -96,7 +96,7 @@ namespace SydeDex.Tests
 
     public class LicenceSessionTests : IClassFixture<LicenceStandIn>, IDisposable
     {
-        private const string Notice = "Trạng thái tài khoản";
+        private const string Notice = "Thông báo tài khoản";
         private readonly LicenceStandIn standIn;
 
         public LicenceSessionTests(LicenceStandIn standIn)

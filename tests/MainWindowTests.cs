@@ -116,7 +116,7 @@ namespace SydeDex.Tests
             ("cboxIsDoatBaoRuong", q => q.Myself.isDoatBaoRuong, frmMain.langDBRStart, frmMain.langDBRStop),
             ("cboxIsQ1", q => q.Myself.IsQ1, frmMain.langQ12Start, frmMain.langQ1Stop),
             ("cboxIsYTO", q => q.Myself.isYTO, frmMain.langYTOStart, frmMain.langYTOStop),
-            ("cboxIsCheDo", q => q.Myself.IsCheDo, null, frmMain.langCheDoStop),
+            ("cboxIsCheDo", q => q.Myself.IsCheDo, frmMain.langCheDoStart, frmMain.langCheDoStop),
         };
 
         [Fact]
@@ -158,7 +158,7 @@ namespace SydeDex.Tests
                 Assert.Equal(BotBase.AIMode2.NHIEMVU, a.Settings.AIMode);
                 Assert.Equal(0, a.Myself.QuestStep);
                 // Crafting tells its start through the notice (title, text).
-                Assert.Equal(task.Start ?? frmMain.langCharacter + "a", LastBalloon());
+                Assert.Equal(task.Start, LastBalloon());
                 Click(task.Box);
                 Assert.False(task.On(a) || a.IsAIEnabled);
                 Assert.Equal(task.Stop, LastBalloon());

@@ -42,9 +42,9 @@ namespace App
         }
 
         /// <summary>
-        /// Shows a notice with a title on the main window for durationMs, and logs it.
+        /// Shows a notice (its text, then its title) on the main window for durationMs, and logs it.
         /// </summary>
-        public static void A(string title, string text, QuestBot account, int durationMs, params object[] args)
+        public static void A(string text, string title, QuestBot account, int durationMs, params object[] args)
         {
             string body = (args != null && args.Length > 0) ? text + " " + string.Join(" ", args) : text;
             frmMain mainForm = frmMain.frmMainInstance;

@@ -24,19 +24,19 @@ namespace App
             return SessionManager.HasActiveSession && !SessionManager.IsRevoked;
         }
 
-        public static void ShowAccountMessage(string langCheDoAdded, QuestBot auto, params object[] args)
+        public static void ShowAccountMessage(string text, QuestBot auto, params object[] args)
         {
-            A(langCheDoAdded, auto, args);
+            A(text, auto, args);
         }
 
-        public static void ShowAccountMessage(string langCheDoWarning1, string langCheDoWarning2, QuestBot auto, int arg3)
+        public static void ShowAccountMessage(string text, string title, QuestBot auto, int durationMs)
         {
-            A(langCheDoWarning1, langCheDoWarning2, auto, arg3);
+            A(text, title, auto, durationMs);
         }
 
-        public static void ShowMessage(string langHashFileDel, QuestBot arg1)
+        public static void ShowMessage(string text, QuestBot account)
         {
-            A(langHashFileDel, arg1);
+            A(text, account);
         }
     }
 }

@@ -888,7 +888,6 @@ namespace SydeDex
 			this.markProfiles9ToolStripMenuItem.Click += new EventHandler(this.MarkProfiles9Click);
 			this.markProfiles99ToolStripMenuItem.Click += new EventHandler(this.MarkProfiles99Click);
 			this.lvAllAccounts.View = View.Details;
-			this.lvAllAccounts.Columns.Add("lvAllAccounts", 200);
 			this.lvAllAccounts.FullRowSelect = true;
 			this.lvAllAccounts.HideSelection = false;
 			this.lvAllAccounts.Dock = DockStyle.Left;

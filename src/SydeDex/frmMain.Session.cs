@@ -160,7 +160,7 @@ namespace SydeDex
 			JObject response = SessionManager.GetOrCreateApiClient().Purchase(context?.SessionId, context?.SessionToken, context?.Hwid, item, units, out error);
 			if (response == null)
 			{
-				GameHelper.A(Application.ProductName, error, null, 5000);
+				GameHelper.A(error, Application.ProductName, null, 5000);
 				return;
 			}
 			if (response["features"] != null)
