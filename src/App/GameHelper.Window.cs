@@ -1,35 +1,42 @@
 using System;
 using System.Collections.Generic;
 using Automation;
+using Localization;
 using SydeDex;
 
 namespace App
 {
     public static partial class GameHelper
     {
+        /// <summary>
+        /// True when the licence server granted crafting slots to the session's account.
+        /// </summary>
         public static bool HasCheDoAccess()
         {
-            throw new NotImplementedException("Main window and its forms");
+            return frmLogin.GAuto.Settings.Account.MyLicense.GetLimit(StringTable.CheDoLicenseKey()) > 0;
         }
 
+        /// <summary>
+        /// True while a live session lets the licence server count the slots in use.
+        /// </summary>
         public static bool IsRemoteCheckActive()
         {
-            throw new NotImplementedException("Main window and its forms");
+            return SessionManager.HasActiveSession && !SessionManager.IsRevoked;
         }
 
-        public static void ShowAccountMessage(string langCheDoAdded, QuestBot auto, params object[] args)
+        public static void ShowAccountMessage(string text, QuestBot auto, params object[] args)
         {
-            A(langCheDoAdded, auto, args);
+            A(text, auto, args);
         }
 
-        public static void ShowAccountMessage(string langCheDoWarning1, string langCheDoWarning2, QuestBot auto, int arg3)
+        public static void ShowAccountMessage(string text, string title, QuestBot auto, int durationMs)
         {
-            A(langCheDoWarning1, langCheDoWarning2, auto, arg3);
+            A(text, title, auto, durationMs);
         }
 
-        public static void ShowMessage(string langHashFileDel, QuestBot arg1)
+        public static void ShowMessage(string text, QuestBot account)
         {
-            A(langHashFileDel, arg1);
+            A(text, account);
         }
     }
 }

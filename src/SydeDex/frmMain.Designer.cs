@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
+using Localization;
 using SymeTia_Auto_None.Properties;
 
 namespace SydeDex
@@ -699,6 +700,7 @@ namespace SydeDex
 			this.lblTTTime.Name = "lblTTTime";
 			this.leftX.Name = "leftX";
 			this.lvAllAccounts.SelectedIndexChanged += new EventHandler(this.OnAccountSelected);
+			this.lvAllAccounts.SelectedIndexChanged += new EventHandler(this.OnAccountRowSelected);
 			this.lvAllAccounts.View = View.Details;
 			this.lvAllAccounts.Columns.Add("lvAllAccounts", 150);
 			this.lvAllAccounts.Size = new Size(250, 120);
@@ -767,10 +769,12 @@ namespace SydeDex
 			this.cboQ12Xong.Name = "cboQ12Xong";
 			this.cboLocDuoc.Name = "cboLocDuoc";
 			this.cboxNMUutienboc.Text = "cboxNMUutienboc";
+			this.cboQ12Xong.Items.AddRange(new object[] { StringTable.bmp(), StringTable.bmQ(), StringTable.bmR(), StringTable.bmS() });
 			this.cboxNMUutienboc.Name = "cboxNMUutienboc";
 			this.cboxNMUutienboc.AutoSize = true;
 			this.lvItemUse.View = View.Details;
 			this.lvItemUse.Columns.Add("lvItemUse", 150);
+			this.lvItemUse.Columns.Add("numItemUse", 60);
 			this.lvItemUse.Size = new Size(250, 120);
 			this.lvItemUse.FullRowSelect = true;
 			this.btnIdentifyAll.Text = "btnIdentifyAll";
@@ -833,7 +837,7 @@ namespace SydeDex
 			this.cboQ12Xong.SelectedIndexChanged += new EventHandler(this.Q12CompletedChanged);
 			this.cboxChoParty.CheckedChanged += new EventHandler(this.ChoPartyChanged);
 			this.tựĐăngNhậpToolStripMenuItem.DropDownOpening += new EventHandler(this.RefreshLoginProfileMenu);
-			this.cboLocDuoc.SelectedIndexChanged += new EventHandler(this.LocDuocChanged);
+			this.cboLocDuoc.TextChanged += new EventHandler(this.LocDuocChanged);
 			this.btnItemUse.Click += new EventHandler(this.UpdateItemToUse);
 			this.lvItemUse.MouseDown += new MouseEventHandler(this.OnItemListMouseDown);
 			this.lvItemUse.MouseDoubleClick += new MouseEventHandler(this.RemoveItemToUseOnClick);
@@ -851,6 +855,9 @@ namespace SydeDex
 			this.titleMenu.DropDownOpening += new EventHandler(this.SyncTitleMenuCheck);
 			this.gcafeMenu.DropDownOpening += new EventHandler(this.SyncGCafeMenuCheck);
 			this.cboxScheduler.CheckedChanged += new EventHandler(this.ScheduledChanged);
+			this.cboxCauNguyen.CheckedChanged += new EventHandler(this.OnCauNguyenCheckedChanged);
+			this.cboxIsQ1.CheckedChanged += new EventHandler(this.OnQ1CheckedChanged);
+			this.cboxIsYTO.CheckedChanged += new EventHandler(this.OnYtoCheckedChanged);
 			this.profileFormToolStripMenuItem.Click += new EventHandler(this.ShowProfileForm);
 			this.btnIdentifyAll.Click += new EventHandler(this.OnIdentifyAllClick);
 			this.btnForceQuestStep.Click += new EventHandler(this.OnForceQuestStepClick);
@@ -881,7 +888,6 @@ namespace SydeDex
 			this.markProfiles9ToolStripMenuItem.Click += new EventHandler(this.MarkProfiles9Click);
 			this.markProfiles99ToolStripMenuItem.Click += new EventHandler(this.MarkProfiles99Click);
 			this.lvAllAccounts.View = View.Details;
-			this.lvAllAccounts.Columns.Add("lvAllAccounts", 200);
 			this.lvAllAccounts.FullRowSelect = true;
 			this.lvAllAccounts.HideSelection = false;
 			this.lvAllAccounts.Dock = DockStyle.Left;
