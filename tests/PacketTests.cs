@@ -25,6 +25,7 @@ namespace SydeDex.Tests
             TestSetup.StartProgramState();
             SessionManager.ClearSession();
             frmGLogin.LoginQueue.Clear();
+            frmGLogin.MatchingThread = null;
             MemoryReader.Exiting = false;
         }
 
@@ -506,28 +507,25 @@ namespace SydeDex.Tests
             frmGLogin.QueueLogin(list[2], -1);
             frmLogin.GAuto.Settings.optLoginCungLuc = 2;
             List<QuestBot> accounts = frmLogin.GAuto.AllAutoAccounts;
-            Func<Func<bool>, bool> waitFor = done => SpinWait.SpinUntil(done, 2000);
-            frmGLogin.StartMatchingThread();
             try
             {
-                // The queued profile first, then the marked ones in list order, two at a time.
-                Assert.True(waitFor(() => accounts.Count == 2));
-                lock (frmGLogin.LoginQueue)
-                {
-                    Assert.Equal(new[] { list[2], list[0] }, accounts.Select(a => a.AutoProfile));
-                    Assert.All(accounts, a => Assert.True(a.MyFlag.NeedAutoLogin && a.MyFlag.InGameStatus == 3 && a.AutoProfile.IsHandled));
-                    Assert.False(list[1].IsHandled);
-                }
-                // A game login reply frees a place for the last one.
+                // One pass takes the queued profile, then the marked ones in list order, two at a time.
+                frmGLogin.MatchProfiles();
+                Assert.Equal(new[] { list[2], list[0] }, accounts.Select(a => a.AutoProfile));
+                Assert.All(accounts, a => Assert.True(a.MyFlag.NeedAutoLogin && a.MyFlag.InGameStatus == 3 && a.AutoProfile.IsHandled));
+                Assert.False(list[1].IsHandled);
+                // A game login reply, parsed by the account's thread, frees a place for the last
+                // one, which the matching thread takes.
                 GameClient.Find(accounts[0].Target.ProcessID).Deliver(319, new byte[0]);
-                Assert.True(waitFor(() => list[1].IsHandled));
-                Assert.Equal(100, accounts[0].MyFlag.InGameStatus);
+                Assert.True(SpinWait.SpinUntil(() => accounts[0].MyFlag.InGameStatus == 100, 2000));
+                frmGLogin.StartMatchingThread();
+                Assert.True(SpinWait.SpinUntil(() => list[1].IsHandled, 2000));
                 Assert.Same(list[1], accounts[2].AutoProfile);
             }
             finally
             {
                 SessionManager.StopAllAutoAccounts();
-                frmGLogin.MatchingThread.Join();
+                frmGLogin.MatchingThread?.Join();
                 frmGLogin.MatchingThread = null;
                 MemoryReader.Exiting = false;
             }

@@ -80,12 +80,15 @@ namespace SydeDex.Forms
 		/// <summary>
 		/// One pass of the matching thread: the queued profiles, then those marked NeedHandle, not
 		/// yet handled, are each bound to an account, while fewer than optLoginCungLuc (at least
-		/// 1) accounts still wait for their game login reply (InGameStatus 3).
+		/// 1) accounts still wait for their game login reply (InGameStatus 3). The binding is done
+		/// outside the queue's lock: a new account's row is drawn on the window's thread, which
+		/// may be queuing a login.
 		/// </summary>
 		public static void MatchProfiles()
 		{
 			List<QuestBot> accounts = frmLogin.GAuto.AllAutoAccounts;
 			int free = Math.Max(1, frmLogin.GAuto.Settings.optLoginCungLuc) - accounts.FindAll(a => a.AutoProfile != null && a.MyFlag.NeedAutoLogin && a.MyFlag.InGameStatus == 3).Count;
+			List<KeyValuePair<LoginProfile, int>> taken = new List<KeyValuePair<LoginProfile, int>>();
 			lock (LoginQueue)
 			{
 				foreach (LoginProfile profile in frmLogin.GAuto.Settings.ListLoginProfile.ToArray())
@@ -95,21 +98,22 @@ namespace SydeDex.Forms
 						LoginQueue.Add(new KeyValuePair<LoginProfile, int>(profile, -1));
 					}
 				}
-				while (free > 0 && LoginQueue.Count > 0)
+				while (taken.Count < free && LoginQueue.Count > 0)
 				{
-					KeyValuePair<LoginProfile, int> next = LoginQueue[0];
-					LoginQueue.RemoveAt(0);
-					if (next.Key.IsHandled)
+					if (!LoginQueue[0].Key.IsHandled)
 					{
-						continue;
+						taken.Add(LoginQueue[0]);
 					}
-					QuestBot account = next.Value >= 0 && next.Value < accounts.Count ? accounts[next.Value] : MemoryReader.AttachClient(Native.GameClient.Launch());
-					account.AutoProfile = next.Key;
-					account.MyFlag.NeedAutoLogin = true;
-					account.MyFlag.InGameStatus = 3;
-					next.Key.IsHandled = true;
-					free--;
+					LoginQueue.RemoveAt(0);
 				}
+			}
+			foreach (KeyValuePair<LoginProfile, int> next in taken)
+			{
+				QuestBot account = next.Value >= 0 && next.Value < accounts.Count ? accounts[next.Value] : MemoryReader.AttachClient(Native.GameClient.Launch());
+				account.AutoProfile = next.Key;
+				account.MyFlag.NeedAutoLogin = true;
+				account.MyFlag.InGameStatus = 3;
+				next.Key.IsHandled = true;
 			}
 		}
 	}
