@@ -17,7 +17,7 @@ namespace App
         public enum ItemSourceKind { 不明, Đồ_Chế }
 
         public LoginProfile AutoProfile;
-        public BocCollection BocList = new BocCollection();
+        public BocCollection BocList { get { return this.MyBoc; } }
         public bool IsAIEnabled;
         public BocCollection MyBoc = new BocCollection();
         public BotFlags MyFlag = new BotFlags();
@@ -27,15 +27,8 @@ namespace App
         public MonsterList MyQuai = new MonsterList();
         public PlayerState Myself;
         public SkillBook MySkills = new SkillBook();
-        public PetInfo Pets = new PetInfo();
+        public PetInfo Pets { get { return this.MyPet; } }
         public BotSettings Settings = new BotSettings();
         public GameTarget Target = new GameTarget();
-
-        public BotBase()
-        {
-            // BocList and Pets are other names of MyBoc and MyPet: one object each.
-            this.BocList = this.MyBoc;
-            this.Pets = this.MyPet;
-        }
     }
 }
