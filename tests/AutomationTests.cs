@@ -240,19 +240,24 @@ namespace SydeDex.Tests
             this.bot.Settings.HealMapID = 0;
             this.bot.CheckReturnToCity(false);
             Assert.Equal(1, this.ReturnsToTown());
+            Assert.Equal(BotBase.PlayerStatus.VETHANH, this.bot.Myself.Status);
+            this.bot.Myself.Status = BotBase.PlayerStatus.IDLE;
             Assert.Equal(new[] { 30f, 40f, 45f }, new[] { this.bot.Myself.SavedMapID, this.bot.Myself.SavedPosX, this.bot.Myself.SavedPosY });
             this.bot.Myself.HPPercent = 100;
 
             // Without 30601004, then without pet food.
             this.bot.Settings.cboxVeThanhHetBNM = true;
             this.bot.Settings.cboxVeThanhHetThucAn = true;
+            this.bot.Myself.Status = BotBase.PlayerStatus.IDLE;
             this.bot.CheckReturnToCity(false);
             Assert.Equal(1, this.ReturnsToTown());
             this.bot.MyInventory.AllItems[0] = new InventoryItem();
+            this.bot.Myself.Status = BotBase.PlayerStatus.IDLE;
             this.bot.CheckReturnToCity(false);
             Assert.Equal(2, this.ReturnsToTown());
             this.bot.MyInventory.AllItems[0] = new InventoryItem { ItemID = 30601004, ItemCount = 3 };
             this.bot.MyInventory.AllItems[1] = new InventoryItem();
+            this.bot.Myself.Status = BotBase.PlayerStatus.IDLE;
             this.bot.CheckReturnToCity(false);
             Assert.Equal(3, this.ReturnsToTown());
             this.bot.MyInventory.AllItems[1] = new InventoryItem { ItemID = 30602999, ItemCount = 3 };
@@ -261,10 +266,12 @@ namespace SydeDex.Tests
             this.bot.Settings.cboxFullThungVE = true;
             this.bot.Myself.FullThungRoi = true;
             this.bot.Settings.AIMode = BotBase.AIMode2.NHIEMVU;
+            this.bot.Myself.Status = BotBase.PlayerStatus.IDLE;
             this.bot.CheckReturnToCity(false);
             Assert.Equal(3, this.ReturnsToTown());
             this.bot.Settings.AIMode = BotBase.AIMode2.DANHQUANHDIEM;
             this.At(31, 7, 8);
+            this.bot.Myself.Status = BotBase.PlayerStatus.IDLE;
             this.bot.CheckReturnToCity(false);
             Assert.Equal(4, this.ReturnsToTown());
             Assert.False(this.bot.Myself.FullThungRoi);
@@ -273,6 +280,7 @@ namespace SydeDex.Tests
             // In town nothing returns.
             this.bot.Myself.FullThungRoi = true;
             this.At(1, 7, 8);
+            this.bot.Myself.Status = BotBase.PlayerStatus.IDLE;
             this.bot.CheckReturnToCity(false);
             Assert.Equal(4, this.ReturnsToTown());
 

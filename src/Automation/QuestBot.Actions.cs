@@ -278,9 +278,19 @@ namespace Automation
 			GameHelper.PostAction(this, true, ActUseHealingItems);
 		}
 
-		public void UseHealItem(bool arg0)
+		/// <summary>
+		/// Uses the item that takes the character to town; with toTown the account then waits in
+		/// VETHANH, which CheckReturnToCity times from here.
+		/// </summary>
+		public void UseHealItem(bool toTown)
 		{
-			GameHelper.PostAction(this, true, ActUseHealItem, arg0);
+			GameHelper.PostAction(this, true, ActUseHealItem, toTown);
+			if (toTown)
+			{
+				this.Myself.Status = BotBase.PlayerStatus.VETHANH;
+				this.Myself.veThanhFlagTimeStamp.Reset();
+				this.Myself.veThanhFlagTimeStamp.Start();
+			}
 		}
 
 		public void UseInventoryItem(int itemSlot, int targetId, int arg2 = 0, int arg3 = 0, int arg4 = 0, int arg5 = 0)
