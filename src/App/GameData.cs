@@ -44,6 +44,11 @@ namespace App
         public int NPC_ID;
         public int TempToX;
         public int TempToY;
+
+        public AutoPathEntry Copy()
+        {
+            return (AutoPathEntry)this.MemberwiseClone();
+        }
     }
 
     public class BufferedSkill

@@ -4,7 +4,6 @@ using System.Threading;
 using App;
 using Localization;
 using Native;
-using Newtonsoft.Json;
 using SydeDex;
 
 namespace Automation
@@ -53,7 +52,7 @@ namespace Automation
 			for (int map = longMoveMapID; map != mapID; map = cameFrom[map])
 			{
 				// Copies, because the walk writes into the entries (RemapDestination, TempToX/Y).
-				AutoPathEntry entry = JsonConvert.DeserializeObject<AutoPathEntry>(JsonConvert.SerializeObject(gateInto[map]));
+				AutoPathEntry entry = gateInto[map].Copy();
 				entry.MapID = cameFrom[map];
 				path.Insert(0, entry);
 			}
