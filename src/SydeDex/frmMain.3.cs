@@ -23,15 +23,6 @@ namespace SydeDex
 			this.ShowCurrentAccount();
 		}
 
-		/// <summary>
-		/// Selecting an account's row (after OnAccountSelected has made it the current account)
-		/// shows its settings.
-		/// </summary>
-		private void OnAccountRowSelected(object sender, EventArgs e)
-		{
-			this.ShowCurrentAccount();
-		}
-
 		private void ShowCurrentAccount()
 		{
 			QuestBot auto = frmLogin.GAuto.CurrentAuto;

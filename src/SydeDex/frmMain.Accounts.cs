@@ -36,6 +36,9 @@ namespace SydeDex
 			}
 		}
 
+		/// <summary>
+		/// Selecting an account's row makes it the current account and shows its settings.
+		/// </summary>
 		private void OnAccountSelected(object sender, EventArgs e)
 		{
 			if (this.lvAllAccounts.SelectedItems.Count <= 0)
@@ -50,6 +53,7 @@ namespace SydeDex
 					frmLogin.GAuto.CurrentAuto = account;
 				}
 			}
+			this.ShowCurrentAccount();
 		}
 
 		/// <summary>

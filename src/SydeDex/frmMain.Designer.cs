@@ -700,7 +700,6 @@ namespace SydeDex
 			this.lblTTTime.Name = "lblTTTime";
 			this.leftX.Name = "leftX";
 			this.lvAllAccounts.SelectedIndexChanged += new EventHandler(this.OnAccountSelected);
-			this.lvAllAccounts.SelectedIndexChanged += new EventHandler(this.OnAccountRowSelected);
 			this.lvAllAccounts.View = View.Details;
 			this.lvAllAccounts.Columns.Add("lvAllAccounts", 150);
 			this.lvAllAccounts.Size = new Size(250, 120);
