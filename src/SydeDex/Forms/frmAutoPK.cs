@@ -7,7 +7,7 @@ namespace SydeDex.Forms
 	/// <summary>
 	/// Turns PK on or off for the account it is bound to (Myself.IsPK).
 	/// </summary>
-	public class frmAutoPK : Form
+	public class frmAutoPK : ReusedForm
 	{
 		private QuestBot account;
 		private bool loading;
@@ -45,19 +45,6 @@ namespace SydeDex.Forms
 			{
 				account.Myself.IsPK = this.cboxPK.Checked;
 			}
-		}
-
-		/// <summary>
-		/// The main window reuses this one window: closing it only hides it.
-		/// </summary>
-		protected override void OnFormClosing(FormClosingEventArgs e)
-		{
-			if (e.CloseReason == CloseReason.UserClosing)
-			{
-				e.Cancel = true;
-				this.Hide();
-			}
-			base.OnFormClosing(e);
 		}
 	}
 }

@@ -11,7 +11,7 @@ namespace SydeDex.Forms
 	/// bound to: the item, the level, the forge's map, what to do when done, and the numbers (how
 	/// many to buy, how many good items finish the run, the least stars, lines and line value).
 	/// </summary>
-	public class frmCheDo : Form
+	public class frmCheDo : ReusedForm
 	{
 		private QuestBot account;
 		private bool loading;
@@ -109,19 +109,6 @@ namespace SydeDex.Forms
 			settings.numCheDoSao = (int)numCheDoSao.Value;
 			settings.numCheDoDong = (int)numCheDoDong.Value;
 			settings.numCheDoChiSo = (int)numCheDoChiSo.Value;
-		}
-
-		/// <summary>
-		/// The main window reuses this one window: closing it only hides it.
-		/// </summary>
-		protected override void OnFormClosing(FormClosingEventArgs e)
-		{
-			if (e.CloseReason == CloseReason.UserClosing)
-			{
-				e.Cancel = true;
-				this.Hide();
-			}
-			base.OnFormClosing(e);
 		}
 	}
 }

@@ -11,9 +11,9 @@ namespace SydeDex.Forms
 	/// Schedules a task flip (CauNguyen, Q1 or YTO) for the account it is bound to at a date and
 	/// time. When the time comes and the account has scheduling on (its cboxScheduler), its
 	/// DatLichFlag is set and the main window flips the task once, with every licence check of a
-	/// click on the task's box.
+	/// click on the task's box. Closing the window only hides it, so the schedule keeps running.
 	/// </summary>
-	public class frmScheduler : Form
+	public class frmScheduler : ReusedForm
 	{
 		private class Entry
 		{
@@ -101,20 +101,6 @@ namespace SydeDex.Forms
 			{
 				lbEntries.Items.Add(entry.Account.Myself.Name + " " + cboTask.Items[entry.Task] + " " + entry.At.ToString("dd/MM/yyyy HH:mm"));
 			}
-		}
-
-		/// <summary>
-		/// The main window reuses this one window: closing it only hides it, and the schedule keeps
-		/// running.
-		/// </summary>
-		protected override void OnFormClosing(FormClosingEventArgs e)
-		{
-			if (e.CloseReason == CloseReason.UserClosing)
-			{
-				e.Cancel = true;
-				this.Hide();
-			}
-			base.OnFormClosing(e);
 		}
 	}
 }
