@@ -82,9 +82,9 @@ namespace App
             return frmLogin.GAuto != null && frmLogin.GAuto.Settings.AppMode == BotBase.AppMode3.Pro;
         }
 
-        public static string A(string text, string start, string end, int arg3, int arg4)
+        public static string A(string text, string start, string end, int startNth, int endNth)
         {
-            return ExtractBetween(text, start, end, arg3, arg4);
+            return ExtractBetween(text, start, end, startNth, endNth);
         }
     }
 }
