@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -9,6 +10,7 @@ using App.Core;
 using Automation;
 using Localization;
 using Native;
+using SydeDex.Forms;
 using Xunit;
 
 namespace SydeDex.Tests
@@ -65,6 +67,7 @@ namespace SydeDex.Tests
         public void MoreGameInputLaunchesThatManyClientsAsAccountsWithRows()
         {
             ListView rows = this.Rows();
+            TestSetup.StartFreeSession(3);
             foreach (string input in new[] { "abc", "0", "-1", "2" })
             {
                 // OnInputProcessCount's rule after its input box: TryParse, then only counts above zero.
@@ -159,9 +162,29 @@ namespace SydeDex.Tests
         }
 
         [Fact]
+        public void LaunchesPastTheLicencesAccountCapLaunchNothingAndTellTheUser()
+        {
+            this.Rows();
+            int notices = GameHelper.LogLines.Count(l => l.Contains(frmMain.langDisableTinhNang));
+            this.form.LaunchGameProcesses(2);
+            Assert.Empty(Accounts);
+            TestSetup.StartFreeSession(1);
+            this.form.LaunchGameProcesses(3);
+            Assert.Single(Accounts);
+            // The matching thread's new client is held to the same cap.
+            LoginProfile profile = new LoginProfile { Username = "u" };
+            frmGLogin.QueueLogin(profile, -1);
+            frmGLogin.MatchProfiles();
+            Assert.Single(Accounts);
+            Assert.False(profile.IsHandled || profile.NeedHandle);
+            Assert.Equal(notices + 3, GameHelper.LogLines.Count(l => l.Contains(frmMain.langDisableTinhNang)));
+        }
+
+        [Fact]
         public void RemovingSelectedAccountsStopsAndDropsOnlyThem()
         {
             ListView rows = this.Rows();
+            TestSetup.StartFreeSession(3);
             this.form.LaunchGameProcesses(3);
             QuestBot[] all = Accounts.ToArray();
             rows.Items[0].Selected = true;
@@ -181,6 +204,7 @@ namespace SydeDex.Tests
         public void RestartAllResetsEveryAccountAndStopAllStopsThem()
         {
             ListView rows = this.Rows();
+            TestSetup.StartFreeSession(3);
             this.form.LaunchGameProcesses(2);
             QuestBot[] all = Accounts.ToArray();
             Thread[] before = new Thread[2];

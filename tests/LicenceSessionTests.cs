@@ -8,6 +8,7 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Threading;
+using System.Windows.Forms;
 using App;
 using App.Core;
 using Automation;
@@ -427,7 +428,7 @@ namespace SydeDex.Tests
         }
 
         [Fact]
-        public void PurchaseRefusedByTheStandInLeavesTheLicenceLimitAsItWas()
+        public void PurchaseIsAskedFirstAndRefusedByTheStandInLeavesTheLicenceLimitAsItWas()
         {
             UseServer(standIn.Url);
             SessionManager.ApplyLoginResponse(Login(), "hw1");
@@ -435,14 +436,62 @@ namespace SydeDex.Tests
             account.MyLicense.ListTinhNang.Add(new LicenseFeature { Key = "Q1", Slots = 2 });
             frmMain form = new frmMain();
             int lines = GameHelper.LogLines.Count;
-            form.ShowBuyLicenseDialog(1, 0, "Q1", false, false);
-            form.ShowBuyLicense(true);
-            form.ShowBuyHourPrompt();
+            Action buyAll = () =>
+            {
+                form.ShowBuyLicenseDialog(3, 0, "Q1", false, false);
+                form.ShowBuyLicense(true);
+                form.ShowBuyHourPrompt();
+            };
+            // No asks the server nothing: the stand-in would log every request as refused. The
+            // boxes show on a thread of their own: an earlier test's Application.Exit leaves its
+            // thread a quit message, which would end them at once.
+            List<string> asked = null;
+            int sentOnNo = -1;
+            Thread buyer = new Thread(() =>
+            {
+                asked = TestSetup.Answering(DialogResult.No, buyAll);
+                sentOnNo = GameHelper.LogLines.Skip(lines).Count(l => l.Contains("purchase refused"));
+                TestSetup.Answering(DialogResult.Yes, buyAll);
+            });
+            buyer.Start();
+            buyer.Join();
+            Assert.Equal(3, asked.Count);
+            Assert.Contains("Q1 x 3", asked[0]);
+            Assert.Equal(0, sentOnNo);
             Assert.Equal(2, account.MyLicense.GetLimit("Q1"));
             Assert.Equal(2, account.MyLicense.CountSlots("Q1"));
             Assert.Equal(12.5, account.RemainGGoldBalance);
             Assert.Equal(3, GameHelper.LogLines.Skip(lines).Count(l => l.Contains("purchase refused")));
             form.Dispose();
+        }
+
+        [Fact]
+        public void ServerDatesKeepTheirZoneOnAMachineOutsideUtc()
+        {
+            using Served served = new Served();
+            UseServer(served.Url);
+            SessionManager.ApplyLoginResponse(Login(), "hw1");
+            DateTime vietnam = DateTime.UtcNow.AddHours(7);
+            served.Answers["heartbeat"] = new JObject
+            {
+                ["ok"] = true,
+                ["pro_expire_date"] = vietnam.AddHours(1).ToString("yyyy-MM-ddTHH:mm:ss") + "+07:00",
+                ["server_utc"] = vietnam.ToString("yyyy-MM-ddTHH:mm:ss") + "+07:00"
+            };
+            string error;
+            Environment.SetEnvironmentVariable("TZ", "Asia/Ho_Chi_Minh");
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                SessionManager.ApplyHeartbeat(SessionManager.GetOrCreateApiClient().AuthenticateUser("s1", "t1", "hw1", out error));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", null);
+                TimeZoneInfo.ClearCachedData();
+            }
+            Assert.InRange(SessionManager.ServerClockOffset.TotalSeconds, -5, 5);
+            Assert.InRange(SessionManager.GetRemainingProMs(), 3590000, 3600000);
         }
 
         [Fact]

@@ -218,7 +218,7 @@ namespace SydeDex.Tests
             foreach (var task in refused)
             {
                 int purchases = GameHelper.LogLines.Count(l => l.Contains("purchase refused"));
-                Click(task.Box);
+                TestSetup.Answering(DialogResult.Yes, () => Click(task.Box));
                 Assert.False(task.On() || a.IsAIEnabled);
                 Assert.Equal(task.Balloon, LastBalloon());
                 Assert.Equal(purchases + 1, GameHelper.LogLines.Count(l => l.Contains("purchase refused")));

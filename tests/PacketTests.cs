@@ -500,6 +500,7 @@ namespace SydeDex.Tests
             }
             List<LoginProfile> list = frmLogin.GAuto.Settings.ListLoginProfile;
             LoginProfile added = Assert.Single(list);
+            StartProSession();
             Assert.Equal(new[] { "u", "pw", "s", StringTable.PublisherKindA() }, new[] { added.Username, added.Password, added.Server, added.NPH });
 
             Profiles(2);
@@ -527,6 +528,44 @@ namespace SydeDex.Tests
                 SessionManager.StopAllAutoAccounts();
                 frmGLogin.MatchingThread?.Join();
                 frmGLogin.MatchingThread = null;
+                MemoryReader.Exiting = false;
+            }
+        }
+
+        [Fact]
+        public void ABoundProfileLogsInOnItsClientAndIsInGameOnceTheLoadingWaitIsOver()
+        {
+            StartProSession();
+            List<LoginProfile> list = Profiles(2);
+            list[0].Password = "pw";
+            frmGLogin.QueueLogin(list[0], -1);
+            frmGLogin.QueueLogin(list[1], -1);
+            frmLogin.GAuto.Settings.optLoginCungLuc = 2;
+            List<QuestBot> accounts = frmLogin.GAuto.AllAutoAccounts;
+            try
+            {
+                frmGLogin.MatchProfiles();
+                GameClient[] clients = accounts.Select(a => GameClient.Find(a.Target.ProcessID)).ToArray();
+                ClientAction login = Assert.Single(clients[0].Actions);
+                Assert.Equal(QuestBot.ActGameLogin, login.Code);
+                Assert.Equal(new object[] { "u0", "pw", "s0", StringTable.PublisherKindA() }, login.Args);
+                Assert.Equal("u1", Assert.Single(clients[1].Actions).Args[0]);
+
+                byte[] invalidPassword = new byte[54];
+                invalidPassword[50] = 1;
+                clients[1].Deliver(223, invalidPassword);
+                clients[0].Deliver(319, new byte[0]);
+                Assert.True(SpinWait.SpinUntil(() => accounts[0].MyFlag.InGameStatus == 100 && accounts[1].MyFlag.InGameStatus == 4, 2000));
+                Thread.Sleep(100);
+                Assert.False(accounts[0].MyFlag.IsInGame);
+                // The loading wait is over.
+                accounts[0].MyFlag.InGameFinishLoadingStamp = frmLogin.GlobalTimer.ElapsedMilliseconds;
+                Assert.True(SpinWait.SpinUntil(() => accounts[0].MyFlag.IsInGame, 2000));
+                Assert.False(accounts[1].MyFlag.IsInGame);
+            }
+            finally
+            {
+                SessionManager.StopAllAutoAccounts();
                 MemoryReader.Exiting = false;
             }
         }

@@ -21,7 +21,7 @@ namespace Automation
 			ActSendRecordChat = 30, ActSendTalkNpc = 31, ActSetSiFlag = 32, ActShowInventoryDetail = 33,
 			ActSummonPet = 34, ActTalkToNearestNpc = 35, ActTalkToNearestNpcQuick = 36, ActToggleMission = 37,
 			ActToggleMount = 38, ActTryFeedPet = 39, ActUseHealingItems = 40, ActUseHealItem = 41,
-			ActUseInventoryItem = 42, ActUseInventoryItems = 43, ActUseNgaMiBuffs = 44;
+			ActUseInventoryItem = 42, ActUseInventoryItems = 43, ActUseNgaMiBuffs = 44, ActGameLogin = 45;
 
 		/// <summary>
 		/// The account's AI thread (see MemoryReader.AttachClient).
@@ -214,6 +214,14 @@ namespace Automation
 		public void SendChat(int channel, string message, bool arg2, string receiver)
 		{
 			GameHelper.PostAction(this, true, ActSendChat, channel, message, arg2, receiver);
+		}
+
+		/// <summary>
+		/// Logs the client in with a game-account profile: its username, password, server and publisher.
+		/// </summary>
+		public void SendGameLogin(LoginProfile profile)
+		{
+			GameHelper.PostAction(this, true, ActGameLogin, profile.Username, profile.Password, profile.Server, profile.NPH);
 		}
 
 		public void SendRecordChat()

@@ -19,6 +19,18 @@ namespace Automation
 		public List<int> NpcShopItems = new List<int>();
 
 		/// <summary>
+		/// A game login is in game once its reply set status 100 and the loading wait after it
+		/// (InGameFinishLoadingStamp) has passed.
+		/// </summary>
+		public void CheckGameLoginDone()
+		{
+			if (this.MyFlag.InGameStatus == 100 && this.GetElapsedMillis() >= this.MyFlag.InGameFinishLoadingStamp)
+			{
+				this.MyFlag.IsInGame = true;
+			}
+		}
+
+		/// <summary>
 		/// 0 outside a party, 2 for the party's leader (its first member), 1 for another member.
 		/// </summary>
 		public int GetPartyRole()

@@ -57,14 +57,33 @@ namespace SydeDex
 		}
 
 		/// <summary>
-		/// Starts count game clients and makes an account of each.
+		/// Starts count game clients and makes an account of each, as far as the licence's account
+		/// cap allows.
 		/// </summary>
 		public void LaunchGameProcesses(int count)
 		{
 			for (int i = 0; i < count; i++)
 			{
-				MemoryReader.AttachClient(GameClient.Launch());
+				if (LaunchAccount() == null)
+				{
+					return;
+				}
 			}
+		}
+
+		/// <summary>
+		/// Starts a game client and makes an account of it while fewer accounts run than the
+		/// licence allows (SessionManager.GetMaxAccountsAllowed). Past the cap nothing is launched,
+		/// the user is told that the feature is off, and the result is null.
+		/// </summary>
+		public static QuestBot LaunchAccount()
+		{
+			if (frmLogin.GAuto.AllAutoAccounts.Count >= SessionManager.GetMaxAccountsAllowed())
+			{
+				GameHelper.A(langDisableTinhNang, Application.ProductName, null, 5000);
+				return null;
+			}
+			return MemoryReader.AttachClient(GameClient.Launch());
 		}
 	}
 }

@@ -125,7 +125,7 @@ namespace SydeDex
 		}
 
 		/// <summary>
-		/// Buys one hour.
+		/// Offers one hour.
 		/// </summary>
 		public void ShowBuyHourPrompt()
 		{
@@ -133,7 +133,7 @@ namespace SydeDex
 		}
 
 		/// <summary>
-		/// Buys the first package of the price list.
+		/// Offers the first package of the price list.
 		/// </summary>
 		public void ShowBuyLicense(bool arg0)
 		{
@@ -142,7 +142,7 @@ namespace SydeDex
 		}
 
 		/// <summary>
-		/// Buys units of the licence kind item.
+		/// Offers units of the licence kind item.
 		/// </summary>
 		public void ShowBuyLicenseDialog(int units, int arg1, string item, bool arg3, bool datLichFlag)
 		{
@@ -150,11 +150,16 @@ namespace SydeDex
 		}
 
 		/// <summary>
-		/// Asks the licence server for the purchase. A refusal is told and changes nothing; a grant
-		/// brings the licences ("features") and the session's new state (as a heartbeat does).
+		/// Asks the user whether to buy units of item, and on Yes asks the licence server for the
+		/// purchase. A refusal is told and changes nothing; a grant brings the licences
+		/// ("features") and the session's new state (as a heartbeat does).
 		/// </summary>
 		private void RequestPurchase(string item, int units)
 		{
+			if (MessageBox.Show(this, item + " x " + units + "?", Application.ProductName, MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes)
+			{
+				return;
+			}
 			CoreLaunchContext context = SessionManager.Context;
 			string error;
 			JObject response = SessionManager.GetOrCreateApiClient().Purchase(context?.SessionId, context?.SessionToken, context?.Hwid, item, units, out error);

@@ -51,6 +51,7 @@ namespace App.Core
                     }
                 }
                 ParseIncomingPackets(account);
+                account.CheckGameLoginDone();
                 if (account.IsAIEnabled)
                 {
                     try

@@ -79,8 +79,9 @@ namespace SydeDex.Forms
 
 		/// <summary>
 		/// One pass of the matching thread: the queued profiles, then those marked NeedHandle, not
-		/// yet handled, are each bound to an account, while fewer than optLoginCungLuc (at least
-		/// 1) accounts still wait for their game login reply (InGameStatus 3). The binding is done
+		/// yet handled, are each bound to an account (a new one while the licence's account cap
+		/// allows) and logged in on its client, while fewer than optLoginCungLuc (at least 1)
+		/// accounts still wait for their game login reply (InGameStatus 3). The binding is done
 		/// outside the queue's lock: a new account's row is drawn on the window's thread, which
 		/// may be queuing a login.
 		/// </summary>
@@ -109,11 +110,18 @@ namespace SydeDex.Forms
 			}
 			foreach (KeyValuePair<LoginProfile, int> next in taken)
 			{
-				QuestBot account = next.Value >= 0 && next.Value < accounts.Count ? accounts[next.Value] : MemoryReader.AttachClient(Native.GameClient.Launch());
+				QuestBot account = next.Value >= 0 && next.Value < accounts.Count ? accounts[next.Value] : frmMain.LaunchAccount();
+				if (account == null)
+				{
+					// Past the licence's account cap: the profile is no longer queued.
+					next.Key.NeedHandle = false;
+					continue;
+				}
 				account.AutoProfile = next.Key;
 				account.MyFlag.NeedAutoLogin = true;
 				account.MyFlag.InGameStatus = 3;
 				next.Key.IsHandled = true;
+				account.SendGameLogin(next.Key);
 			}
 		}
 	}

@@ -85,7 +85,8 @@ namespace SydeDex.Licensing
                         }
                     }
                 }
-                JObject response = JObject.Parse(text);
+                // Dates stay the server's own text, with their zone, for SessionManager.ParseUtc.
+                JObject response = JsonConvert.DeserializeObject<JObject>(text, new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
                 if ((bool?)response["ok"] != true)
                 {
                     error = (string)response["error"] ?? "refused";
