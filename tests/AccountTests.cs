@@ -117,7 +117,32 @@ namespace SydeDex.Tests
 
             // The loop ends when the program exits.
             MemoryReader.Exiting = true;
-            Assert.True(account.AIThread.Join(1000));
+            Assert.True(account.PacketThread.Join(1000));
+        }
+
+        [Fact]
+        public void APacketDeliveredWhileARoutineWaitsReachesItBeforeItsWaitEnds()
+        {
+            GameClient client = GameClient.Launch();
+            QuestBot account = MemoryReader.AttachClient(client);
+            frmLogin.GAuto.Settings.TrungAcItemID = 30900001;
+            account.Settings.AIMode = BotBase.AIMode2.NHIEMVU;
+            account.Settings.cboxTANhanNV = true;
+            account.Myself.ID = 7;
+            account.Myself.HPPercent = 100;
+            account.Myself.MapID = 1;
+            account.Myself.PosX = account.Myself.PosY = 225;
+            account.Myself.IsTrungAc = true;
+            account.IsAIEnabled = true;
+
+            // At its NPC the event quest waits up to 10 s for the event item in bag slot 60.
+            WaitFor(() => client.Actions.Exists(a => a.Code == QuestBot.ActSendTalkNpc));
+            byte[] item = new byte[9];
+            item[0] = 60;
+            BitConverter.GetBytes(30900001).CopyTo(item, 1);
+            client.Deliver(1062, item);
+            // The item is used only when the wait found it: a timed-out wait marks it used.
+            Assert.True(SpinWait.SpinUntil(() => client.Actions.Exists(a => a.Code == QuestBot.ActUseInventoryItem), 5000));
         }
 
         [Fact]

@@ -54,8 +54,7 @@ namespace SydeDex.Tests
         private static void Deliver(QuestBot w, GameClient c, int opcode, byte[] packet)
         {
             c.Deliver(opcode, packet.Skip(6).ToArray());
-            Array.Copy(c.Ring, w.Target._RingRef, c.Ring.Length);
-            w.Myself.PacketWriteIndex = c.WriteIndex;
+            CopyClientRing(w, c);
         }
 
         private static void Run(QuestBot w, GameClient c, int opcode, byte[] packet)
@@ -99,8 +98,7 @@ namespace SydeDex.Tests
 
             // A zero opcode opens the error window; 7 s later the ring is reset.
             c.DeliverRaw(new byte[] { 0, 0, 4, 0, 0, 0, 1, 2, 3, 4 });
-            Array.Copy(c.Ring, w.Target._RingRef, c.Ring.Length);
-            w.Myself.PacketWriteIndex = c.WriteIndex;
+            CopyClientRing(w, c);
             long read = w.Myself.PacketReadIndex;
             ParseIncomingPackets(w);
             long stamp = w.Myself.stampErrorPacket;
@@ -126,19 +124,21 @@ namespace SydeDex.Tests
         }
 
         [Fact]
-        public void InventoryPacketFillsItsSlot()
+        public void InventoryPacketFillsItsSlotWithTheItemsKind()
         {
             QuestBot w = Account(1, out GameClient c);
             byte[] p = new byte[40];
             p[InventoryPacket.Slot] = 12;
             Int(p, InventoryPacket.ItemID, 30015);
             U16(p, InventoryPacket.Count, 250);
-            Text(p, InventoryPacket.Name, "Elixir");
+            Text(p, Text(p, InventoryPacket.Name, "Elixir"), StringTable.bZ());
             Run(w, c, 1062, p);
             InventoryItem item = w.MyInventory.AllItems[12];
             Assert.Equal(30015, item.ItemID);
             Assert.Equal(250, item.ItemCount);
             Assert.Equal("Elixir", item.ItemName);
+            // Its kind is one that the bag sale takes.
+            Assert.True(w.SellBannedItems(0, true));
         }
 
         [Fact]
@@ -334,6 +334,28 @@ namespace SydeDex.Tests
             Encoding.UTF8.GetBytes(name).CopyTo(p, 11);
             Text(p, 11 + name.Length, message);
             return p;
+        }
+
+        [Fact]
+        public void AChatPacketStartingInTheRingsLastBytesIsHandledByTheAccountsReader()
+        {
+            GameClient c = GameClient.Launch();
+            QuestBot w = AttachClient(c);
+            w.Myself.MapID = 1;
+            try
+            {
+                // Fillers take the ring to 5 bytes before its end: the chat's header fills its last 4, its body wraps.
+                for (int i = 0; i < 3; i++) c.Deliver(1, new byte[2723]);
+                Assert.True(SpinWait.SpinUntil(() => w.Myself.PacketReadIndex == GameClient.RingSize - 5, 2000));
+                c.Deliver(986, Chat(4, StringTable.AcBaPhaiMarker() + StringTable.AcBaPhaiKeyword() + StringTable.AcBaPhaiStart() + "Boss" + StringTable.AcBaPhaiEnd()).Skip(6).ToArray());
+                Assert.True(SpinWait.SpinUntil(() => w.Settings.AcBaPhai == "Boss", 2000));
+                Assert.True(w.PacketThread.IsAlive);
+            }
+            finally
+            {
+                SessionManager.StopAllAutoAccounts();
+                MemoryReader.Exiting = false;
+            }
         }
 
         [Fact]

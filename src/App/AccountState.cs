@@ -124,7 +124,11 @@ namespace App
         public int RingPacketSize = Native.GameClient.RingSize;
         public int SubVersion;
         public int VersionNum;
-        public byte[] _RingRef = new byte[Native.GameClient.RingSize];
+        /// <summary>
+        /// The account's copy of the client's ring, and 11 bytes more for ParseIncomingPackets'
+        /// raw reads that run past the ring's end without wrapping.
+        /// </summary>
+        public byte[] _RingRef = new byte[Native.GameClient.RingSize + 11];
         public bool bufferEmpty;
         public byte[] tempNewPacket = new byte[4096];
     }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using App;
 using Native;
 using SydeDex;
@@ -8,6 +9,11 @@ namespace Automation
 {
 	public partial class QuestBot : BotBase
 	{
+		/// <summary>
+		/// The account's reader thread, beside its AIThread (see MemoryReader.AttachClient).
+		/// </summary>
+		public Thread PacketThread;
+
 		/// <summary>
 		/// The captcha image that the login server sent, as its bytes (MemoryReader.LoadCaptchaImage).
 		/// </summary>

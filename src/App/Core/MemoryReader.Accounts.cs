@@ -12,7 +12,7 @@ namespace App.Core
 
         /// <summary>
         /// Makes an account of a running client: a QuestBot bound to it, added to the account
-        /// list with its AI thread started and its row shown. Returns the new account.
+        /// list with its reader and AI threads started and its row shown. Returns the new account.
         /// </summary>
         public static QuestBot AttachClient(Native.GameClient client)
         {
@@ -21,36 +21,65 @@ namespace App.Core
             account.Target.VersionNum = client.VersionNum;
             account.Target.SubVersion = client.SubVersion;
             frmLogin.GAuto.AllAutoAccounts.Add(account);
-            StartAIThread(account);
+            StartThreads(account);
             RefreshAccountRows();
             return account;
         }
 
-        private static void StartAIThread(QuestBot account)
+        private static void StartThreads(QuestBot account)
         {
             account.Settings.AIWhileLoop = true;
-            account.AIThread = new Thread(() => RunAIThread(account));
-            account.AIThread.IsBackground = true;
-            account.AIThread.Start();
+            account.PacketThread = StartThread(() => RunPacketThread(account));
+            account.AIThread = StartThread(() => RunAIThread(account));
+        }
+
+        private static Thread StartThread(ThreadStart loop)
+        {
+            Thread thread = new Thread(loop);
+            thread.IsBackground = true;
+            thread.Start();
+            return thread;
         }
 
         /// <summary>
-        /// The account's AI thread: reads what its client received, then runs its routines.
+        /// The account's reader thread: copies what its client received and parses it, also while
+        /// a routine waits on the AI thread.
         /// </summary>
-        private static void RunAIThread(QuestBot account)
+        private static void RunPacketThread(QuestBot account)
         {
             while (account.Settings.AIWhileLoop && !Exiting)
             {
                 GameClient client = GameClient.Find(account.Target.ProcessID);
                 if (client != null)
                 {
-                    lock (client.Ring)
-                    {
-                        Array.Copy(client.Ring, account.Target._RingRef, client.Ring.Length);
-                        account.Myself.PacketWriteIndex = client.WriteIndex;
-                    }
+                    CopyClientRing(account, client);
                 }
                 ParseIncomingPackets(account);
+                Thread.Sleep(20);
+            }
+        }
+
+        /// <summary>
+        /// Copies the client's ring and write index into the account. Past the ring's end the copy
+        /// goes on from the ring's start, as a packet there does.
+        /// </summary>
+        public static void CopyClientRing(QuestBot account, GameClient client)
+        {
+            lock (client.Ring)
+            {
+                Array.Copy(client.Ring, account.Target._RingRef, client.Ring.Length);
+                Array.Copy(client.Ring, 0, account.Target._RingRef, client.Ring.Length, account.Target._RingRef.Length - client.Ring.Length);
+                account.Myself.PacketWriteIndex = client.WriteIndex;
+            }
+        }
+
+        /// <summary>
+        /// The account's AI thread: runs its routines.
+        /// </summary>
+        private static void RunAIThread(QuestBot account)
+        {
+            while (account.Settings.AIWhileLoop && !Exiting)
+            {
                 if (account.IsAIEnabled)
                 {
                     try
@@ -76,7 +105,7 @@ namespace App.Core
         }
 
         /// <summary>
-        /// Stops the thread of account i, then drops the account and its row (remove) or starts
+        /// Stops the threads of account i, then drops the account and its row (remove) or starts
         /// it again from an empty ring.
         /// </summary>
         public static void ResetAccount(int i, bool remove, bool arg2)
@@ -86,6 +115,10 @@ namespace App.Core
             if (account.AIThread != null)
             {
                 account.AIThread.Join();
+            }
+            if (account.PacketThread != null)
+            {
+                account.PacketThread.Join();
             }
             if (remove)
             {
@@ -102,7 +135,7 @@ namespace App.Core
                 account.ResetRing();
                 account.ResetPacket();
                 account.ResetEventState();
-                StartAIThread(account);
+                StartThreads(account);
             }
         }
 

@@ -16,7 +16,7 @@ namespace App.Core
     {
         /// <summary>Captcha image (login): the whole body is the image.</summary>
         public static class CaptchaImagePacket { public const int Image = 6; }
-        /// <summary>One inventory slot: its index, item id, count and item name.</summary>
+        /// <summary>One inventory slot: its index, item id, count and name, then the item's kind after the name.</summary>
         public static class InventoryPacket { public const int Slot = 6, ItemID = 7, Count = 11, Name = 13; }
         /// <summary>The party's members, leader first: a count byte, then the ids.</summary>
         public static class PartyListPacket { public const int Count = 6, Members = 7; }
@@ -200,6 +200,7 @@ namespace App.Core
             item.ItemID = BitConverter.ToInt32(p, InventoryPacket.ItemID);
             item.ItemCount = ByteReader.ReadUInt16(p, InventoryPacket.Count);
             item.ItemName = ReadText(p, InventoryPacket.Name);
+            item.ItemType = ReadText(p, InventoryPacket.Name + 1 + p[InventoryPacket.Name]);
         }
 
         public static void UpdateMonsterInfo(QuestBot w, int wORD2, int trueSize)
