@@ -442,22 +442,12 @@ namespace SydeDex.Tests
                 form.ShowBuyLicense(true);
                 form.ShowBuyHourPrompt();
             };
-            // No asks the server nothing: the stand-in would log every request as refused. The
-            // boxes show on a thread of their own: an earlier test's Application.Exit leaves its
-            // thread a quit message, which would end them at once.
-            List<string> asked = null;
-            int sentOnNo = -1;
-            Thread buyer = new Thread(() =>
-            {
-                asked = TestSetup.Answering(DialogResult.No, buyAll);
-                sentOnNo = GameHelper.LogLines.Skip(lines).Count(l => l.Contains("purchase refused"));
-                TestSetup.Answering(DialogResult.Yes, buyAll);
-            });
-            buyer.Start();
-            buyer.Join();
+            // No asks the server nothing: the stand-in would log every request as refused.
+            List<string> asked = TestSetup.Answering(DialogResult.No, buyAll);
             Assert.Equal(3, asked.Count);
             Assert.Contains("Q1 x 3", asked[0]);
-            Assert.Equal(0, sentOnNo);
+            Assert.Equal(0, GameHelper.LogLines.Skip(lines).Count(l => l.Contains("purchase refused")));
+            TestSetup.Answering(DialogResult.Yes, buyAll);
             Assert.Equal(2, account.MyLicense.GetLimit("Q1"));
             Assert.Equal(2, account.MyLicense.CountSlots("Q1"));
             Assert.Equal(12.5, account.RemainGGoldBalance);

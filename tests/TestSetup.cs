@@ -40,6 +40,12 @@ namespace SydeDex.Tests
         public static List<string> Answering(DialogResult answer, Action act)
         {
             List<string> texts = new List<string>();
+            // Quit messages that earlier tests' exits left queued here would end the boxes at once;
+            // each pass of DoEvents takes one.
+            for (int i = 0; i < 10; i++)
+            {
+                Application.DoEvents();
+            }
             using (System.Windows.Forms.Timer answerer = new System.Windows.Forms.Timer { Interval = 50 })
             {
                 answerer.Tick += (s, e) =>
