@@ -117,6 +117,12 @@ namespace SydeDex.Tests
             ("cboxIsQ1", q => q.Myself.IsQ1, frmMain.langQ12Start, frmMain.langQ1Stop),
             ("cboxIsYTO", q => q.Myself.isYTO, frmMain.langYTOStart, frmMain.langYTOStop),
             ("cboxIsCheDo", q => q.Myself.IsCheDo, frmMain.langCheDoStart, frmMain.langCheDoStop),
+            // The routines' own task boxes tell start and stop by the box's hint.
+            ("cboxIsTrungAc", q => q.Myself.IsTrungAc, frmMain.langAutoTrungAc, frmMain.langAutoTrungAc),
+            ("cboxLuyenKim", q => q.Myself.IsLuyenKim, frmMain.langAutoLK, frmMain.langAutoLK),
+            ("cboxIsXayDung", q => q.Myself.IsXayDung, frmMain.langAutoXD, frmMain.langAutoXD),
+            ("cboxThuHoach", q => q.Myself.isThuHoach, StringTable.ThuHoachTip(), StringTable.ThuHoachTip()),
+            ("cboxIsBachHoaDuyen", q => q.Myself.isBonHoa, StringTable.BachHoaDuyenTip(), StringTable.BachHoaDuyenTip()),
         };
 
         [Fact]
@@ -339,6 +345,36 @@ namespace SydeDex.Tests
         }
 
         [Fact]
+        public void SettingsBoxesWriteOnlyTheCurrentAccountUnderTheirLicenceCheck()
+        {
+            QuestBot b = Account("b", 2);
+            QuestBot a = Account("a", 1);
+            SelectRow(a);
+            // Without a session the free policy keeps selling off: the box is refused.
+            Click("cboxTuMuaBan");
+            Assert.False(a.Settings.cboxTuMuaBan);
+            Assert.Equal(frmMain.langDisableTinhNang, LastBalloon());
+            StartSession(1);
+            SelectRow(a);
+            Click("cboxTuMuaBan");
+            Click("cboxGiuVuKhi");
+            NumericUpDown radius = Ctl<NumericUpDown>("numBHDBanKinh");
+            radius.Focus();
+            radius.Value = 9;
+            TextBox x = Ctl<TextBox>("txtToaDoX");
+            x.Focus();
+            x.Text = "55";
+            Assert.True(a.Settings.cboxTuMuaBan && a.Settings.cboxGiuVuKhi);
+            Assert.Equal(9 + 55, a.Settings.numBHDBanKinh + a.Settings.CenterX);
+            // Showing the other account writes nothing back to either.
+            SelectRow(b);
+            Assert.Equal(0, radius.Value);
+            Assert.False(b.Settings.cboxTuMuaBan || b.Settings.cboxGiuVuKhi);
+            Assert.Equal(0, b.Settings.numBHDBanKinh + b.Settings.CenterX);
+            Assert.Equal(9 + 55, a.Settings.numBHDBanKinh + a.Settings.CenterX);
+        }
+
+        [Fact]
         public void CheckingASkillRowSetsTheSkillAndTellsTheAccountThroughItsList()
         {
             QuestBot a = Account("a", 1);
@@ -484,6 +520,8 @@ namespace SydeDex.Tests
             };
             foreach (var g in groups)
             {
+                // Each control fits inside the open height.
+                Assert.All(Ctl<GroupBox>(g.Group).Controls.Cast<Control>(), c => Assert.InRange(c.Bottom, 0, g.Height));
                 foreach (bool expanded in new[] { true, false })
                 {
                     Call(g.Handler);

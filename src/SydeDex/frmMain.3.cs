@@ -56,6 +56,24 @@ namespace SydeDex
 				cboxIsYTO.Checked = auto.Myself.isYTO;
 				cboxIsCheDo.Checked = auto.Myself.IsCheDo;
 				cboxGiamDinh.Checked = auto.Myself.isGiamDinh;
+				cboxIsTrungAc.Checked = auto.Myself.IsTrungAc;
+				cboxLuyenKim.Checked = auto.Myself.IsLuyenKim;
+				cboxIsXayDung.Checked = auto.Myself.IsXayDung;
+				cboxThuHoach.Checked = auto.Myself.isThuHoach;
+				cboxIsBachHoaDuyen.Checked = auto.Myself.isBonHoa;
+				cboxTuMuaBan.Checked = auto.Settings.cboxTuMuaBan;
+				cboxVutDoKhiFull.Checked = auto.Settings.cboxVutDoKhiFull;
+				cboxSkillOnOff.Checked = auto.Settings.cboxSkillOnOff;
+				cboxGiuVuKhi.Checked = auto.Settings.cboxGiuVuKhi;
+				cboxVeThanhHetBNM.Checked = auto.Settings.cboxVeThanhHetBNM;
+				cboxVeThanhHetThucAn.Checked = auto.Settings.cboxVeThanhHetThucAn;
+				cboxFullThungVT.Checked = auto.Settings.cboxFullThungVE;
+				cboxNhatTuyetDungIm.Checked = auto.Settings.cboxNhatTuyetDungIm;
+				numBHDBanKinh.Value = auto.Settings.numBHDBanKinh;
+				numHPPercent.Value = auto.Settings.numVeThanhHP;
+				numMPPercent.Value = auto.Settings.numVeThanhMP;
+				txtToaDoX.Text = ((int)auto.Settings.CenterX).ToString();
+				txtToaDoY.Text = ((int)auto.Settings.CenterY).ToString();
 				cboQ12Xong.SelectedItem = auto.Settings.cboQ12Xong;
 				cboLocDuoc.Text = auto.Settings.cboLocDuoc;
 				// The treasure map is kept as a map id and chosen by its name in the game data.
