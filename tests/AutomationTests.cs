@@ -94,6 +94,15 @@ namespace SydeDex.Tests
             Assert.True(thread.Join(1000));
         }
 
+        /// <summary>
+        /// Moves the stopwatch on by ms, as if that time had passed.
+        /// </summary>
+        private static void Age(Stopwatch watch, long ms)
+        {
+            FieldInfo elapsed = typeof(Stopwatch).GetField("elapsed", BindingFlags.NonPublic | BindingFlags.Instance);
+            elapsed.SetValue(watch, (long)elapsed.GetValue(watch) + ms * Stopwatch.Frequency / 1000);
+        }
+
         private static InventoryItem Equipment(int itemID)
         {
             return new InventoryItem { ItemID = itemID, ItemCount = 1, ItemType = StringTable.bZ() };
@@ -175,7 +184,7 @@ namespace SydeDex.Tests
             this.bot.Myself.TargetX = 30;
             this.bot.Myself.TargetY = 40;
             this.bot.Myself.TargetMapID = 12;
-            typeof(Stopwatch).GetField("elapsed", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(this.bot.Myself.CalcPathStamp, 2 * Stopwatch.Frequency);
+            Age(this.bot.Myself.CalcPathStamp, 2000);
             this.bot.RunSelectedRoutines();
             Assert.Equal(new[] { Act(QuestBot.ActMountHorse), Act(QuestBot.ActMountHorse), Act(QuestBot.ActMoveToCoordinateAcrossMap, 30, 40, 12) }, this.Actions());
             Assert.True(this.bot.Myself.UseAutoMove);
@@ -189,6 +198,31 @@ namespace SydeDex.Tests
             Assert.False(this.bot.Myself.IsLongMove);
             Assert.False(this.bot.Myself.MoveLongTrigger);
             Assert.Equal(BotBase.PlayerStatus.IDLE, this.bot.Myself.Status);
+        }
+
+        [Fact]
+        public void AGoGoGoMoveIsMadeOnceASecondOnFootByFlashOrAcrossMaps()
+        {
+            // On the last map of a long move, 63 tiles from the spot.
+            Gates();
+            this.bot.Myself.HorseType = 0;
+            this.At(12, 93, 40);
+            this.LongMoveTo(12, 30, 40);
+            for (int i = 0; i < 3; i++)
+            {
+                this.bot.RunSelectedRoutines();
+            }
+            Assert.Equal(new[] { Act(QuestBot.ActMoveTo, 30, 40) }, this.Actions());
+
+            this.bot.Myself.IsLongMove = false;
+            this.bot.Myself.MoveFlashPos = true;
+            this.bot.MyFlag.CooldownStamps.Clear();
+            this.bot.RunSelectedRoutines();
+            this.bot.Myself.TargetMapID = 11;
+            this.bot.Myself.MoveAcrossMap = true;
+            this.bot.MyFlag.CooldownStamps.Clear();
+            this.bot.RunSelectedRoutines();
+            Assert.Equal(new[] { Act(QuestBot.ActMoveTo, 30, 40), Act(QuestBot.ActMoveToPoint, 30, 40, false), Act(QuestBot.ActMoveToCoordinateAcrossMap, 30, 40, 11) }, this.Actions());
         }
 
         [Fact]
@@ -221,7 +255,7 @@ namespace SydeDex.Tests
         }
 
         [Fact]
-        public void ReturnToTownStartsOnLowHpNoFoodNoBnmOrAFullBagSavesTheSpotAndPausesAfterArrival()
+        public void ReturnToTownStartsOnLowHpNoFoodNoBnmOrAFullBagAndSavesTheSpot()
         {
             StartSession();
             this.bot.Settings.MapID = 30;
@@ -283,24 +317,37 @@ namespace SydeDex.Tests
             this.bot.Myself.Status = BotBase.PlayerStatus.IDLE;
             this.bot.CheckReturnToCity(false);
             Assert.Equal(4, this.ReturnsToTown());
-
-            // Back on the hunting map the triggers pause, and come back after VeThanhRecheck.
-            this.At(30, 40, 45);
-            this.bot.Myself.Status = BotBase.PlayerStatus.VETHANH;
-            this.bot.Myself.VeThanhRecheck = 60000;
-            this.bot.Myself.HPPercent = 20;
-            this.bot.CheckReturnToCity(false);
-            Assert.Equal(BotBase.PlayerStatus.IDLE, this.bot.Myself.Status);
-            Assert.False(this.bot.Settings.cboxVeThanhHetMau || this.bot.Settings.cboxVeThanhHetBNM || this.bot.Settings.cboxVeThanhHetThucAn || this.bot.Settings.cboxFullThungVE);
-            Assert.Equal(4, this.ReturnsToTown());
-            this.bot.Myself.VeThanhRecheck = 0;
-            this.bot.CheckReturnToCity(false);
-            Assert.True(this.bot.Settings.cboxVeThanhHetMau && this.bot.Settings.cboxVeThanhHetBNM && this.bot.Settings.cboxVeThanhHetThucAn && this.bot.Settings.cboxFullThungVE);
-            Assert.Equal(5, this.ReturnsToTown());
         }
 
         [Fact]
-        public void SkillsOnTheTargetGoByCooldownRageAndMpAreaSkillsNeedMonstersNearAndQueueOnce()
+        public void AReturnToTownIsSentOnceThenItsTriggersPauseWhenItHadTimeToLeaveUntilTheCharacterRecovered()
+        {
+            StartSession();
+            this.bot.Settings.MapID = 30;
+            this.bot.Settings.HealMapID = 0;
+            this.bot.Settings.cboxVeThanhHetMau = true;
+            this.bot.Settings.numVeThanhHP = 30;
+            this.bot.Myself.HPPercent = 20;
+            this.At(30, 40, 45);
+            for (int i = 0; i < 5; i++)
+            {
+                this.bot.RunSelectedRoutines();
+            }
+            Assert.Equal(1, this.ReturnsToTown());
+
+            // 10 s on, on the hunting map, the triggers pause; 60 s later they come back.
+            Age(this.bot.Myself.veThanhFlagTimeStamp, 10000);
+            this.bot.RunSelectedRoutines();
+            Assert.Equal(BotBase.PlayerStatus.IDLE, this.bot.Myself.Status);
+            Assert.False(this.bot.Settings.cboxVeThanhHetMau);
+            Assert.Equal(1, this.ReturnsToTown());
+            Age(this.bot.Myself.veThanhFlagTimeStamp, 60000);
+            this.bot.RunSelectedRoutines();
+            Assert.Equal(2, this.ReturnsToTown());
+        }
+
+        [Fact]
+        public void SkillsOnTheTargetGoByCooldownRageAndMpAreaSkillsNeedMonstersNearAndEachIsCastOnce()
         {
             StartSession();
             this.At(30, 100, 100);
@@ -314,35 +361,34 @@ namespace SydeDex.Tests
             this.bot.Settings.SkillPlayList.Add(new SkillEntry { IsEnabled = true, SkillItem = { ID = 102 } });
             this.bot.Settings.SkillPlayList.Add(new SkillEntry { IsEnabled = true, SkillItem = { ID = 312, Special = 1 } });
             this.bot.Settings.SkillPlayList.Add(new SkillEntry { IsEnabled = false, SkillItem = { ID = 103 } });
-            Func<IEnumerable<int>> queued = () => this.bot.MySkills.SkillBuffer.Select(b => b.SkillID);
+            Func<List<string>> casts = () => { List<string> posted = this.Actions(); this.client.ClearActions(); return posted; };
+            Func<int, int, string> cast = (targetID, skillID) => Act(QuestBot.ActAttackTarget, targetID, skillID, 0, 0, true, false);
 
             // With the skill option off, nothing is played.
             this.bot.RunSelectedRoutines();
-            Assert.Empty(queued());
+            Assert.Empty(casts());
 
             // The target 10 tiles away: the area skill waits, the rage skill lacks rage.
             this.bot.Settings.cboxSkillOnOff = true;
             this.bot.Myself.Rage = 10;
             this.bot.RunSelectedRoutines();
-            Assert.Equal(new[] { 101 }, queued());
+            Assert.Equal(new[] { cast(600, 101) }, casts());
+            Assert.Empty(this.bot.MySkills.SkillBuffer);
 
             // At 1% MP only the skill whose rage is met goes; the monster is near now.
             target.PosX = 102;
             this.bot.Myself.Rage = 60;
             this.bot.Myself.MPPercent = 1;
             this.bot.RunSelectedRoutines();
-            Assert.Equal(new[] { 101, 102 }, queued());
+            Assert.Equal(new[] { cast(600, 102) }, casts());
 
             this.bot.Myself.MPPercent = 100;
             this.bot.RunSelectedRoutines();
-            Assert.Equal(new[] { 101, 102, 312 }, queued());
-            Assert.Equal(-1, this.bot.MySkills.SkillBuffer[2].TargetID);
-            Assert.Equal(600, this.bot.MySkills.SkillBuffer[0].TargetID);
+            Assert.Equal(new[] { cast(600, 101), cast(600, 102), cast(-1, 312) }, casts());
 
             cooling.LastPlayTimeStamp = Now - 3000;
             this.bot.RunSelectedRoutines();
-            Assert.Equal(new[] { 101, 102, 312, 100 }, queued());
-            Assert.Empty(this.Actions());
+            Assert.Equal(new[] { cast(600, 100), cast(600, 101), cast(600, 102), cast(-1, 312) }, casts());
         }
 
         [Fact]

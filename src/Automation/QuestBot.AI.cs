@@ -7,7 +7,8 @@ namespace Automation
 	{
 		/// <summary>
 		/// One tick of the account's automation: runs the routines that the account's mode and
-		/// task flags select. The AI thread calls it while IsAIEnabled.
+		/// task flags select, then moves toward the target that they set (MoveTowardTarget). The AI
+		/// thread calls it while IsAIEnabled.
 		/// </summary>
 		public void RunSelectedRoutines()
 		{
@@ -38,11 +39,12 @@ namespace Automation
 			}
 			if (this.Settings.AIMode != BotBase.AIMode2.DANHQUANHDIEM)
 			{
+				this.MoveTowardTarget();
 				return;
 			}
 			// Hunting around the spot: sell and return to town when needed, travel back to the
 			// spot's map when away from it (not while a move or a sale is on), and play the skills
-			// on the current target while the skill option is on.
+			// on the current target while the skill option is on: each one queued is cast once.
 			this.HandleAutoSell();
 			this.CheckReturnToCity(false);
 			int spotMapID = (this.Settings.MapID >= 0) ? this.Settings.MapID : this.Myself.SavedMapID;
@@ -58,6 +60,12 @@ namespace Automation
 					this.UseSkill(skill, target.ID);
 				}
 			}
+			foreach (BufferedSkill skill in this.MySkills.SkillBuffer.ToArray())
+			{
+				this.AttackTarget(skill.TargetID, skill.SkillID, skill.PosX, skill.PosY, skill.Packet, skill.isBuff);
+				this.MySkills.SkillBuffer.Remove(skill);
+			}
+			this.MoveTowardTarget();
 		}
 	}
 }

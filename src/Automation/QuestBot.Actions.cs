@@ -280,7 +280,9 @@ namespace Automation
 
 		/// <summary>
 		/// Uses the item that takes the character to town; with toTown the account then waits in
-		/// VETHANH, which CheckReturnToCity times from here.
+		/// VETHANH, which CheckReturnToCity times from here: 10 s for the return to leave the spot
+		/// before the return triggers pause, then 60 s for the character to recover before they
+		/// come back.
 		/// </summary>
 		public void UseHealItem(bool toTown)
 		{
@@ -288,6 +290,8 @@ namespace Automation
 			if (toTown)
 			{
 				this.Myself.Status = BotBase.PlayerStatus.VETHANH;
+				this.Myself.VeThanhReset = 10000;
+				this.Myself.VeThanhRecheck = 60000;
 				this.Myself.veThanhFlagTimeStamp.Reset();
 				this.Myself.veThanhFlagTimeStamp.Start();
 			}
