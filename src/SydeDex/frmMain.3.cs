@@ -65,6 +65,7 @@ namespace SydeDex
 				cboxVutDoKhiFull.Checked = auto.Settings.cboxVutDoKhiFull;
 				cboxSkillOnOff.Checked = auto.Settings.cboxSkillOnOff;
 				cboxGiuVuKhi.Checked = auto.Settings.cboxGiuVuKhi;
+				cboItemTuHuy.Checked = auto.Settings.cboItemTuHuy;
 				cboxVeThanhHetBNM.Checked = auto.Settings.cboxVeThanhHetBNM;
 				cboxVeThanhHetThucAn.Checked = auto.Settings.cboxVeThanhHetThucAn;
 				cboxFullThungVT.Checked = auto.Settings.cboxFullThungVE;
@@ -153,6 +154,8 @@ namespace SydeDex
 			h.Myself.IsLuyenKim = false;
 			h.Myself.IsXayDung = false;
 			h.Myself.IsTrungAc = false;
+			h.Myself.isThuHoach = false;
+			h.Myself.isBonHoa = false;
 			return true;
 		}
 

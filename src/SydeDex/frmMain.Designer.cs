@@ -66,7 +66,7 @@ namespace SydeDex
 			this.cboBaoRuongMap = new ComboBox();
 			this.cboDHAutoPick = new ComboBox();
 			this.cboItemMua = new ComboBox();
-			this.cboItemTuHuy = new ComboBox();
+			this.cboItemTuHuy = new CheckBox();
 			this.cboItemUse = new ComboBox();
 			this.cboPetChien = new ComboBox();
 			this.cboPetCongSinh = new ComboBox();
@@ -442,6 +442,8 @@ namespace SydeDex
 			this.cboDHAutoPick.Name = "cboDHAutoPick";
 			this.cboItemMua.Name = "cboItemMua";
 			this.cboItemTuHuy.Name = "cboItemTuHuy";
+			this.cboItemTuHuy.Text = "cboItemTuHuy";
+			this.cboItemTuHuy.AutoSize = true;
 			this.cboItemUse.Name = "cboItemUse";
 			this.cboPetChien.Name = "cboPetChien";
 			this.cboPetCongSinh.Name = "cboPetCongSinh";
@@ -866,6 +868,7 @@ namespace SydeDex
 			this.cboxVutDoKhiFull.CheckedChanged += new EventHandler(this.OnSettingCheckedChanged);
 			this.cboxSkillOnOff.CheckedChanged += new EventHandler(this.OnSettingCheckedChanged);
 			this.cboxGiuVuKhi.CheckedChanged += new EventHandler(this.OnSettingCheckedChanged);
+			this.cboItemTuHuy.CheckedChanged += new EventHandler(this.OnSettingCheckedChanged);
 			this.cboxVeThanhHetBNM.CheckedChanged += new EventHandler(this.OnSettingCheckedChanged);
 			this.cboxVeThanhHetThucAn.CheckedChanged += new EventHandler(this.OnSettingCheckedChanged);
 			this.cboxFullThungVT.CheckedChanged += new EventHandler(this.OnSettingCheckedChanged);
@@ -979,7 +982,7 @@ namespace SydeDex
 		private ComboBox cboBaoRuongMap;
 		private ComboBox cboDHAutoPick;
 		private ComboBox cboItemMua;
-		private ComboBox cboItemTuHuy;
+		private CheckBox cboItemTuHuy;
 		private ComboBox cboItemUse;
 		private ComboBox cboPetChien;
 		private ComboBox cboPetCongSinh;

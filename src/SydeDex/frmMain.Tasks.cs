@@ -86,7 +86,7 @@ namespace SydeDex
 			{
 				return;
 			}
-			if (((cbox == this.cboxTuMuaBan || cbox == this.cboxVutDoKhiFull) && !SessionManager.CanUseVatPhamTab())
+			if (((cbox == this.cboxTuMuaBan || cbox == this.cboxVutDoKhiFull || cbox == this.cboItemTuHuy) && !SessionManager.CanUseVatPhamTab())
 				|| (cbox == this.cboxSkillOnOff && !SessionManager.CanUseKyNangTab()))
 			{
 				this.notifyIcon.ShowBalloonTip(5000, langCharacter + auto.Myself.Name, langDisableTinhNang, ToolTipIcon.Info);
@@ -98,6 +98,7 @@ namespace SydeDex
 			if (cbox == this.cboxVutDoKhiFull) settings.cboxVutDoKhiFull = on;
 			if (cbox == this.cboxSkillOnOff) settings.cboxSkillOnOff = on;
 			if (cbox == this.cboxGiuVuKhi) settings.cboxGiuVuKhi = on;
+			if (cbox == this.cboItemTuHuy) settings.cboItemTuHuy = on;
 			if (cbox == this.cboxVeThanhHetBNM) settings.cboxVeThanhHetBNM = on;
 			if (cbox == this.cboxVeThanhHetThucAn) settings.cboxVeThanhHetThucAn = on;
 			if (cbox == this.cboxFullThungVT) settings.cboxFullThungVE = on;
