@@ -467,29 +467,7 @@ namespace SydeDex.Tests
             int shown = 0;
             using (frmMain f = new frmMain())
             {
-                // Clicks run on a thread of their own, whose message queue no earlier test used;
-                // a timer there closes each message box that shows.
-                Action<ToolStripMenuItem> click = item =>
-                {
-                    Thread ui = new Thread(() =>
-                    {
-                        using (System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer { Interval = 50 })
-                        {
-                            closer.Tick += (s, e) =>
-                            {
-                                foreach (Form box in Application.OpenForms.Cast<Form>().Where(x => x.GetType().Name.Contains("MessageBox")).ToArray())
-                                {
-                                    shown++;
-                                    box.Close();
-                                }
-                            };
-                            closer.Start();
-                            Call(f, "LoginProfileMenuClick", item);
-                        }
-                    });
-                    ui.Start();
-                    ui.Join();
-                };
+                Action<ToolStripMenuItem> click = item => shown += TestSetup.Answering(DialogResult.OK, () => Call(f, "LoginProfileMenuClick", item)).Count;
                 click(free);
                 Assert.Equal(1, shown);
                 Assert.False(list[1].NeedHandle);
