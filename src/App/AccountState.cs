@@ -124,11 +124,7 @@ namespace App
         public int RingPacketSize = Native.GameClient.RingSize;
         public int SubVersion;
         public int VersionNum;
-        /// <summary>
-        /// The account's copy of the client's ring, and 11 bytes more for ParseIncomingPackets'
-        /// raw reads that run past the ring's end without wrapping.
-        /// </summary>
-        public byte[] _RingRef = new byte[Native.GameClient.RingSize + 11];
+        public byte[] _RingRef = new byte[Native.GameClient.RingSize];
         public bool bufferEmpty;
         public byte[] tempNewPacket = new byte[4096];
     }

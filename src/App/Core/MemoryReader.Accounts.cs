@@ -61,15 +61,13 @@ namespace App.Core
         }
 
         /// <summary>
-        /// Copies the client's ring and write index into the account. Past the ring's end the copy
-        /// goes on from the ring's start, as a packet there does.
+        /// Copies the client's ring and write index into the account.
         /// </summary>
         public static void CopyClientRing(QuestBot account, GameClient client)
         {
             lock (client.Ring)
             {
                 Array.Copy(client.Ring, account.Target._RingRef, client.Ring.Length);
-                Array.Copy(client.Ring, 0, account.Target._RingRef, client.Ring.Length, account.Target._RingRef.Length - client.Ring.Length);
                 account.Myself.PacketWriteIndex = client.WriteIndex;
             }
         }

@@ -194,8 +194,8 @@ namespace App.Core
                                         bool ChildPartyFix = false;
                                         // These tests read raw ring bytes at fixed offsets from
                                         // the packet start. They run before any copy or decryption
-                                        // and do not wrap at the ring size.
-                                        if (w.Target._RingRef[tempArrIndex + 6] == 4 && w.Target._RingRef[tempArrIndex + 11] == 196)
+                                        // and wrap at the ring size, as the packet does.
+                                        if (w.Target._RingRef[(tempArrIndex + 6) % w.Target.RingPacketSize] == 4 && w.Target._RingRef[(tempArrIndex + 11) % w.Target.RingPacketSize] == 196)
                                         {
                                             if (w.Target.VersionNum == 7 || w.Target.VersionNum == 8)
                                             {
@@ -206,13 +206,13 @@ namespace App.Core
                                         // byte11 is 64) and byte6 is 4) or (extended mode and
                                         // ChildPartyFix). ChildPartyFix also needs byte6 to be 4,
                                         // so this branch and the byte6 == 3 branch never both run.
-                                        if ((w.Target._RingRef[tempArrIndex + 8] == 64 || w.Target._RingRef[tempArrIndex + 11] == 64) && w.Target._RingRef[tempArrIndex + 6] == 4 || (GameHelper.IsExtendedMode() && ChildPartyFix))
+                                        if ((w.Target._RingRef[(tempArrIndex + 8) % w.Target.RingPacketSize] == 64 || w.Target._RingRef[(tempArrIndex + 11) % w.Target.RingPacketSize] == 64) && w.Target._RingRef[(tempArrIndex + 6) % w.Target.RingPacketSize] == 4 || (GameHelper.IsExtendedMode() && ChildPartyFix))
                                         {
                                             CopyPacketToBuffer(w, trueSize, maxBeforeRefresh, tempArrIndex);
                                             HandlePacketPayload(w, WORD2, trueSize, 0);
                                         }
 
-                                        if (w.Target._RingRef[tempArrIndex + 6] == 3)
+                                        if (w.Target._RingRef[(tempArrIndex + 6) % w.Target.RingPacketSize] == 3)
                                         {
                                             CopyPacketToBuffer(w, trueSize, maxBeforeRefresh, tempArrIndex);
                                             HandlePacketPayload(w, WORD2, trueSize, 1);
