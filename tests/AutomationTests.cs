@@ -510,6 +510,23 @@ namespace SydeDex.Tests
             this.bot.Myself.HPPercent = 0;
             this.bot.RunSelectedRoutines();
             Assert.Empty(this.Actions());
+
+            // At the giver with the round done, the turn-in's confirmation counts the round and ends the talks.
+            this.bot.Myself.HPPercent = 100;
+            this.bot.Myself.XayDungStamp = Now - 1000;
+            this.bot.Myself.XayDungNhanQ = this.bot.Myself.XayDungFinished = true;
+            this.At(5001, 99, 54);
+            string turnIn = Act(QuestBot.ActTalkToNearestNpc, 600038, -1, 99, 54, false);
+            Thread confirm = new Thread(() =>
+            {
+                SpinWait.SpinUntil(() => this.Actions().Contains(turnIn), 3000);
+                this.bot.Myself.EventString = StringTable.ban();
+            });
+            confirm.Start();
+            this.bot.RunSelectedRoutines();
+            confirm.Join();
+            Assert.Single(this.Actions(), turnIn);
+            Assert.Equal(new[] { 0, 1 }, new[] { this.bot.Myself.actionCounter, this.bot.Myself.xaydungCounter });
         }
 
         [Fact]
@@ -528,6 +545,22 @@ namespace SydeDex.Tests
             this.bot.Myself.HPPercent = 0;
             this.bot.RunSelectedRoutines();
             Assert.Empty(this.Actions());
+
+            // On SubVersion 4 the trip to the forge waits for 50 good crafted items, which the bag holds past slot 29.
+            this.client.ClearActions();
+            this.bot.Myself.HPPercent = 100;
+            this.bot.Target.SubVersion = 4;
+            this.bot.Myself.QuestStep = 5;
+            this.At(0, 347, 250);
+            for (int i = 0; i < 50; i++)
+            {
+                InventoryItem item = Equipment(10100001 + i);
+                item.ItemSource = BotBase.ItemSourceKind.Đồ_Chế;
+                item.SavedCode = item.ItemID;
+                this.bot.MyInventory.AllItems[i] = item;
+            }
+            this.RunUntil(this.bot.ProcessCraftingQuest, Act(QuestBot.ActConfirmBox8, 1, 1));
+            Assert.Contains(Act(QuestBot.ActConfirmBox8, 1, 1), this.Actions());
         }
 
         [Fact]
@@ -555,6 +588,14 @@ namespace SydeDex.Tests
             this.bot.Myself.DiPhuBanStamp = Now - 1000;
             this.bot.RunSelectedRoutines();
             Assert.Equal(new[] { Act(QuestBot.ActSendAttackTarget, 901) }, this.Actions());
+
+            // With no flower due, planting waits for the soonest one, not the last one listed.
+            this.bot.MyQuai.TargetID = -1;
+            this.bot.Myself.HoaThuHoachData.Add(new PlayerState.HarvestRecord { id = 900, thuhoachStamp = Now + 3000 });
+            this.bot.Myself.HoaThuHoachData.Add(new PlayerState.HarvestRecord { id = 901, thuhoachStamp = Now + 4500 });
+            this.bot.Myself.DiPhuBanStamp = Now - 1000;
+            this.bot.RunSelectedRoutines();
+            Assert.InRange(this.bot.MyFlag.NoTrongHoaBonHoaStamp - Now, 3000, 4000);
 
             this.client.ClearActions();
             this.bot.Myself.DiPhuBanStamp = Now - 1000;

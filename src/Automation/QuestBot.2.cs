@@ -368,7 +368,7 @@ namespace Automation
 					NavigateToBuildingMap(true);
 					return;
 				}
-				if (!GameHelper.IsMapCauHon(Myself.LongMoveMapID, null) && Myself.MapID == 0 && Myself.MapID == 1 && Myself.MapID == 2 && Myself.MapID == 186 && Myself.MapID == 480 && Myself.MapID == 181)
+				if (!GameHelper.IsMapCauHon(Myself.LongMoveMapID, null) && (Myself.MapID == 0 || Myself.MapID == 1 || Myself.MapID == 2 || Myself.MapID == 186 || Myself.MapID == 480 || Myself.MapID == 181))
 				{
 					GameHelper.ConvertMsg(frmMain.langMapNotSupport, this, new object[0]);
 				}
@@ -457,9 +457,9 @@ namespace Automation
 							// These IDs are queued with the current target's position.
 							if (skill.SkillItem.ID == 402 || skill.SkillItem.ID == 395 || skill.SkillItem.ID == 374 || (skill.SkillItem.ID == 426 && Target.VersionNum == 3) || (skill.SkillItem.ID >= 840 && skill.SkillItem.ID <= 849))
 							{
-								skillUsed = true;
 								if (Myself.CurrentTarget != null)
 								{
+									skillUsed = true;
 									QueueSkill(skill.SkillItem.ID, cmdObjId, (int)Myself.CurrentTarget.PosX, (int)Myself.CurrentTarget.PosY);
 									skill.LastPlayTimeStamp = frmLogin.GlobalTimer.ElapsedMilliseconds;
 								}

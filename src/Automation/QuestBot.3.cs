@@ -242,6 +242,7 @@ namespace Automation
 														{
 															continue;
 														}
+														distance = 999.0;
 														if (monster.PosX != 0f && monster.PosY != 0f)
 														{
 															distance = GameHelper.A(monster.PosX, monster.PosY, this.Myself.NhiemVuPosX, this.Myself.NhiemVuPosY);

@@ -54,10 +54,10 @@ System.Threading.Thread.Sleep(500);if(SydeDex.frmLogin.GlobalTimer.ElapsedMillis
 if(by){Myself.XayDungNhanQ=true;}}else if(Myself.XayDungDichChuyen){bs=99;bt=54;bool cg=true;long ch=SydeDex.frmLogin.GlobalTimer.ElapsedMilliseconds;while(cg){System.Threading.Thread.Sleep(500);TalkToNearestNpc(600038,1,bs,bt,false);Myself.actionCounter++;if(Myself.isSceneTrans==1||Myself.isMessageBox_Self==1||Myself.actionCounter++>=10){Myself.actionCounter=0;break;}
 if(SydeDex.frmLogin.GlobalTimer.ElapsedMilliseconds-ch>=10000L){break;}}
 // Waits up to 5 s for the transfer prompt before handing off to HandleSceneTransition.
-bool ci=false,cj=false;long ck=SydeDex.frmLogin.GlobalTimer.ElapsedMilliseconds;while(!ci && !cj){if(Myself.isMessageBox_Self==1){ci=true;HandleSceneTransition();System.Threading.Thread.Sleep(500);}
+bool ci=false,cj=false;int cm=Myself.MapID;long ck=SydeDex.frmLogin.GlobalTimer.ElapsedMilliseconds;while(!ci && !cj){if(Myself.isMessageBox_Self==1){ci=true;HandleSceneTransition();System.Threading.Thread.Sleep(500);}
 System.Threading.Thread.Sleep(500);if(SydeDex.frmLogin.GlobalTimer.ElapsedMilliseconds-ck>=5000L){break;}}
 // Arrival counts only when the map ID is valid, differs from the start map and HP is above 0.
-if(ci){int cm=Myself.MapID;System.Threading.Thread.Sleep(1000);bool cn=false;long co=SydeDex.frmLogin.GlobalTimer.ElapsedMilliseconds;while(!cn){if(Myself.MapID>=0&&Myself.MapID!=cm&&Myself.HPPercent>0){cn=true;Myself.XayDungNhanQ=true;Myself.XayDungInMap=true;}else{System.Threading.Thread.Sleep(500);if(SydeDex.frmLogin.GlobalTimer.ElapsedMilliseconds-co>=5000L){break;}}}}}}}
+if(ci){System.Threading.Thread.Sleep(1000);bool cn=false;long co=SydeDex.frmLogin.GlobalTimer.ElapsedMilliseconds;while(!cn){if(Myself.MapID>=0&&Myself.MapID!=cm&&Myself.HPPercent>0){cn=true;Myself.XayDungNhanQ=true;Myself.XayDungInMap=true;}else{System.Threading.Thread.Sleep(500);if(SydeDex.frmLogin.GlobalTimer.ElapsedMilliseconds-co>=5000L){break;}}}}}}}
 // Nothing is done until the quest is taken and not finished. In walking mode a full target (map
 // and both coordinates) is also needed.
 if(!Myself.XayDungNhanQ||Myself.XayDungFinished||((Myself.NhiemVuMapID==-1||Myself.NhiemVuPosX==0||Myself.NhiemVuPosY==0)&&!Myself.XayDungDichChuyen)){}else{if(!Myself.XayDungDichChuyen){if(br){bs=99;bt=54;double cp=GameHelper.A(Myself.PosX,Myself.PosY,bs,bt);if(cp>3){if(cp>35){MountHorseIfNeeded();}
@@ -114,5 +114,5 @@ System.Threading.Thread.Sleep(500);if(Myself.isQuestFrameShow==1){ConfirmBox4();
 // actionCounter survives between ticks. After two timed-out attempts the round is closed and
 // counted without a confirmation event.
 if(Myself.actionCounter>=2){dj=true;Myself.actionFlag=0;}
-if(Myself.EventString==StringTable.ban()||dj){Myself.XayDungFinished=false;Myself.XayDungNhanQ=false;Myself.XayDungInMap=false;Myself.XayDungDichChuyen=false;Myself.XayDungCheckQ=false;Myself.XayDungDanhQuai=false;Myself.OldQuestInfo=StringTable.d();Myself.XayDungCongTruong=false;Myself.XayDungVaoCongTruong=false;Myself.actionCounter=0;ResetPacket();ResetEventState();WaitForQuestClear();Myself.xaydungCounter++;GameHelper.A(SydeDex.frmMain.langQXDRounds,this,Myself.xaydungCounter);}
+if(Myself.EventString==StringTable.ban()||dj){Myself.XayDungFinished=false;Myself.XayDungNhanQ=false;Myself.XayDungInMap=false;Myself.XayDungDichChuyen=false;Myself.XayDungCheckQ=false;Myself.XayDungDanhQuai=false;Myself.OldQuestInfo=StringTable.d();Myself.XayDungCongTruong=false;Myself.XayDungVaoCongTruong=false;Myself.actionCounter=0;ResetPacket();ResetEventState();WaitForQuestClear();Myself.xaydungCounter++;GameHelper.A(SydeDex.frmMain.langQXDRounds,this,Myself.xaydungCounter);break;}
 if(SydeDex.frmLogin.GlobalTimer.ElapsedMilliseconds-dl>=3000){Myself.actionCounter++;break;}}}}}

@@ -271,7 +271,7 @@ public partial class QuestBot : BotBase
 				}
 			}
 			// Only bag slots 30..59 are counted for materials and ingots. Step 5 judges crafted
-			// items in slots 0..29.
+			// items in slots 0..29, or in the whole bag on SubVersion 4.
 			for (int i = 30; i < 60; i++)
 			{
 				Native.InventoryItem item = MyInventory.AllItems[i];
@@ -667,7 +667,7 @@ public partial class QuestBot : BotBase
 			List<int> goodSlots = new List<int>();
 			List<int> badSlots = new List<int>();
 			bool foundNewGood = false;
-			for (int i = 0; i < 30; i++)
+			for (int i = 0; i < (Target.SubVersion == 4 && mode == 2 ? MyInventory.AllItems.Length : 30); i++)
 			{
 				Native.InventoryItem item = MyInventory.AllItems[i];
 				if (item.ItemID <= 0 || !this.MatchesCompilingLanguage(item.ItemType))
@@ -788,8 +788,8 @@ public partial class QuestBot : BotBase
 				for (int m = 0; m < count; m++)
 				{
 					int slot = goodSlots[m];
-					// Maps bag slot 0..29 to a 1-based row and column. Slot 7 gives row 2, column
-					// 3.
+					// Maps a bag slot to a 1-based row and column, five columns wide. Slot 7 gives
+					// row 2, column 3.
 					int row = slot / 5 + 1;
 					int column = slot - (row - 1) * 5 + 1;
 					this.ConfirmBox8(row, column);

@@ -456,7 +456,7 @@ namespace Automation
 							}
 							else
 							{
-								MyFlag.NoTrongHoaBonHoaStamp = GetElapsedMillis() + remaining + 500L;
+								MyFlag.NoTrongHoaBonHoaStamp = GetElapsedMillis() + soonestRemaining + 500L;
 								// The bot waits at the flower only if it ripens within 2 s. The
 								// deadline covers the time left plus 1 s.
 								if (soonestRemaining < 2000L)
