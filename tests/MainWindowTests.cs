@@ -186,6 +186,10 @@ namespace SydeDex.Tests
             SelectRow(b);
             Assert.True(b.Myself.isYTO);
             SelectRow(a);
+            // A scheduled stop is taken once too.
+            b.Myself.IsQ1 = true;
+            window.RunScheduledTask(b, 1);
+            Assert.False(b.Myself.IsQ1 || b.MyFlag.DatLichFlag);
 
             Click("cboxGiamDinh");
             Assert.True(a.Myself.isGiamDinh);
@@ -297,6 +301,10 @@ namespace SydeDex.Tests
                     control.Text = text;
                     Assert.Equal(40, coordinate.Setting());
                 }
+                // With no account selected, a number typed in goes nowhere.
+                frmLogin.GAuto.CurrentAuto = null;
+                control.Text = "41";
+                frmLogin.GAuto.CurrentAuto = a;
             }
 
             ComboBox q12 = Ctl<ComboBox>("cboQ12Xong");

@@ -544,11 +544,12 @@ namespace SydeDex
             {
                 return;
             }
-            // The caption is split on '-' and both parts are trimmed to get username and server.
-            string[] textParts = senderItem.Text.Split(new char[]
+            // The caption is split on the profile separator and both parts are trimmed to get
+            // username and server.
+            string[] textParts = senderItem.Text.Split(new string[]
             {
-                    '-'
-            });
+                    ProfileSeparator()
+            }, StringSplitOptions.None);
             textParts[0] = textParts[0].Trim();
             textParts[1] = textParts[1].Trim();
             try
@@ -609,8 +610,8 @@ namespace SydeDex
         }
 
         /// <summary>
-        /// The numeric box is the use delay in seconds. A new name is added only with a value of at
-        /// least 1.
+        /// The numeric box is the use delay in seconds. A new name is added only when one is
+        /// selected, with a value of at least 1.
         /// </summary>
         private void UpdateItemToUse(object sender, EventArgs e)
         {
@@ -647,7 +648,7 @@ namespace SydeDex
             }
             if (isAdd && !isEdit)
             {
-                if (iCount >= 1)
+                if (iCount >= 1 && iName != null)
                 {
                     try
                     {

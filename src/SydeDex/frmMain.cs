@@ -112,7 +112,7 @@ namespace SydeDex
 			{
 				int textInt = 0;
 				int.TryParse(targetbox.Text, out textInt);
-				if(textInt > 0)
+				if(textInt > 0 && frmLogin.GAuto.CurrentAuto != null)
 				{
 					frmLogin.GAuto.CurrentAuto.Settings.TKCLeftX = textInt;
 				}
@@ -126,7 +126,7 @@ namespace SydeDex
 			{
 				int textInt = 0;
 				int.TryParse(targetbox.Text, out textInt);
-				if(textInt > 0)
+				if(textInt > 0 && frmLogin.GAuto.CurrentAuto != null)
 				{
 					frmLogin.GAuto.CurrentAuto.Settings.TKCLeftY = textInt;
 				}
@@ -140,7 +140,7 @@ namespace SydeDex
 			{
 				int textInt = 0;
 				int.TryParse(targetbox.Text, out textInt);
-				if(textInt > 0)
+				if(textInt > 0 && frmLogin.GAuto.CurrentAuto != null)
 				{
 					frmLogin.GAuto.CurrentAuto.Settings.TKCRightX = textInt;
 				}
@@ -154,7 +154,7 @@ namespace SydeDex
 			{
 				int textInt = 0;
 				int.TryParse(targetbox.Text, out textInt);
-				if(textInt > 0)
+				if(textInt > 0 && frmLogin.GAuto.CurrentAuto != null)
 				{
 					frmLogin.GAuto.CurrentAuto.Settings.TKCRightY = textInt;
 				}
@@ -168,7 +168,7 @@ namespace SydeDex
 			{
 				int textInt = 0;
 				int.TryParse(targetbox.Text, out textInt);
-				if(textInt > 0)
+				if(textInt > 0 && frmLogin.GAuto.CurrentAuto != null)
 				{
 					frmLogin.GAuto.CurrentAuto.Settings.TKCLeftY = textInt;
 				}
@@ -861,6 +861,7 @@ namespace SydeDex
 					{
 						notifyIcon.ShowBalloonTip(5000, langCharacter + auto.Myself.Name, langDisableTinhNang, ToolTipIcon.Info);
 						auto.Myself.IsQ1 = false;
+						auto.MyFlag.DatLichFlag = false;
 						return;
 					}
 					
@@ -1027,6 +1028,7 @@ namespace SydeDex
 						auto.MoveTo((int)auto.Myself.PosX, (int)auto.Myself.PosY);
 						auto.Myself.Status = BotBase.PlayerStatus.IDLE;
 						auto.IsAIEnabled = false;
+						auto.MyFlag.DatLichFlag = false;
 						notifyIcon.ShowBalloonTip(5000, langCharacter + auto.Myself.Name, langQ1Stop, ToolTipIcon.Info);
 					}
 				}

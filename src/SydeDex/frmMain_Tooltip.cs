@@ -27,7 +27,7 @@ namespace SydeDex
 			toolTip.ReshowDelay = 500;
 			// Hints also appear while the window is not the active one.
 			toolTip.ShowAlways = true;
-			toolTip.IsBalloon = true;
+			toolTip.IsBalloon = false;
 			toolTip.SetToolTip(pnelFacebook, langCommonGUI);
 			toolTip.SetToolTip(btnTheoSau, langTurnOnTheoSau);
 			toolTip.SetToolTip(btnTheoSauOff, langTurnOffTheoSau);
