@@ -11,7 +11,7 @@ namespace App
         /// The n-th line of a text (1-based), as a chat message carries one line; blank when the
         /// text has fewer lines.
         /// </summary>
-        public static string B(string message, int line)
+        public static string GetLine(string message, int line)
         {
             string[] lines = (message ?? string.Empty).Split('\n');
             return line >= 1 && line <= lines.Length ? lines[line - 1].TrimEnd('\r') : string.Empty;
@@ -20,7 +20,7 @@ namespace App
         /// <summary>
         /// The map's name in the game data (frmLogin.MyBases), or its id when the data lacks it.
         /// </summary>
-        public static string F(int mapId)
+        public static string GetMapName(int mapId)
         {
             MapBase map = frmLogin.MyBases.Find(m => m.MapID == mapId);
             return map != null ? map.Name : mapId.ToString();
@@ -53,22 +53,6 @@ namespace App
         }
 
         /// <summary>
-        /// A map that the routines reach on their own rather than by a route, as a(...) tells.
-        /// </summary>
-        public static bool IsMapCauHon(int longMoveMapID, QuestBot account)
-        {
-            return a(longMoveMapID, account);
-        }
-
-        /// <summary>
-        /// Whether any flower may be harvested, not only an ally's: an extended (PRO) feature.
-        /// </summary>
-        public static bool O()
-        {
-            return IsExtendedMode();
-        }
-
-        /// <summary>
         /// Starts the account's quest over: the step and the quest text given, no quest target.
         /// </summary>
         public static void ResetQuestInfo(QuestBot auto, int questStep, string questInfo)
@@ -81,24 +65,11 @@ namespace App
             auto.Myself.NhiemVuPosY = 0;
         }
 
-        public static bool e(int mapID)
-        {
-            return IsHangsu(mapID);
-        }
-
-        /// <summary>
-        /// Whether the extra error lines are logged: in extended (PRO) mode, as MemoryReader's.
-        /// </summary>
-        public static bool n()
-        {
-            return IsExtendedMode();
-        }
-
         /// <summary>
         /// A map that the routines handle on their own, where no return to town or trip to town
         /// starts: the building map, or a restricted map that the account stands on.
         /// </summary>
-        public static bool a(int mapID, QuestBot account)
+        public static bool IsMapCauHon(int mapID, QuestBot account)
         {
             return IsHangsu(mapID) || (account != null && account.Myself.MapID == mapID && account.IsInRestrictedMap());
         }
@@ -107,7 +78,7 @@ namespace App
         /// The account's client layout: sub-version 10 has towns of its own, whose vendors and
         /// forges stand elsewhere.
         /// </summary>
-        public static int d(QuestBot account)
+        public static int GetSubVersion(QuestBot account)
         {
             return account.Target.SubVersion;
         }

@@ -18,11 +18,6 @@ namespace App
             return Encoding.GetEncoding(StringTable.EncodingName()).GetString(bytes, index, count);
         }
 
-        public static int ChooseVersion(int versionNum)
-        {
-            return GetVersionFamily(versionNum);
-        }
-
         /// <summary>
         /// Undoes the client's packet cipher in place: every byte from CipherStart to the packet's
         /// end (six header bytes plus the body length at [2..3]) was XORed with CipherKey.
@@ -59,11 +54,6 @@ namespace App
             return text.Substring(from, to - from);
         }
 
-        public static int GetVersionCode(int versionNum)
-        {
-            return GetVersionFamily(versionNum);
-        }
-
         /// <summary>
         /// Versions 3 and 4 have opcodes of their own; 1, 2 and 5 to 8 share family 356's (its
         /// handlers are their only ones, and 5 to 8 reach the chat parser and its fixes through
@@ -80,11 +70,6 @@ namespace App
         public static bool IsExtendedMode()
         {
             return frmLogin.GAuto != null && frmLogin.GAuto.Settings.AppMode == BotBase.AppMode3.Pro;
-        }
-
-        public static string A(string text, string start, string end, int startNth, int endNth)
-        {
-            return ExtractBetween(text, start, end, startNth, endNth);
         }
     }
 }

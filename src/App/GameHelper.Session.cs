@@ -21,7 +21,7 @@ namespace App
         /// <summary>
         /// Ends the program: the automation stops and every window closes.
         /// </summary>
-        public static void a(bool arg0)
+        public static void ExitProgram(bool arg0)
         {
             MemoryReader.Exiting = true;
             Application.Exit();
@@ -31,7 +31,7 @@ namespace App
         /// Loads the bases of the session's bundle into frmLogin.MyBases: a JSON list of maps, each
         /// {"MapID", "Name", "Links": [gates as AutoPathEntry]}.
         /// </summary>
-        public static void d(string myBaseJson)
+        public static void LoadMapBases(string myBaseJson)
         {
             List<MapBase> bases = JsonConvert.DeserializeObject<List<MapBase>>(myBaseJson ?? "");
             frmLogin.MyBases.Clear();
@@ -44,7 +44,7 @@ namespace App
         /// <summary>
         /// Shows a notice (its text, then its title) on the main window for durationMs, and logs it.
         /// </summary>
-        public static void A(string text, string title, QuestBot account, int durationMs, params object[] args)
+        public static void ShowAccountMessage(string text, string title, QuestBot account, int durationMs, params object[] args)
         {
             string body = (args != null && args.Length > 0) ? text + " " + string.Join(" ", args) : text;
             frmMain mainForm = frmMain.frmMainInstance;
@@ -52,7 +52,7 @@ namespace App
             {
                 mainForm.ShowNotice(title, body, durationMs);
             }
-            A(title + ": " + body, account);
+            Log(title + ": " + body, account);
         }
     }
 }

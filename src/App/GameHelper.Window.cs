@@ -26,17 +26,12 @@ namespace App
 
         public static void ShowAccountMessage(string text, QuestBot auto, params object[] args)
         {
-            A(text, auto, args);
-        }
-
-        public static void ShowAccountMessage(string text, string title, QuestBot auto, int durationMs)
-        {
-            A(text, title, auto, durationMs);
+            Log(text, auto, args);
         }
 
         public static void ShowMessage(string text, QuestBot account)
         {
-            A(text, account);
+            Log(text, account);
         }
     }
 }

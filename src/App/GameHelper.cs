@@ -18,21 +18,16 @@ namespace App
         /// <summary>
         /// Distance in map tiles between two points.
         /// </summary>
-        public static double A(double x1, double y1, double x2, double y2)
-        {
-            return Math.Sqrt((x1 - x2) * (x1 - x2) + (y1 - y2) * (y1 - y2));
-        }
-
         public static double MyDistance(double x1, double y1, double x2, double y2)
         {
-            return A(x1, y1, x2, y2);
+            return Math.Sqrt((x1 - x2) * (x1 - x2) + (y1 - y2) * (y1 - y2));
         }
 
         /// <summary>
         /// Writes one log line for an account (or for the program when account is null). The
         /// arguments fill the text's {0}, {1}... places; a text without them is written as it is.
         /// </summary>
-        public static void A(string text, QuestBot account, params object[] args)
+        public static void Log(string text, QuestBot account, params object[] args)
         {
             string line = text ?? string.Empty;
             if (args != null && args.Length > 0)
@@ -56,16 +51,6 @@ namespace App
                 LogLines.Add(line);
             }
             Console.WriteLine(line);
-        }
-
-        public static void Log(string text, QuestBot account, params object[] args)
-        {
-            A(text, account, args);
-        }
-
-        public static void ConvertMsg(string text, QuestBot account, params object[] args)
-        {
-            A(text, account, args);
         }
     }
 }

@@ -607,7 +607,7 @@ namespace App
                     return false;
                 }
                 Context.MyBaseJson = bundle.MyBaseJson;
-                GameHelper.d(bundle.MyBaseJson);
+                GameHelper.LoadMapBases(bundle.MyBaseJson);
                 // Success means MyBases actually filled, not just that TryRegister returned a
                 // bundle.
                 return frmLogin.MyBases.Count > 0;
@@ -814,7 +814,7 @@ namespace App
                     string intervalLabel = (FreeRecheckIntervalSec >= 60)
                         ? ((FreeRecheckIntervalSec / 60) + " phút")
                         : (FreeRecheckIntervalSec + " giây");
-                    GameHelper.A("[FREE/500rule] Đã refresh trạng thái từ máy chủ.। Tự động recheck mỗi " + intervalLabel + ".", null);
+                    GameHelper.Log("[FREE/500rule] Đã refresh trạng thái từ máy chủ.। Tự động recheck mỗi " + intervalLabel + ".", null);
                 }
                 catch
                 {
@@ -996,7 +996,7 @@ namespace App
                 {
                     // Literal backslash-n sequences in server text become spaces in the log line.
                     // The notice below gets the text unchanged.
-                    GameHelper.A(detail.Replace("\\n", " "), null);
+                    GameHelper.Log(detail.Replace("\\n", " "), null);
                 }
                 catch
                 {
@@ -1012,7 +1012,7 @@ namespace App
         {
             try
             {
-                GameHelper.A("Trạng thái tài khoản", "Thông báo tài khoản", null, 8000, new object[]
+                GameHelper.ShowAccountMessage("Trạng thái tài khoản", "Thông báo tài khoản", null, 8000, new object[]
                 {
                     text
                 });
@@ -1258,7 +1258,7 @@ namespace App
                 StopAllAutoAccounts();
                 frmLogin.flagIsKicked = true;
                 frmLogin.ForcefullyExit = true;
-                GameHelper.a(false);
+                GameHelper.ExitProgram(false);
                 return;
             }
             // Launcher path: exit the main form and report the end through the callback. Any

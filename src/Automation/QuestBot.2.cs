@@ -225,7 +225,7 @@ namespace Automation
 									}
 									// On map 420 type 12009 becomes 1171 and first index 0, 1, 2,
 									// 5 becomes 1001, 1002, 1003, 1008; other indices stay.
-									if (GameHelper.ChooseVersion(Target.VersionNum) == 356 && Myself.MapID == 420 && menuType1 == 12009)
+									if (GameHelper.GetVersionFamily(Target.VersionNum) == 356 && Myself.MapID == 420 && menuType1 == 12009)
 									{
 										menuType1 = 1171;
 										switch (menuIndex1)
@@ -370,7 +370,7 @@ namespace Automation
 				}
 				if (!GameHelper.IsMapCauHon(Myself.LongMoveMapID, null) && (Myself.MapID == 0 || Myself.MapID == 1 || Myself.MapID == 2 || Myself.MapID == 186 || Myself.MapID == 480 || Myself.MapID == 181))
 				{
-					GameHelper.ConvertMsg(frmMain.langMapNotSupport, this, new object[0]);
+					GameHelper.Log(frmMain.langMapNotSupport, this, new object[0]);
 				}
 				// Any other unroutable destination clears the long move so it is not retried on
 				// every call.
@@ -556,16 +556,16 @@ namespace Automation
 					{
 						if (skill.SkillItem != null)
 						{
-							GameHelper.ConvertMsg(frmMain.langCannotSkill1 + skill.SkillItem.ID + frmLogin.Separator + ex2.Message, this, new object[0]);
+							GameHelper.Log(frmMain.langCannotSkill1 + skill.SkillItem.ID + frmLogin.Separator + ex2.Message, this, new object[0]);
 						}
 						else
 						{
-							GameHelper.ConvertMsg(frmMain.langCannotSkill2 + frmLogin.Separator + ex2.Message, this, new object[0]);
+							GameHelper.Log(frmMain.langCannotSkill2 + frmLogin.Separator + ex2.Message, this, new object[0]);
 						}
 					}
 					else
 					{
-						GameHelper.ConvertMsg(frmMain.langCannotSkill3 + frmLogin.Separator + ex2.Message, this, new object[0]);
+						GameHelper.Log(frmMain.langCannotSkill3 + frmLogin.Separator + ex2.Message, this, new object[0]);
 					}
 				}
 				return false;

@@ -75,7 +75,7 @@ namespace Automation
 				}
 				if (this.Myself.MapID == 1 && !this.Myself.JustWarped)
 				{
-					if (GameHelper.A(this.Myself.PosX, this.Myself.PosY, destX, destY) > 2.5)
+					if (GameHelper.MyDistance(this.Myself.PosX, this.Myself.PosY, destX, destY) > 2.5)
 					{
 						if (this.Myself.ActionStatus != 2)
 						{
@@ -155,11 +155,11 @@ namespace Automation
 				else if (this.Myself.MapID != 1 && !this.Myself.JustWarped)
 				{
 					this.MountHorseIfNeeded();
-					if (GameHelper.e(this.Myself.MapID))
+					if (GameHelper.IsHangsu(this.Myself.MapID))
 					{
 						destX = 99;
 						destY = 54;
-						if (GameHelper.A(destX, destY, this.Myself.PosX, this.Myself.PosY) > 2.5)
+						if (GameHelper.MyDistance(destX, destY, this.Myself.PosX, this.Myself.PosY) > 2.5)
 						{
 							this.MoveToPoint(destX, destY, false);
 						}
@@ -206,7 +206,7 @@ namespace Automation
 							if (this.Myself.MapID == this.Myself.NhiemVuMapID && !this.Myself.JustWarped)
 							{
 								// The tolerance here is 5.0. The NPC spots use 2.5.
-								if (GameHelper.A(this.Myself.PosX, this.Myself.PosY, destX, destY) > 5.0)
+								if (GameHelper.MyDistance(this.Myself.PosX, this.Myself.PosY, destX, destY) > 5.0)
 								{
 									if (this.Myself.ActionStatus != 2 && this.Myself.ActionStatus != 5 && !this.Myself.JustWarped)
 									{
@@ -245,7 +245,7 @@ namespace Automation
 														distance = 999.0;
 														if (monster.PosX != 0f && monster.PosY != 0f)
 														{
-															distance = GameHelper.A(monster.PosX, monster.PosY, this.Myself.NhiemVuPosX, this.Myself.NhiemVuPosY);
+															distance = GameHelper.MyDistance(monster.PosX, monster.PosY, this.Myself.NhiemVuPosX, this.Myself.NhiemVuPosY);
 														}
 														// A monster counts if it is within 10 of the quest
 														// spot. The fight scan at 399 allows 20.
@@ -349,7 +349,7 @@ namespace Automation
 												}
 												if (this.Myself.MapID == 1)
 												{
-													if (GameHelper.A(this.Myself.PosX, this.Myself.PosY, npcX, npcY) > 3.0)
+													if (GameHelper.MyDistance(this.Myself.PosX, this.Myself.PosY, npcX, npcY) > 3.0)
 													{
 														if (!this.Myself.JustWarped)
 														{
@@ -434,7 +434,7 @@ namespace Automation
 							double distance = 999.0;
 							if (monster.PosX != 0f && monster.PosY != 0f)
 							{
-								distance = GameHelper.A(monster.PosX, monster.PosY, this.Myself.NhiemVuPosX, this.Myself.NhiemVuPosY);
+								distance = GameHelper.MyDistance(monster.PosX, monster.PosY, this.Myself.NhiemVuPosX, this.Myself.NhiemVuPosY);
 							}
 							if (!(distance <= 20.0) || !this.IsTargetAttackable(monster))
 							{
@@ -517,7 +517,7 @@ namespace Automation
 						}
 						catch (Exception)
 						{
-							GameHelper.A(frmMain.langTABocError, this);
+							GameHelper.Log(frmMain.langTABocError, this);
 						}
 					}
 					if (boc != null)
@@ -550,7 +550,7 @@ namespace Automation
 				this.AutoMoveToSpot(321, 263, 1);
 				return;
 			}
-			if (GameHelper.A(this.Myself.PosX, this.Myself.PosY, destX, destY) > 2.5)
+			if (GameHelper.MyDistance(this.Myself.PosX, this.Myself.PosY, destX, destY) > 2.5)
 			{
 				this.Myself.TargetX = destX;
 				this.Myself.TargetY = destY;
@@ -601,7 +601,7 @@ namespace Automation
 					this.WaitForQuestClear();
 					this.ResetEventState();
 					this.Myself.trungacCounter++;
-					GameHelper.A(frmMain.langFightDevilRounds, this, this.Myself.trungacCounter);
+					GameHelper.Log(frmMain.langFightDevilRounds, this, this.Myself.trungacCounter);
 					done = true;
 				}
 				if (frmLogin.GlobalTimer.ElapsedMilliseconds - loopStart >= 3000)

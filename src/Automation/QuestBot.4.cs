@@ -29,7 +29,7 @@ namespace Automation
             }
 
             Myself.LuyenKimStamp = frmLogin.GlobalTimer.ElapsedMilliseconds;
-            bool flag2 = GameHelper.e(Myself.MapID);
+            bool flag2 = GameHelper.IsHangsu(Myself.MapID);
 			int numArray = 238;
             int num = 236;
             if (!flag2)
@@ -59,7 +59,7 @@ namespace Automation
                         num = 134;
                         // Each call advances one step. The method returns after issuing a move and
                         // is called again until the character is within 2.5 units of the giver.
-                        if (GameHelper.A(Myself.PosX, Myself.PosY, numArray, num) > 2.5)
+                        if (GameHelper.MyDistance(Myself.PosX, Myself.PosY, numArray, num) > 2.5)
                         {
                             MoveToPoint(numArray, num, false);
                             return;
@@ -110,7 +110,7 @@ namespace Automation
                             {
                                 // Switches to option 11 for later calls and leaves this call.
                                 Settings.cboxLuyenKimCham = true;
-                                GameHelper.A(frmMain.langHoatDongPoint2, this);
+                                GameHelper.Log(frmMain.langHoatDongPoint2, this);
                                 return;
                             }
                             else if (Myself.PacketMsg == StringTable.bDa())
@@ -118,7 +118,7 @@ namespace Automation
                                 // Stops the whole bot, not just this quest.
                                 Myself.IsLuyenKim = false;
                                 IsAIEnabled = false;
-                                GameHelper.A(frmMain.langHoatDongPoint1, this);
+                                GameHelper.Log(frmMain.langHoatDongPoint1, this);
                                 break;
                             }
                             // Repeats the talk every 3 s in case the earlier request got no reply.
@@ -141,7 +141,7 @@ namespace Automation
                             {
                                 if (TryAcquireCooldown(6, 21600000))
                                 {
-                                    GameHelper.A(frmMain.langAutoALTQ, this);
+                                    GameHelper.Log(frmMain.langAutoALTQ, this);
                                 }
                                 flag4 = true;
                             }
@@ -216,7 +216,7 @@ namespace Automation
                                     }
                                     catch (System.Exception ex)
                                     {
-                                        GameHelper.A(frmMain.langLKGetPosError + ex.Message, this);
+                                        GameHelper.Log(frmMain.langLKGetPosError + ex.Message, this);
                                     }
                                 }
                                 // Allows at most four passes, one second apart, with the mission
@@ -250,7 +250,7 @@ namespace Automation
             }
             if (Myself.LuyenKimHasInfo)
             {
-                double num9 = GameHelper.A(Myself.PosX, Myself.PosY, numArray, num);
+                double num9 = GameHelper.MyDistance(Myself.PosX, Myself.PosY, numArray, num);
                 // Only IntraTour values below 2 allow a new target to be fetched. The shown code
                 // only ever resets it to 0.
                 if (Myself.LuyenKimNhanQ && !Myself.LuyenKimFinished && Myself.LuyenKimIntraTour < 2)
@@ -293,7 +293,7 @@ namespace Automation
                     {
                         numArray = Myself.NhiemVuPosX;
                         num = Myself.NhiemVuPosY;
-                        num9 = GameHelper.A(Myself.PosX, Myself.PosY, numArray, num);
+                        num9 = GameHelper.MyDistance(Myself.PosX, Myself.PosY, numArray, num);
                         // The distance thresholds differ: 4 units for acting on an object, 5 for
                         // delivery, and 2.5 for the giver.
                         if (num9 > 4d)
@@ -342,7 +342,7 @@ namespace Automation
                     {
                         numArray = Myself.NhiemVuPosX;
                         num = Myself.NhiemVuPosY;
-                        num9 = GameHelper.A(Myself.PosX, Myself.PosY, numArray, num);
+                        num9 = GameHelper.MyDistance(Myself.PosX, Myself.PosY, numArray, num);
                         // Mounts only for the longer trip, then walks one step per call.
                         if (num9 > 5d)
                         {
@@ -459,7 +459,7 @@ namespace Automation
             }
             numArray = 66;
             num = 134;
-            double num10 = GameHelper.A(Myself.PosX, Myself.PosY, numArray, num);
+            double num10 = GameHelper.MyDistance(Myself.PosX, Myself.PosY, numArray, num);
             // Mounts only when the trip is longer than 20 units and QLKF1 was in range for the
             // call above. It waits 1.5 s first.
             if (num10 > 20 && flag7)
@@ -524,7 +524,7 @@ namespace Automation
                     Myself.LuyenKimHasInfo = false;
                     Myself.actionFlag = 0;
                     Myself.luyenkimCounter++;
-                    GameHelper.A(frmMain.langLKRounds, this, Myself.luyenkimCounter);
+                    GameHelper.Log(frmMain.langLKRounds, this, Myself.luyenkimCounter);
                     Thread.Sleep(500);
                     return;
                 }

@@ -112,7 +112,7 @@ namespace Automation
 				{
 					continue;
 				}
-				double distance = GameHelper.A(this.Myself.PosX, this.Myself.PosY, monster.PosX, monster.PosY);
+				double distance = GameHelper.MyDistance(this.Myself.PosX, this.Myself.PosY, monster.PosX, monster.PosY);
 				if ((range <= 0 || distance <= range) && distance < nearest)
 				{
 					nearest = distance;
@@ -171,7 +171,7 @@ namespace Automation
 			{
 				return;
 			}
-			string[] parts = GameHelper.A(this.Myself.QuestInfo, StringTable.bkU(), StringTable.BUy(), 1, 1).Split(',');
+			string[] parts = GameHelper.ExtractBetween(this.Myself.QuestInfo, StringTable.bkU(), StringTable.BUy(), 1, 1).Split(',');
 			int x, y, map;
 			if (parts.Length >= 3 && int.TryParse(parts[0], out x) && int.TryParse(parts[1], out y) && int.TryParse(parts[2], out map))
 			{
@@ -316,7 +316,7 @@ namespace Automation
 				{
 					this.MoveToCoordinateAcrossMap(gate.GatePosX, gate.GatePosY, map.MapID);
 				}
-				else if (gate.GateType == GateKind.Portal || GameHelper.A(this.Myself.PosX, this.Myself.PosY, gate.GatePosX, gate.GatePosY) > 2)
+				else if (gate.GateType == GateKind.Portal || GameHelper.MyDistance(this.Myself.PosX, this.Myself.PosY, gate.GatePosX, gate.GatePosY) > 2)
 				{
 					this.MoveToPoint(gate.GatePosX, gate.GatePosY, false);
 				}
@@ -333,7 +333,7 @@ namespace Automation
 				}
 				return;
 			}
-			GameHelper.A(frmMain.langMapNotSupport, this);
+			GameHelper.Log(frmMain.langMapNotSupport, this);
 		}
 
 		/// <summary>
@@ -356,7 +356,7 @@ namespace Automation
 				}
 				index = 0;
 			}
-			if (GameHelper.A(this.Myself.PosX, this.Myself.PosY, points[index].PosX, points[index].PosY) <= 2)
+			if (GameHelper.MyDistance(this.Myself.PosX, this.Myself.PosY, points[index].PosX, points[index].PosY) <= 2)
 			{
 				index++;
 			}
@@ -373,7 +373,7 @@ namespace Automation
 		/// </summary>
 		public bool ReachPosition(int x, int y, int mapID)
 		{
-			bool there = this.Myself.MapID == mapID && GameHelper.A(this.Myself.PosX, this.Myself.PosY, x, y) <= 2.5;
+			bool there = this.Myself.MapID == mapID && GameHelper.MyDistance(this.Myself.PosX, this.Myself.PosY, x, y) <= 2.5;
 			// ActionStatus 2 is a walk under way, which is not given again.
 			if (there || this.Myself.ActionStatus == 2)
 			{
@@ -415,10 +415,10 @@ namespace Automation
 			{
 				return;
 			}
-			double nearest = GameHelper.A(this.Myself.PosX, this.Myself.PosY, gateX, gateY);
+			double nearest = GameHelper.MyDistance(this.Myself.PosX, this.Myself.PosY, gateX, gateY);
 			foreach (AutoPathEntry link in map.Links)
 			{
-				double distance = GameHelper.A(this.Myself.PosX, this.Myself.PosY, link.GatePosX, link.GatePosY);
+				double distance = GameHelper.MyDistance(this.Myself.PosX, this.Myself.PosY, link.GatePosX, link.GatePosY);
 				if (link.MapID == this.Myself.TargetMapID && link.NPC_ID == npc && distance < nearest)
 				{
 					nearest = distance;

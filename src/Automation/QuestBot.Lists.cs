@@ -54,7 +54,7 @@ namespace Automation
 		/// </summary>
 		private void LogUseItems(NotifyingList<ItemToUse> items)
 		{
-			GameHelper.A(string.Join(", ", items.Select(item => item.Name + " " + item.DelaySeconds)), this);
+			GameHelper.Log(string.Join(", ", items.Select(item => item.Name + " " + item.DelaySeconds)), this);
 		}
 	}
 }

@@ -21,7 +21,7 @@ namespace Automation
 		{
 			int x = (int)this.Myself.TargetX, y = (int)this.Myself.TargetY, map = this.Myself.TargetMapID;
 			bool here = map < 0 || map == this.Myself.MapID;
-			bool due = here ? GameHelper.A(this.Myself.PosX, this.Myself.PosY, x, y) > 2 : (this.Myself.MoveAcrossMap || this.Myself.UseAutoMove) && !this.Myself.MoveLongTrigger;
+			bool due = here ? GameHelper.MyDistance(this.Myself.PosX, this.Myself.PosY, x, y) > 2 : (this.Myself.MoveAcrossMap || this.Myself.UseAutoMove) && !this.Myself.MoveLongTrigger;
 			if (this.Myself.Status != BotBase.PlayerStatus.GOGOGO || !due || this.Myself.ActionStatus == 2 || this.Myself.ActionStatus == 5 || !this.IsSceneReady() || !this.TryAcquireCooldown(MoveCooldown, 1000))
 			{
 				return;

@@ -58,7 +58,7 @@ public partial class QuestBot : BotBase
 				craftNpcId = 59;
 				sellNpcId = 13;
 			}
-			if (GameHelper.d(this) == 10)
+			if (GameHelper.GetSubVersion(this) == 10)
 			{
 				sellX = 254;
 				sellY = 108;
@@ -291,12 +291,12 @@ public partial class QuestBot : BotBase
 				// every tick.
 				if (Target.SubVersion == 0)
 				{
-					GameHelper.A(SydeDex.frmMain.langNotSupportCrafting, SydeDex.frmMain.langWaringSetup, this, 10000);
+					GameHelper.ShowAccountMessage(SydeDex.frmMain.langNotSupportCrafting, SydeDex.frmMain.langWaringSetup, this, 10000);
 					return;
 				}
 				if (Target.SubVersion == 11 || Target.SubVersion == 15)
 				{
-					GameHelper.A(SydeDex.frmMain.langNotRightDaTaoDo, SydeDex.frmMain.langWaringSetup, this, 10000);
+					GameHelper.ShowAccountMessage(SydeDex.frmMain.langNotRightDaTaoDo, SydeDex.frmMain.langWaringSetup, this, 10000);
 					return;
 				}
 				if (shopTab >= 0)
@@ -359,14 +359,14 @@ public partial class QuestBot : BotBase
 				{
 					// A nonzero stat threshold with a weapon only raises a warning; the step still
 					// continues.
-					GameHelper.A(SydeDex.frmMain.langCheVuKhiWarning, SydeDex.frmMain.langWaringSetup, this, 300000);
+					GameHelper.ShowAccountMessage(SydeDex.frmMain.langCheVuKhiWarning, SydeDex.frmMain.langWaringSetup, this, 300000);
 				}
 				buySlot = 2;
 				ingotId = 20500004;
 				if (Target.SubVersion == 1)
 				{
 					// Versions 1, 11 and 15 warn here but still buy with the default slot and id.
-					GameHelper.A(SydeDex.frmMain.langNotFoundTinhThiet, this);
+					GameHelper.Log(SydeDex.frmMain.langNotFoundTinhThiet, this);
 				}
 				else if (Target.SubVersion == 2)
 				{
@@ -388,7 +388,7 @@ public partial class QuestBot : BotBase
 				}
 				else if (Target.SubVersion == 11 || Target.SubVersion == 15)
 				{
-					GameHelper.A(SydeDex.frmMain.langNotFoundTinhThiet, this);
+					GameHelper.Log(SydeDex.frmMain.langNotFoundTinhThiet, this);
 				}
 				else if (Target.SubVersion == 13)
 				{
@@ -529,7 +529,7 @@ public partial class QuestBot : BotBase
 			{
 				if (Target.SubVersion == 0)
 				{
-					GameHelper.A(SydeDex.frmMain.langNotSupportCrafting, SydeDex.frmMain.langWaringSetup, this, 10000);
+					GameHelper.ShowAccountMessage(SydeDex.frmMain.langNotSupportCrafting, SydeDex.frmMain.langWaringSetup, this, 10000);
 					return;
 				}
 				// SubVersion 4 exchanges instead of buying, then recounts on the next tick.
@@ -562,7 +562,7 @@ public partial class QuestBot : BotBase
 				// this quest.
 				if (MySkills.AllSkills[3].ID != 46)
 				{
-					GameHelper.A(SydeDex.frmMain.langDatTinhLuyen, SydeDex.frmMain.langSkillPlacement, this, 5000);
+					GameHelper.ShowAccountMessage(SydeDex.frmMain.langDatTinhLuyen, SydeDex.frmMain.langSkillPlacement, this, 5000);
 					Myself.IsCheDo = false;
 					IsAIEnabled = false;
 					return;
@@ -761,7 +761,7 @@ public partial class QuestBot : BotBase
 			}
 			if (foundNewGood)
 			{
-				GameHelper.A(SydeDex.frmMain.langCheXTheoYeuCau, this, Myself.itemXinArrayGlobal.Count);
+				GameHelper.Log(SydeDex.frmMain.langCheXTheoYeuCau, this, Myself.itemXinArrayGlobal.Count);
 			}
 			bool moveAway = false;
 			// SubVersion 4 waits for 50 good items before the trip to the craft NPC.
@@ -773,7 +773,7 @@ public partial class QuestBot : BotBase
 			if (goodSlots.Count >= minGood)
 			{
 				moveAway = true;
-				if (craftX > 0 && GameHelper.A((double)Myself.PosX, (double)Myself.PosY, (double)craftX, (double)craftY) > 1.0)
+				if (craftX > 0 && GameHelper.MyDistance((double)Myself.PosX, (double)Myself.PosY, (double)craftX, (double)craftY) > 1.0)
 				{
 					this.MoveToIfReady(craftX, craftY);
 					Thread.Sleep(1500);
@@ -833,7 +833,7 @@ public partial class QuestBot : BotBase
 				// Selling leaves the character at the seller, so the closing move below is
 				// skipped.
 				moveAway = false;
-				if (GameHelper.A((double)Myself.PosX, (double)Myself.PosY, (double)sellX, (double)sellY) > 1.0)
+				if (GameHelper.MyDistance((double)Myself.PosX, (double)Myself.PosY, (double)sellX, (double)sellY) > 1.0)
 				{
 					this.MoveToIfReady(sellX, sellY);
 					Thread.Sleep(1500);
@@ -892,13 +892,13 @@ public partial class QuestBot : BotBase
 		IsAIEnabled = false;
 		if (Settings.cboCheDoXong.Contains(StringTable.bmp()) || Settings.cboCheDoXong.Contains(StringTable.BCm()))
 		{
-			GameHelper.A(SydeDex.frmMain.langIdleCrafting, this);
+			GameHelper.Log(SydeDex.frmMain.langIdleCrafting, this);
 			return;
 		}
 		if (Settings.cboCheDoXong.Contains(StringTable.bmQ()) || Settings.cboCheDoXong.Contains(StringTable.bmq()))
 		{
-			GameHelper.A(SydeDex.frmMain.langIdleCrafting, this);
-			GameHelper.A(SydeDex.frmMain.langCraftFinished, SydeDex.frmMain.langCraftFinished2, this, 10000);
+			GameHelper.Log(SydeDex.frmMain.langIdleCrafting, this);
+			GameHelper.ShowAccountMessage(SydeDex.frmMain.langCraftFinished, SydeDex.frmMain.langCraftFinished2, this, 10000);
 			// A failure to play the sound is ignored so that it cannot break the finish sequence.
 			try
 			{
@@ -912,13 +912,13 @@ public partial class QuestBot : BotBase
 		{
 			if (Settings.cboCheDoXong.Contains(StringTable.bmR()) || Settings.cboCheDoXong.Contains(StringTable.bmr()))
 			{
-				GameHelper.A(SydeDex.frmMain.langCraftFinishedOutGame, this);
+				GameHelper.Log(SydeDex.frmMain.langCraftFinishedOutGame, this);
 				this.LogOut();
 				return;
 			}
 			if (Settings.cboCheDoXong.Contains(StringTable.bmS()) || Settings.cboCheDoXong.Contains(StringTable.bms()))
 			{
-				GameHelper.A(SydeDex.frmMain.langCraftFinishedShutdown, this);
+				GameHelper.Log(SydeDex.frmMain.langCraftFinishedShutdown, this);
 				Process.Start(StringTable.Bev(), StringTable.BeW());
 			}
 		}

@@ -44,9 +44,9 @@ namespace Automation
                         cacheRow = 308;
                         cacheQuestID = 0;
                         cacheSlot = 159;
-                        // When GameHelper.d returns 10, this map's vendor uses another pair of
+                        // When GameHelper.GetSubVersion returns 10, this map's vendor uses another pair of
                         // coordinates. The same switch appears for each town below.
-                        if (GameHelper.d(this) == 10)
+                        if (GameHelper.GetSubVersion(this) == 10)
                         {
                             cacheCol = 136;
                             cacheRow = 164;
@@ -59,7 +59,7 @@ namespace Automation
                         cacheRow = 253;
                         cacheQuestID = 1;
                         cacheSlot = 30;
-                        if (GameHelper.d(this) == 10)
+                        if (GameHelper.GetSubVersion(this) == 10)
                         {
                             cacheCol = 99;
                             cacheRow = 155;
@@ -73,7 +73,7 @@ namespace Automation
                         cacheRow = 125;
                         cacheQuestID = 2;
                         savedMap = 2027;
-                        if (GameHelper.d(this) == 10)
+                        if (GameHelper.GetSubVersion(this) == 10)
                         {
                             cacheCol = 102;
                             cacheRow = 131;
@@ -104,7 +104,7 @@ namespace Automation
                             cacheQuestID = 0;
                             cacheSlot = 49;
                             savedMap = 101;
-                            if (GameHelper.d(this) == 10)
+                            if (GameHelper.GetSubVersion(this) == 10)
                             {
                                 cacheCol = 182;
                                 cacheRow = 157;
@@ -147,10 +147,10 @@ namespace Automation
                                 }
                                 catch (Exception) { }
                             }
-                            // The GameHelper.d check takes priority over the party member. Only
+                            // The GameHelper.GetSubVersion check takes priority over the party member. Only
                             // without it do the coordinates move to (316, 170), or (314, 167) when
                             // VersionNum is 3, with slot 28.
-                            if (GameHelper.d(this) == 10)
+                            if (GameHelper.GetSubVersion(this) == 10)
                             {
                                 cacheCol = 86;
                                 cacheRow = 142;
@@ -172,7 +172,7 @@ namespace Automation
                             cacheQuestID = 2;
                             cacheSlot = 35;
                             savedMap = 2051;
-                            if (GameHelper.d(this) == 10)
+                            if (GameHelper.GetSubVersion(this) == 10)
                             {
                                 cacheCol = 265;
                                 cacheRow = 128;
@@ -299,7 +299,7 @@ namespace Automation
             // With no usable map or coordinate, it only logs and goes idle.
             if (((mapId < 0) || (posX <= 0)) || (posY <= 0))
             {
-                GameHelper.A(StringTable.bLm(), this, new object[0]);
+                GameHelper.Log(StringTable.bLm(), this, new object[0]);
                 this.Myself.Status = BotBase.PlayerStatus.IDLE;
                 this.Myself.SavedStatus = BotBase.PlayerStatus.IDLE;
             }
@@ -333,7 +333,7 @@ namespace Automation
                 }
                 if (itemIndex >= 0)
                 {
-                    GameHelper.A(string.Format(StringTable.bLp(), itemName, GameHelper.F(mapId), posX, posY), this, new object[0]);
+                    GameHelper.Log(string.Format(StringTable.bLp(), itemName, GameHelper.GetMapName(mapId), posX, posY), this, new object[0]);
                     // HorseType -1 means not mounted, so any mount is toggled off before the item
                     // is used.
                     if (this.Myself.HorseType != -1)
@@ -374,7 +374,7 @@ namespace Automation
                 }
                 else
                 {
-                    GameHelper.A(string.Format(StringTable.bLQ(), GameHelper.F(mapId), posX, posY), this, new object[0]);
+                    GameHelper.Log(string.Format(StringTable.bLQ(), GameHelper.GetMapName(mapId), posX, posY), this, new object[0]);
                     this.MountHorseIfNeeded();
                     this.Myself.SavedStatus = BotBase.PlayerStatus.IDLE;
                     this.Myself.LongMoveX = posX;
@@ -483,7 +483,7 @@ namespace Automation
                             {
                                 this.MoveToCoordinateAcrossMap((int)this.Myself.SavedPosX, (int)this.Myself.SavedPosY, savedMap);
                             }
-                            else if (GameHelper.e(this.Myself.MapID))
+                            else if (GameHelper.IsHangsu(this.Myself.MapID))
                             {
                                 this.StopLongMove();
                             }
@@ -572,9 +572,9 @@ namespace Automation
                 this.Settings.cboxVeThanhHetBNM = this.Myself.tempcboxVeThanhHetBNM;
                 this.Settings.cboxFullThungVE = this.Myself.tempcboxFullThungVE;
             }
-            // Checked only while alive, outside VETHANH and safe maps, and when GameHelper.a is
+            // Checked only while alive, outside VETHANH and safe maps, and when GameHelper.IsMapCauHon is
             // false for the map.
-            if ((this.Myself.HPPercent > 0.0) && ((this.Myself.Status != BotBase.PlayerStatus.VETHANH) && !this.IsSafeMap()) && !GameHelper.a(this.Myself.MapID, this))
+            if ((this.Myself.HPPercent > 0.0) && ((this.Myself.Status != BotBase.PlayerStatus.VETHANH) && !this.IsSafeMap()) && !GameHelper.IsMapCauHon(this.Myself.MapID, this))
             {
                 bool returnToCity = false;
                 string reason = StringTable.d();
@@ -623,7 +623,7 @@ namespace Automation
                 }
                 // A full bag is ignored in NHIEMVU mode. FullThungRoi is cleared so that one
                 // report causes one return.
-                if ((!returnToCity && this.Settings.cboxFullThungVE) && (this.Myself.FullThungRoi && this.Settings.AIMode != global::App.BotBase.AIMode2.NHIEMVU) && !GameHelper.a(this.Myself.MapID, this))
+                if ((!returnToCity && this.Settings.cboxFullThungVE) && (this.Myself.FullThungRoi && this.Settings.AIMode != global::App.BotBase.AIMode2.NHIEMVU) && !GameHelper.IsMapCauHon(this.Myself.MapID, this))
                 {
                     reason = frmMain.langInventoryFull;
                     returnToCity = true;
@@ -646,7 +646,7 @@ namespace Automation
                         this.Myself.SavedPosX = (int)this.Settings.CenterX;
                         this.Myself.SavedPosY = (int)this.Settings.CenterY;
                     }
-                    GameHelper.A(reason + frmMain.langWarpToCity, this, new object[0]);
+                    GameHelper.Log(reason + frmMain.langWarpToCity, this, new object[0]);
                     this.UseHealItem(true);
                 }
             }
@@ -659,7 +659,7 @@ namespace Automation
             {
                 return;
             }
-            this.SendChat(3, GameHelper.B(message, 1), false, GameHelper.B(title, 1));
+            this.SendChat(3, GameHelper.GetLine(message, 1), false, GameHelper.GetLine(title, 1));
         }
         /// <summary>
         /// Returns true only when text equals one of the strings listed for the current
@@ -728,11 +728,11 @@ namespace Automation
                     }
                     catch (Exception)
                     {
-                        // On an error, it logs only when GameHelper.n is true, and the item is
+                        // On an error, it logs only when GameHelper.IsExtendedMode is true, and the item is
                         // treated as not protected.
-                        if (GameHelper.n())
+                        if (GameHelper.IsExtendedMode())
                         {
-                            GameHelper.A(frmMain.langTreasureItemError, this, new object[0]);
+                            GameHelper.Log(frmMain.langTreasureItemError, this, new object[0]);
                         }
                     }
                     return false;

@@ -101,7 +101,7 @@ namespace Automation
 								// when the AI is disabled.
 								while (IsAIEnabled)
 								{
-									if (GameHelper.A(Myself.PosX, Myself.PosY, (int)target.PosX, (int)target.PosY) < 11.0)
+									if (GameHelper.MyDistance(Myself.PosX, Myself.PosY, (int)target.PosX, (int)target.PosY) < 11.0)
 									{
 										break;
 									}
@@ -112,7 +112,7 @@ namespace Automation
 						}
 						catch (Exception)
 						{
-							GameHelper.A(Localization.StringTable.bmZ(), this);
+							GameHelper.Log(Localization.StringTable.bmZ(), this);
 						}
 					}
 					if (Myself.NhiemVuQuaiID > 0)
@@ -144,7 +144,7 @@ namespace Automation
 				}
 				else
 				{
-					GameHelper.A(Localization.StringTable.bmz(), this);
+					GameHelper.Log(Localization.StringTable.bmz(), this);
 					// Having no pollen in the first 30 slots turns pollination off.
 					Myself.isBonHoa = false;
 				}
@@ -192,7 +192,7 @@ namespace Automation
 								continue;
 							}
 							bool canHarvest = IsAllyByName(quai.DanhHieu);
-							if (GameHelper.O())
+							if (GameHelper.IsExtendedMode())
 							{
 								canHarvest = true;
 							}
@@ -206,7 +206,7 @@ namespace Automation
 						{
 							// Within 2.5 units the character attacks. Otherwise it issues one
 							// move, and a later pass retries.
-							if (GameHelper.A(Myself.PosX, Myself.PosY, target.PosX, target.PosY) < 2.5)
+							if (GameHelper.MyDistance(Myself.PosX, Myself.PosY, target.PosX, target.PosY) < 2.5)
 							{
 								SendAttackTarget(target.ID);
 							}
@@ -218,7 +218,7 @@ namespace Automation
 					}
 					catch (Exception)
 					{
-						GameHelper.A(Localization.StringTable.bNa(), this);
+						GameHelper.Log(Localization.StringTable.bNa(), this);
 					}
 				}
 				if (searchNewFlower)
@@ -251,12 +251,12 @@ namespace Automation
 								continue;
 							}
 							bool canHarvest = IsAllyByName(quai.DanhHieu);
-							if (GameHelper.O())
+							if (GameHelper.IsExtendedMode())
 							{
 								canHarvest = true;
 							}
 							// With the own-flowers option set, only flowers whose DanhHieu equals
-							// this character's name qualify, even when GameHelper.O() is true.
+							// this character's name qualify, even when GameHelper.IsExtendedMode() is true.
 							if (Settings.cboxThuHoachHoaChinhMinh && Myself.Name != quai.DanhHieu)
 							{
 								canHarvest = false;
@@ -275,7 +275,7 @@ namespace Automation
 							}
 							if (!waitingRegrow)
 							{
-								double distance = GameHelper.A(Myself.PosX, Myself.PosY, quai.PosX, quai.PosY);
+								double distance = GameHelper.MyDistance(Myself.PosX, Myself.PosY, quai.PosX, quai.PosY);
 								// Keeps the nearest qualifying flower inside numBHDBanKinh. For
 								// example, with a radius of 20 and flowers at 8 and 5, the one at
 								// 5 is chosen.
@@ -291,7 +291,7 @@ namespace Automation
 						{
 							while (IsAIEnabled)
 							{
-								if (GameHelper.A(Myself.PosX, Myself.PosY, closestQuai.PosX, closestQuai.PosY) < 2.5)
+								if (GameHelper.MyDistance(Myself.PosX, Myself.PosY, closestQuai.PosX, closestQuai.PosY) < 2.5)
 								{
 									break;
 								}
@@ -302,7 +302,7 @@ namespace Automation
 					}
 					catch (Exception)
 					{
-						GameHelper.A(Localization.StringTable.bmZ(), this);
+						GameHelper.Log(Localization.StringTable.bmZ(), this);
 					}
 					if (Myself.NhiemVuInt_1 > 0)
 					{
@@ -412,7 +412,7 @@ namespace Automation
 							int moveCount = 0;
 							while (IsAIEnabled)
 							{
-								if (GameHelper.A(Myself.PosX, Myself.PosY, flower.PosX, flower.PosY) < 2.5)
+								if (GameHelper.MyDistance(Myself.PosX, Myself.PosY, flower.PosX, flower.PosY) < 2.5)
 								{
 									SendAttackTarget(flower.ID);
 									SelectTarget(flower.ID);
@@ -493,7 +493,7 @@ namespace Automation
 					}
 					catch (Exception)
 					{
-						GameHelper.A(Localization.StringTable.bNB(), this);
+						GameHelper.Log(Localization.StringTable.bNB(), this);
 					}
 				}
 			}

@@ -18,7 +18,7 @@ namespace SydeDex
 			string error;
 			if (!SessionManager.TryBootstrap(out error))
 			{
-				GameHelper.A(error, Application.ProductName, null, 8000);
+				GameHelper.ShowAccountMessage(error, Application.ProductName, null, 8000);
 			}
 			Application.Run(mainForm);
 		}

@@ -80,7 +80,7 @@ namespace SydeDex
 				// The treasure map is kept as a map id and chosen by its name in the game data.
 				cboBaoRuongMap.Items.Clear();
 				cboBaoRuongMap.Items.AddRange(frmLogin.MyBases.Select(map => (object)map.Name).ToArray());
-				cboBaoRuongMap.Text = GameHelper.F(auto.Settings.cboBaoRuongMap);
+				cboBaoRuongMap.Text = GameHelper.GetMapName(auto.Settings.cboBaoRuongMap);
 				ShowSkillList(lvSkillPlay, auto.Settings.SkillPlayList);
 				ShowSkillList(lvSkillPK, auto.Settings.SkillPKList);
 				ShowSkillList(lvSkillBuff, auto.Settings.SkillBuffList);

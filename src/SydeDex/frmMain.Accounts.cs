@@ -80,7 +80,7 @@ namespace SydeDex
 		{
 			if (frmLogin.GAuto.AllAutoAccounts.Count >= SessionManager.GetMaxAccountsAllowed())
 			{
-				GameHelper.A(langDisableTinhNang, Application.ProductName, null, 5000);
+				GameHelper.ShowAccountMessage(langDisableTinhNang, Application.ProductName, null, 5000);
 				return null;
 			}
 			return MemoryReader.AttachClient(GameClient.Launch());

@@ -44,7 +44,7 @@ namespace SydeDex
 			}
 			else
 			{
-				GameHelper.A(error, null);
+				GameHelper.Log(error, null);
 			}
 			SessionManager.RecheckFreeStatus();
 			SessionManager.SyncRemainingTime();
@@ -86,10 +86,10 @@ namespace SydeDex
 			this.sessionTimer.Stop();
 			if (this.IsHandleCreated)
 			{
-				this.BeginInvoke(new MethodInvoker(delegate { GameHelper.a(false); }));
+				this.BeginInvoke(new MethodInvoker(delegate { GameHelper.ExitProgram(false); }));
 				return;
 			}
-			GameHelper.a(false);
+			GameHelper.ExitProgram(false);
 		}
 
 		/// <summary>
@@ -165,7 +165,7 @@ namespace SydeDex
 			JObject response = SessionManager.GetOrCreateApiClient().Purchase(context?.SessionId, context?.SessionToken, context?.Hwid, item, units, out error);
 			if (response == null)
 			{
-				GameHelper.A(error, Application.ProductName, null, 5000);
+				GameHelper.ShowAccountMessage(error, Application.ProductName, null, 5000);
 				return;
 			}
 			if (response["features"] != null)

@@ -857,7 +857,7 @@ namespace SydeDex
 					lvAllAccounts.Focus();
 					
 					// Version code 356 is refused before any license check.
-					if(GameHelper.GetVersionCode(auto.Target.VersionNum) == 356)
+					if(GameHelper.GetVersionFamily(auto.Target.VersionNum) == 356)
 					{
 						notifyIcon.ShowBalloonTip(5000, langCharacter + auto.Myself.Name, langDisableTinhNang, ToolTipIcon.Info);
 						auto.Myself.IsQ1 = false;

@@ -87,7 +87,7 @@ namespace App.Core
                     }
                     catch (Exception ex)
                     {
-                        GameHelper.A(ex.Message, account, new object[0]);
+                        GameHelper.Log(ex.Message, account, new object[0]);
                     }
                 }
                 Thread.Sleep(20);
