@@ -10,7 +10,7 @@ namespace Automation
 {
 	public partial class QuestBot : BotBase
 	{
-		// The code of each action that the bot posts to its game client (29 is frmMain.2.cs's own).
+		// The code of each action that the bot posts to its game client (29 is frmMain.MenusAndOptions.cs's own).
 		public const int ActAttackTarget = 1, ActAutoFight = 2, ActAutoMoveToSpot = 3, ActBuyItemKnb = 4,
 			ActClearNgaBuffStatus = 5, ActConfirmBox4 = 6, ActConfirmBox5 = 7, ActConfirmBox7 = 8,
 			ActConfirmBox8 = 9, ActConfirmBox9 = 10, ActConfirmBox10 = 11, ActConfirmBox11 = 12,
