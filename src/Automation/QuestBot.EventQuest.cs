@@ -66,7 +66,7 @@ namespace Automation
 			}
 			// The stamp is taken before acting, so a failed attempt still waits the full
 			// NVActionDelay.
-			if (!hasItem && !this.Myself.TrungAcItemUsed && this.Settings.cboxTANhanNV && frmLogin.GlobalTimer.ElapsedMilliseconds - this.Myself.CheckLenhBaiTAStamp >= (long)frmLogin.GAuto.Settings.NVActionDelay)
+			if (!hasItem && !this.Myself.TrungAcItemUsed && this.Settings.cboxTANhanNV && frmLogin.GlobalTimer.ElapsedMilliseconds - this.Myself.CheckLenhBaiTAStamp >= frmLogin.GAuto.Settings.NVActionDelay)
 			{
 				this.Myself.CheckLenhBaiTAStamp = frmLogin.GlobalTimer.ElapsedMilliseconds;
 				if (this.Myself.HorseType == -1)
@@ -200,7 +200,7 @@ namespace Automation
 					{
 						destX = this.Myself.NhiemVuPosX;
 						destY = this.Myself.NhiemVuPosY;
-						if (frmLogin.GlobalTimer.ElapsedMilliseconds - this.Myself.CheckLenhBaiTAStamp >= (long)frmLogin.GAuto.Settings.NVActionDelay)
+						if (frmLogin.GlobalTimer.ElapsedMilliseconds - this.Myself.CheckLenhBaiTAStamp >= frmLogin.GAuto.Settings.NVActionDelay)
 						{
 							this.Myself.CheckLenhBaiTAStamp = frmLogin.GlobalTimer.ElapsedMilliseconds;
 							if (this.Myself.MapID == this.Myself.NhiemVuMapID && !this.Myself.JustWarped)

@@ -370,7 +370,7 @@ namespace Automation
 				}
 				if (!GameHelper.IsMapCauHon(Myself.LongMoveMapID, null) && (Myself.MapID == 0 || Myself.MapID == 1 || Myself.MapID == 2 || Myself.MapID == 186 || Myself.MapID == 480 || Myself.MapID == 181))
 				{
-					GameHelper.Log(frmMain.langMapNotSupport, this, new object[0]);
+					GameHelper.Log(frmMain.langMapNotSupport, this);
 				}
 				// Any other unroutable destination clears the long move so it is not retried on
 				// every call.
@@ -556,16 +556,16 @@ namespace Automation
 					{
 						if (skill.SkillItem != null)
 						{
-							GameHelper.Log(frmMain.langCannotSkill1 + skill.SkillItem.ID + frmLogin.Separator + ex2.Message, this, new object[0]);
+							GameHelper.Log(frmMain.langCannotSkill1 + skill.SkillItem.ID + frmLogin.Separator + ex2.Message, this);
 						}
 						else
 						{
-							GameHelper.Log(frmMain.langCannotSkill2 + frmLogin.Separator + ex2.Message, this, new object[0]);
+							GameHelper.Log(frmMain.langCannotSkill2 + frmLogin.Separator + ex2.Message, this);
 						}
 					}
 					else
 					{
-						GameHelper.Log(frmMain.langCannotSkill3 + frmLogin.Separator + ex2.Message, this, new object[0]);
+						GameHelper.Log(frmMain.langCannotSkill3 + frmLogin.Separator + ex2.Message, this);
 					}
 				}
 				return false;

@@ -17,7 +17,7 @@ public partial class QuestBot : BotBase
 	public void ProcessCraftingQuest()
 	{
 		bool isAlive = false;
-		if ((double)Myself.HPPercent > 0.0 && Myself.ID > 0)
+		if (Myself.HPPercent > 0.0 && Myself.ID > 0)
 		{
 			isAlive = true;
 		}
@@ -773,7 +773,7 @@ public partial class QuestBot : BotBase
 			if (goodSlots.Count >= minGood)
 			{
 				moveAway = true;
-				if (craftX > 0 && GameHelper.MyDistance((double)Myself.PosX, (double)Myself.PosY, (double)craftX, (double)craftY) > 1.0)
+				if (craftX > 0 && GameHelper.MyDistance(Myself.PosX, Myself.PosY, craftX, craftY) > 1.0)
 				{
 					this.MoveToIfReady(craftX, craftY);
 					Thread.Sleep(1500);
@@ -833,7 +833,7 @@ public partial class QuestBot : BotBase
 				// Selling leaves the character at the seller, so the closing move below is
 				// skipped.
 				moveAway = false;
-				if (GameHelper.MyDistance((double)Myself.PosX, (double)Myself.PosY, (double)sellX, (double)sellY) > 1.0)
+				if (GameHelper.MyDistance(Myself.PosX, Myself.PosY, sellX, sellY) > 1.0)
 				{
 					this.MoveToIfReady(sellX, sellY);
 					Thread.Sleep(1500);

@@ -299,7 +299,7 @@ namespace Automation
             // With no usable map or coordinate, it only logs and goes idle.
             if (((mapId < 0) || (posX <= 0)) || (posY <= 0))
             {
-                GameHelper.Log(StringTable.bLm(), this, new object[0]);
+                GameHelper.Log(StringTable.bLm(), this);
                 this.Myself.Status = BotBase.PlayerStatus.IDLE;
                 this.Myself.SavedStatus = BotBase.PlayerStatus.IDLE;
             }
@@ -333,7 +333,7 @@ namespace Automation
                 }
                 if (itemIndex >= 0)
                 {
-                    GameHelper.Log(string.Format(StringTable.bLp(), itemName, GameHelper.GetMapName(mapId), posX, posY), this, new object[0]);
+                    GameHelper.Log(string.Format(StringTable.bLp(), itemName, GameHelper.GetMapName(mapId), posX, posY), this);
                     // HorseType -1 means not mounted, so any mount is toggled off before the item
                     // is used.
                     if (this.Myself.HorseType != -1)
@@ -374,7 +374,7 @@ namespace Automation
                 }
                 else
                 {
-                    GameHelper.Log(string.Format(StringTable.bLQ(), GameHelper.GetMapName(mapId), posX, posY), this, new object[0]);
+                    GameHelper.Log(string.Format(StringTable.bLQ(), GameHelper.GetMapName(mapId), posX, posY), this);
                     this.MountHorseIfNeeded();
                     this.Myself.SavedStatus = BotBase.PlayerStatus.IDLE;
                     this.Myself.LongMoveX = posX;
@@ -646,7 +646,7 @@ namespace Automation
                         this.Myself.SavedPosX = (int)this.Settings.CenterX;
                         this.Myself.SavedPosY = (int)this.Settings.CenterY;
                     }
-                    GameHelper.Log(reason + frmMain.langWarpToCity, this, new object[0]);
+                    GameHelper.Log(reason + frmMain.langWarpToCity, this);
                     this.UseHealItem(true);
                 }
             }
@@ -732,7 +732,7 @@ namespace Automation
                         // treated as not protected.
                         if (GameHelper.IsExtendedMode())
                         {
-                            GameHelper.Log(frmMain.langTreasureItemError, this, new object[0]);
+                            GameHelper.Log(frmMain.langTreasureItemError, this);
                         }
                     }
                     return false;

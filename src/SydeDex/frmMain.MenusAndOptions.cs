@@ -1035,8 +1035,8 @@ namespace SydeDex
             }
             // The setting is in milliseconds. Integer division gives whole minutes, so 300000
             // shows as 5 and 90000 shows as 1.
-            int t = (int)(frmLogin.SymeTia.Settings.TimeGiaiDoHoa / 60000);
-            timeẨnGameToolStripMenuItem.Text = langTimeAnGame + t + MinutesSuffix();
+            int minutes = (int)(frmLogin.SymeTia.Settings.TimeGiaiDoHoa / 60000);
+            timeẨnGameToolStripMenuItem.Text = langTimeAnGame + minutes + MinutesSuffix();
         }
 
         private void SyncTitleMenuCheck(object sender, EventArgs e)

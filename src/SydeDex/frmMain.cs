@@ -334,11 +334,11 @@ namespace SydeDex
 			ComboBox CBox = sender as ComboBox;
 			if(CBox.Text != string.Empty && CBox.Focused)
 			{
-				int text = GameHelper.GetMapIndex(CBox.Text);
+				int mapIndex = GameHelper.GetMapIndex(CBox.Text);
 				// A negative map index is ignored and the saved map stays as it was.
-				if(text >= 0 && frmLogin.GAuto.CurrentAuto != null)
+				if(mapIndex >= 0 && frmLogin.GAuto.CurrentAuto != null)
 				{
-					frmLogin.GAuto.CurrentAuto.Settings.cboBaoRuongMap = text;
+					frmLogin.GAuto.CurrentAuto.Settings.cboBaoRuongMap = mapIndex;
 				}
 			}
 		}

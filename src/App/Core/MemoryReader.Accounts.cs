@@ -87,7 +87,7 @@ namespace App.Core
                     }
                     catch (Exception ex)
                     {
-                        GameHelper.Log(ex.Message, account, new object[0]);
+                        GameHelper.Log(ex.Message, account);
                     }
                 }
                 Thread.Sleep(20);
