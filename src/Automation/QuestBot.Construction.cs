@@ -3,30 +3,30 @@ using App;
 using Native;
 using Localization;
 namespace Automation{
-public partial class QuestBot : BotBase{public void RunConstructionCycle(){bool bq=false;if(Myself.HPPercent>0&&Myself.ID>0){bq=true;}
+public partial class QuestBot : BotBase{public void RunConstructionCycle(){bool isAlive=false;if(Myself.HPPercent>0&&Myself.ID>0){isAlive=true;}
 // Ticks closer than 300 ms apart are dropped. The stamp moves only once a tick passes this check,
 // and dead or unloaded characters never reach it.
-if(!bq||SydeDex.frmLogin.GlobalTimer.ElapsedMilliseconds-Myself.XayDungStamp<300){return;}Myself.XayDungStamp=(long)SydeDex.frmLogin.GlobalTimer.ElapsedMilliseconds;
-// bs/bt pass by ref into HandleBuildingQuest. While no target is known, that call repeats at most
+if(!isAlive||SydeDex.frmLogin.GlobalTimer.ElapsedMilliseconds-Myself.XayDungStamp<300){return;}Myself.XayDungStamp=SydeDex.frmLogin.GlobalTimer.ElapsedMilliseconds;
+// targetX/targetY pass by ref into HandleBuildingQuest. While no target is known, that call repeats at most
 // every 10 s.
-bool br=GameHelper.IsHangsu(Myself.MapID);int bs=238,bt=236;if(IsInRestrictedMap()){MoveToIfReady(12,24);return;}if(Myself.NhiemVuPosX==0||Myself.QuestInfo==string.Empty){if(!Myself.XayDungFinished&&SydeDex.frmLogin.GlobalTimer.ElapsedMilliseconds-Myself.XayDungStamp2>=10000&&Myself.actionFlag==0){Myself.XayDungStamp2=(long)SydeDex.frmLogin.GlobalTimer.ElapsedMilliseconds;HandleBuildingQuest(ref bs,ref bt);}}
+bool onBuildingMap=GameHelper.IsHangsu(Myself.MapID);int targetX=238,targetY=236;if(IsInRestrictedMap()){MoveToIfReady(12,24);return;}if(Myself.NhiemVuPosX==0||Myself.QuestInfo==string.Empty){if(!Myself.XayDungFinished&&SydeDex.frmLogin.GlobalTimer.ElapsedMilliseconds-Myself.XayDungStamp2>=10000&&Myself.actionFlag==0){Myself.XayDungStamp2=SydeDex.frmLogin.GlobalTimer.ElapsedMilliseconds;HandleBuildingQuest(ref targetX,ref targetY);}}
 // 99,54 is the quest-giver spot on the building map. Mount beyond 40 tiles, talk within 2.5.
-if(!br&&!Myself.XayDungNhanQ){NavigateToBuildingMap(true);}else if(br&&!Myself.XayDungNhanQ&&!Myself.XayDungNhanQ){bs=99;bt=54;double bu=GameHelper.MyDistance(Myself.PosX,Myself.PosY,bs,bt);if(bu>2.5){if(bu>40){MountHorseIfNeeded();}
-// bw is never set, so this loop ends only on a reply, a break, or IsXayDung turning false.
-MoveToPoint(bs,bt,false);}else{RestartQuestLoop();Myself.actionFlag=0;ResetPacket();ResetEventState();bool bv=false,bw=false;long bx=SydeDex.frmLogin.GlobalTimer.ElapsedMilliseconds;while(!bv&&!bw&&Myself.IsXayDung){if(Myself.isQuestFrameShow==0&&Myself.actionFlag==0){TalkToNearestNpc(600035,-1,bs,bt,true);System.Threading.Thread.Sleep(500);}
+if(!onBuildingMap&&!Myself.XayDungNhanQ){NavigateToBuildingMap(true);}else if(onBuildingMap&&!Myself.XayDungNhanQ&&!Myself.XayDungNhanQ){targetX=99;targetY=54;double spotDistance=GameHelper.MyDistance(Myself.PosX,Myself.PosY,targetX,targetY);if(spotDistance>2.5){if(spotDistance>40){MountHorseIfNeeded();}
+// stopTalking is never set, so this loop ends only on a reply, a break, or IsXayDung turning false.
+MoveToPoint(targetX,targetY,false);}else{RestartQuestLoop();Myself.actionFlag=0;ResetPacket();ResetEventState();bool gotReply=false,stopTalking=false;long talkStart=SydeDex.frmLogin.GlobalTimer.ElapsedMilliseconds;while(!gotReply&&!stopTalking&&Myself.IsXayDung){if(Myself.isQuestFrameShow==0&&Myself.actionFlag==0){TalkToNearestNpc(600035,-1,targetX,targetY,true);System.Threading.Thread.Sleep(500);}
 System.Threading.Thread.Sleep(500);if(Myself.isQuestFrameShow==1){Myself.actionFlag=1;}
 // The reply decides the path. bcO means teleport and fight, bcR means construction site, and
 // bak/bcp means walking to the target.
-if(Myself.PacketMsg==StringTable.bcO()){bv=true;Myself.XayDungDichChuyen=true;Myself.XayDungDanhQuai=true;Myself.XayDungNhanQ=true;Myself.actionFlag=0;}else if(Myself.PacketMsg==StringTable.bcR()){bv=true;Myself.XayDungNhanQ=true;Myself.actionFlag=0;Myself.XayDungFinished=false;Myself.XayDungCongTruong=true;}
-else if(Myself.EventString==StringTable.bak()||Myself.PacketMsg==StringTable.bcp()){bv=true;Myself.XayDungDichChuyen=false;Myself.XayDungNhanQ=true;Myself.actionFlag=0;}
+if(Myself.PacketMsg==StringTable.bcO()){gotReply=true;Myself.XayDungDichChuyen=true;Myself.XayDungDanhQuai=true;Myself.XayDungNhanQ=true;Myself.actionFlag=0;}else if(Myself.PacketMsg==StringTable.bcR()){gotReply=true;Myself.XayDungNhanQ=true;Myself.actionFlag=0;Myself.XayDungFinished=false;Myself.XayDungCongTruong=true;}
+else if(Myself.EventString==StringTable.bak()||Myself.PacketMsg==StringTable.bcp()){gotReply=true;Myself.XayDungDichChuyen=false;Myself.XayDungNhanQ=true;Myself.actionFlag=0;}
 if(Myself.QuestInfo.Contains(StringTable.bkT())){Myself.XayDungCheckQ=true;}
 // After 10 s without a reply, a 6-hour cooldown (21600000 ms) is tried. If it cannot be taken the
 // loop ends silently; otherwise a message is shown first.
-if(SydeDex.frmLogin.GlobalTimer.ElapsedMilliseconds-bx>=10000){Myself.actionFlag=0;if(!TryAcquireCooldown(6,21600000)){break;}
+if(SydeDex.frmLogin.GlobalTimer.ElapsedMilliseconds-talkStart>=10000){Myself.actionFlag=0;if(!TryAcquireCooldown(6,21600000)){break;}
 GameHelper.Log(SydeDex.frmMain.langQXDALTQ,this);break;}}
 // QuestInfo holds "x,y,map" between two markers, and at least three fields are needed. A failed
 // TryParse writes 0, so a bad map field gives 0, not the initial -1.
-if(!Myself.XayDungDichChuyen){WaitForQuestClear();System.Threading.Thread.Sleep(500);ToggleMission(1);System.Threading.Thread.Sleep(1000);ToggleMission(2);bool by=false,bz=false;long ca=SydeDex.frmLogin.GlobalTimer.ElapsedMilliseconds;while(!by&&!bz){if(Myself.QuestInfo==string.Empty){ToggleMission(1);System.Threading.Thread.Sleep(1000);ToggleMission(1);}else if(Myself.QuestInfo!=StringTable.d()&&Myself.QuestInfo.Contains(StringTable.bkT())){try{string[] cb=GameHelper.ExtractBetween(Myself.QuestInfo,StringTable.bkU(),StringTable.BUy(),1,1).Split(new[]{','});if(cb.Length>=3){int cc=0,cd=0,ce=-1;int.TryParse(cb[0],out cc);int.TryParse(cb[1],out cd);int.TryParse(cb[2],out ce);WaitQuestPosition(cc,cd,ce,-1);by=true;}}catch(Exception cf){GameHelper.Log(SydeDex.frmMain.langQXDErrorPos+cf.Message,this);}
+if(!Myself.XayDungDichChuyen){WaitForQuestClear();System.Threading.Thread.Sleep(500);ToggleMission(1);System.Threading.Thread.Sleep(1000);ToggleMission(2);bool gotPosition=false,stopReading=false;long readStart=SydeDex.frmLogin.GlobalTimer.ElapsedMilliseconds;while(!gotPosition&&!stopReading){if(Myself.QuestInfo==string.Empty){ToggleMission(1);System.Threading.Thread.Sleep(1000);ToggleMission(1);}else if(Myself.QuestInfo!=StringTable.d()&&Myself.QuestInfo.Contains(StringTable.bkT())){try{string[] fields=GameHelper.ExtractBetween(Myself.QuestInfo,StringTable.bkU(),StringTable.BUy(),1,1).Split(new[]{','});if(fields.Length>=3){int questX=0,questY=0,questMapId=-1;int.TryParse(fields[0],out questX);int.TryParse(fields[1],out questY);int.TryParse(fields[2],out questMapId);WaitQuestPosition(questX,questY,questMapId,-1);gotPosition=true;}}catch(Exception ex){GameHelper.Log(SydeDex.frmMain.langQXDErrorPos+ex.Message,this);}
 // Fixed adjustments for particular target spots. Each pair is matched exactly, so a changed spot
 // falls through unadjusted.
 if(Myself.NhiemVuMapID==2){if(Myself.NhiemVuPosX==166&&Myself.NhiemVuPosY==124){WaitQuestPosition(-1,137,-1,-1);}
@@ -46,73 +46,73 @@ if(Myself.QuestInfo.ToLower().Contains(StringTable.bcT())||Myself.QuestInfoHex.T
 // Construction-site turn-in at 99,54. The path points are set before talking so the site walk has
 // a route. A bcs reply is confirmed twice, every round flag is cleared and the round counter
 // rises.
-if(Myself.QuestInfo.Contains(StringTable.aqX())||Myself.QuestInfoHex.Contains(StringTable.aqW())||Myself.XayDungCongTruong){if(GameHelper.IsHangsu(Myself.MapID)){bs=99;bt=54;if(GameHelper.MyDistance(Myself.PosX,Myself.PosY,bs,bt)>3){MoveToPoint(bs,bt,false);}else{Myself.InMapPathPoints.Clear();Myself.InPathPointIndex=0;Myself.InMapPathPoints.Add(new PathPoint(){PosX=22,PosY=39});Myself.InMapPathPoints.Add(new PathPoint(){PosX=39,PosY=36});Myself.InMapPathPoints.Add(new PathPoint(){PosX=31,PosY=23});Myself.XayDungDichChuyen=true;Myself.XayDungNhanQ=true;Myself.XayDungFinished=false;Myself.XayDungCongTruong=true;TalkToNearestNpc(600039,-1,99,54,true);System.Threading.Thread.Sleep(1000);TalkToNearestNpc(600039,1,99,54,false);System.Threading.Thread.Sleep(1000);if(Myself.PacketMsg==StringTable.bcs()){ConfirmBox4();System.Threading.Thread.Sleep(700);ConfirmBox4();System.Threading.Thread.Sleep(500);Myself.XayDungFinished=false;Myself.XayDungNhanQ=false;Myself.XayDungInMap=false;Myself.XayDungDichChuyen=false;Myself.XayDungCheckQ=false;Myself.XayDungDanhQuai=false;Myself.OldQuestInfo=StringTable.d();Myself.XayDungCongTruong=false;Myself.XayDungVaoCongTruong=false;Myself.actionCounter=0;ResetPacket();ResetEventState();WaitForQuestClear();Myself.xaydungCounter++;GameHelper.Log(SydeDex.frmMain.langQXDRounds,this,Myself.xaydungCounter);}}}else{NavigateToBuildingMap(true);}}}
-// bz is never set, so this read loop always ends within about 5 s.
-System.Threading.Thread.Sleep(500);if(SydeDex.frmLogin.GlobalTimer.ElapsedMilliseconds-ca>=5000L){break;}}
+if(Myself.QuestInfo.Contains(StringTable.aqX())||Myself.QuestInfoHex.Contains(StringTable.aqW())||Myself.XayDungCongTruong){if(GameHelper.IsHangsu(Myself.MapID)){targetX=99;targetY=54;if(GameHelper.MyDistance(Myself.PosX,Myself.PosY,targetX,targetY)>3){MoveToPoint(targetX,targetY,false);}else{Myself.InMapPathPoints.Clear();Myself.InPathPointIndex=0;Myself.InMapPathPoints.Add(new PathPoint(){PosX=22,PosY=39});Myself.InMapPathPoints.Add(new PathPoint(){PosX=39,PosY=36});Myself.InMapPathPoints.Add(new PathPoint(){PosX=31,PosY=23});Myself.XayDungDichChuyen=true;Myself.XayDungNhanQ=true;Myself.XayDungFinished=false;Myself.XayDungCongTruong=true;TalkToNearestNpc(600039,-1,99,54,true);System.Threading.Thread.Sleep(1000);TalkToNearestNpc(600039,1,99,54,false);System.Threading.Thread.Sleep(1000);if(Myself.PacketMsg==StringTable.bcs()){ConfirmBox4();System.Threading.Thread.Sleep(700);ConfirmBox4();System.Threading.Thread.Sleep(500);Myself.XayDungFinished=false;Myself.XayDungNhanQ=false;Myself.XayDungInMap=false;Myself.XayDungDichChuyen=false;Myself.XayDungCheckQ=false;Myself.XayDungDanhQuai=false;Myself.OldQuestInfo=StringTable.d();Myself.XayDungCongTruong=false;Myself.XayDungVaoCongTruong=false;Myself.actionCounter=0;ResetPacket();ResetEventState();WaitForQuestClear();Myself.xaydungCounter++;GameHelper.Log(SydeDex.frmMain.langQXDRounds,this,Myself.xaydungCounter);}}}else{NavigateToBuildingMap(true);}}}
+// stopReading is never set, so this read loop always ends within about 5 s.
+System.Threading.Thread.Sleep(500);if(SydeDex.frmLogin.GlobalTimer.ElapsedMilliseconds-readStart>=5000L){break;}}
 // actionCounter rises twice per pass. From 0 the check sees 1, 3, 5…, so the loop stops on the
 // sixth talk unless a transition, a message box or the 10 s limit comes first.
-if(by){Myself.XayDungNhanQ=true;}}else if(Myself.XayDungDichChuyen){bs=99;bt=54;bool cg=true;long ch=SydeDex.frmLogin.GlobalTimer.ElapsedMilliseconds;while(cg){System.Threading.Thread.Sleep(500);TalkToNearestNpc(600038,1,bs,bt,false);Myself.actionCounter++;if(Myself.isSceneTrans==1||Myself.isMessageBox_Self==1||Myself.actionCounter++>=10){Myself.actionCounter=0;break;}
-if(SydeDex.frmLogin.GlobalTimer.ElapsedMilliseconds-ch>=10000L){break;}}
+if(gotPosition){Myself.XayDungNhanQ=true;}}else if(Myself.XayDungDichChuyen){targetX=99;targetY=54;bool keepTalking=true;long teleportTalkStart=SydeDex.frmLogin.GlobalTimer.ElapsedMilliseconds;while(keepTalking){System.Threading.Thread.Sleep(500);TalkToNearestNpc(600038,1,targetX,targetY,false);Myself.actionCounter++;if(Myself.isSceneTrans==1||Myself.isMessageBox_Self==1||Myself.actionCounter++>=10){Myself.actionCounter=0;break;}
+if(SydeDex.frmLogin.GlobalTimer.ElapsedMilliseconds-teleportTalkStart>=10000L){break;}}
 // Waits up to 5 s for the transfer prompt before handing off to HandleSceneTransition.
-bool ci=false,cj=false;int cm=Myself.MapID;long ck=SydeDex.frmLogin.GlobalTimer.ElapsedMilliseconds;while(!ci && !cj){if(Myself.isMessageBox_Self==1){ci=true;HandleSceneTransition();System.Threading.Thread.Sleep(500);}
-System.Threading.Thread.Sleep(500);if(SydeDex.frmLogin.GlobalTimer.ElapsedMilliseconds-ck>=5000L){break;}}
+bool gotTransferPrompt=false,stopWaiting=false;int startMapId=Myself.MapID;long promptWaitStart=SydeDex.frmLogin.GlobalTimer.ElapsedMilliseconds;while(!gotTransferPrompt && !stopWaiting){if(Myself.isMessageBox_Self==1){gotTransferPrompt=true;HandleSceneTransition();System.Threading.Thread.Sleep(500);}
+System.Threading.Thread.Sleep(500);if(SydeDex.frmLogin.GlobalTimer.ElapsedMilliseconds-promptWaitStart>=5000L){break;}}
 // Arrival counts only when the map ID is valid, differs from the start map and HP is above 0.
-if(ci){System.Threading.Thread.Sleep(1000);bool cn=false;long co=SydeDex.frmLogin.GlobalTimer.ElapsedMilliseconds;while(!cn){if(Myself.MapID>=0&&Myself.MapID!=cm&&Myself.HPPercent>0){cn=true;Myself.XayDungNhanQ=true;Myself.XayDungInMap=true;}else{System.Threading.Thread.Sleep(500);if(SydeDex.frmLogin.GlobalTimer.ElapsedMilliseconds-co>=5000L){break;}}}}}}}
+if(gotTransferPrompt){System.Threading.Thread.Sleep(1000);bool arrived=false;long arrivalWaitStart=SydeDex.frmLogin.GlobalTimer.ElapsedMilliseconds;while(!arrived){if(Myself.MapID>=0&&Myself.MapID!=startMapId&&Myself.HPPercent>0){arrived=true;Myself.XayDungNhanQ=true;Myself.XayDungInMap=true;}else{System.Threading.Thread.Sleep(500);if(SydeDex.frmLogin.GlobalTimer.ElapsedMilliseconds-arrivalWaitStart>=5000L){break;}}}}}}}
 // Nothing is done until the quest is taken and not finished. In walking mode a full target (map
 // and both coordinates) is also needed.
-if(!Myself.XayDungNhanQ||Myself.XayDungFinished||((Myself.NhiemVuMapID==-1||Myself.NhiemVuPosX==0||Myself.NhiemVuPosY==0)&&!Myself.XayDungDichChuyen)){}else{if(!Myself.XayDungDichChuyen){if(br){bs=99;bt=54;double cp=GameHelper.MyDistance(Myself.PosX,Myself.PosY,bs,bt);if(cp>3){if(cp>35){MountHorseIfNeeded();}
+if(!Myself.XayDungNhanQ||Myself.XayDungFinished||((Myself.NhiemVuMapID==-1||Myself.NhiemVuPosX==0||Myself.NhiemVuPosY==0)&&!Myself.XayDungDichChuyen)){}else{if(!Myself.XayDungDichChuyen){if(onBuildingMap){targetX=99;targetY=54;double spotDistance=GameHelper.MyDistance(Myself.PosX,Myself.PosY,targetX,targetY);if(spotDistance>3){if(spotDistance>35){MountHorseIfNeeded();}
 // The third dialog option depends on the target map: 11 for map 0, 27 for map 2, 28 otherwise.
-MoveToPoint(bs,bt,false);}else{int cq=Myself.MapID;System.Threading.Thread.Sleep(500);TalkToNearestNpc(0,0,bs,bt,false);System.Threading.Thread.Sleep(1000);TalkToNearestNpc(805009,29,bs,bt,false);System.Threading.Thread.Sleep(500);if(Myself.NhiemVuMapID==0){TalkToNearestNpc(805009,11,bs,bt,false);System.Threading.Thread.Sleep(500);}else if(Myself.NhiemVuMapID==2){TalkToNearestNpc(805009,27,bs,bt,false);System.Threading.Thread.Sleep(500);}else{TalkToNearestNpc(805009,28,bs,bt,false);System.Threading.Thread.Sleep(500);}
-bool cr=false;long cs=SydeDex.frmLogin.GlobalTimer.ElapsedMilliseconds;while(!cr){if(Myself.MapID!=cq&&Myself.HPPercent>0&&!Myself.JustWarped){cr=true;}else{if(SydeDex.frmLogin.GlobalTimer.ElapsedMilliseconds-cs>=6000L){break;}
+MoveToPoint(targetX,targetY,false);}else{int startMapId=Myself.MapID;System.Threading.Thread.Sleep(500);TalkToNearestNpc(0,0,targetX,targetY,false);System.Threading.Thread.Sleep(1000);TalkToNearestNpc(805009,29,targetX,targetY,false);System.Threading.Thread.Sleep(500);if(Myself.NhiemVuMapID==0){TalkToNearestNpc(805009,11,targetX,targetY,false);System.Threading.Thread.Sleep(500);}else if(Myself.NhiemVuMapID==2){TalkToNearestNpc(805009,27,targetX,targetY,false);System.Threading.Thread.Sleep(500);}else{TalkToNearestNpc(805009,28,targetX,targetY,false);System.Threading.Thread.Sleep(500);}
+bool mapChanged=false;long mapChangeWaitStart=SydeDex.frmLogin.GlobalTimer.ElapsedMilliseconds;while(!mapChanged){if(Myself.MapID!=startMapId&&Myself.HPPercent>0&&!Myself.JustWarped){mapChanged=true;}else{if(SydeDex.frmLogin.GlobalTimer.ElapsedMilliseconds-mapChangeWaitStart>=6000L){break;}
 System.Threading.Thread.Sleep(500);}}
 // The carriage shortcut covers only the target map ranges 20–23, 26–29 and 32–35. Each range has
 // its own pair of dialog options.
-System.Threading.Thread.Sleep(1000);}}else{bool ct=false;int cu=0,cv=0;if(IsSafeMap()&&Settings.cboxXDXaPhu){if(Myself.NhiemVuMapID>=20&&Myself.NhiemVuMapID<=23){cu=6;cv=61;ct=true;}else if(Myself.NhiemVuMapID>=26&&Myself.NhiemVuMapID<=29){cu=5;cv=51;ct=true;}else if(Myself.NhiemVuMapID>=32&&Myself.NhiemVuMapID<=35){cu=4;cv=41;ct=true;}
-if(ct){if(Myself.MapID==1){if(GameHelper.MyDistance(Myself.PosX,Myself.PosY,334,250)>3){if(!Myself.JustWarped){MoveToPoint(334,250,false);}}else{SelectTarget(153);System.Threading.Thread.Sleep(200);SendTalkNpc(0,0,153,false,false);System.Threading.Thread.Sleep(500);SendTalkNpc(400957,cu,153,false,false);System.Threading.Thread.Sleep(500);SendTalkNpc(400957,cv,153,false,false);System.Threading.Thread.Sleep(1000);if(Myself.isMessageBox_Self==1){HandleSceneTransition();System.Threading.Thread.Sleep(3000);}else{System.Threading.Thread.Sleep(2000);}
-// Clearing ct lets the ordinary travel below run in this same call.
-ct=false;}}
+System.Threading.Thread.Sleep(1000);}}else{bool useCarriage=false;int carriageMenuIndex=0,carriageSubMenuIndex=0;if(IsSafeMap()&&Settings.cboxXDXaPhu){if(Myself.NhiemVuMapID>=20&&Myself.NhiemVuMapID<=23){carriageMenuIndex=6;carriageSubMenuIndex=61;useCarriage=true;}else if(Myself.NhiemVuMapID>=26&&Myself.NhiemVuMapID<=29){carriageMenuIndex=5;carriageSubMenuIndex=51;useCarriage=true;}else if(Myself.NhiemVuMapID>=32&&Myself.NhiemVuMapID<=35){carriageMenuIndex=4;carriageSubMenuIndex=41;useCarriage=true;}
+if(useCarriage){if(Myself.MapID==1){if(GameHelper.MyDistance(Myself.PosX,Myself.PosY,334,250)>3){if(!Myself.JustWarped){MoveToPoint(334,250,false);}}else{SelectTarget(153);System.Threading.Thread.Sleep(200);SendTalkNpc(0,0,153,false,false);System.Threading.Thread.Sleep(500);SendTalkNpc(400957,carriageMenuIndex,153,false,false);System.Threading.Thread.Sleep(500);SendTalkNpc(400957,carriageSubMenuIndex,153,false,false);System.Threading.Thread.Sleep(1000);if(Myself.isMessageBox_Self==1){HandleSceneTransition();System.Threading.Thread.Sleep(3000);}else{System.Threading.Thread.Sleep(2000);}
+// Clearing useCarriage lets the ordinary travel below run in this same call.
+useCarriage=false;}}
 else if(!Myself.JustWarped){MountHorseIfNeeded();MoveToCoordinateAcrossMap(334,250,1);}}}
-if(!Myself.JustWarped&&!ct){MountHorseIfNeeded();if(Myself.MapID!=Myself.NhiemVuMapID){MoveToCoordinateAcrossMap(Myself.NhiemVuPosX,Myself.NhiemVuPosY,Myself.NhiemVuMapID);}else{MoveToPoint(Myself.NhiemVuPosX,Myself.NhiemVuPosY,false);}}}}
+if(!Myself.JustWarped&&!useCarriage){MountHorseIfNeeded();if(Myself.MapID!=Myself.NhiemVuMapID){MoveToCoordinateAcrossMap(Myself.NhiemVuPosX,Myself.NhiemVuPosY,Myself.NhiemVuMapID);}else{MoveToPoint(Myself.NhiemVuPosX,Myself.NhiemVuPosY,false);}}}}
 // Within 5 tiles the bot either switches to fighting or talks at the target.
-if(((Myself.MapID==Myself.NhiemVuMapID&&!Myself.JustWarped))||Myself.XayDungDichChuyen){if(Myself.HPPercent>0&&!Myself.XayDungFinished){if(!Myself.XayDungDichChuyen){double cw=GameHelper.MyDistance(Myself.PosX,Myself.PosY,Myself.NhiemVuPosX,Myself.NhiemVuPosY);if(cw>5){if(cw>35){MountHorseIfNeeded();}
-MoveToPoint(Myself.NhiemVuPosX,Myself.NhiemVuPosY,false);}else if(Myself.XayDungDanhQuai){Myself.XayDungDichChuyen=true;}else{System.Threading.Thread.Sleep(2000);TalkToNearestNpc(0,0,Myself.NhiemVuPosX,Myself.NhiemVuPosY,true);System.Threading.Thread.Sleep(500);ResetPacket();ResetEventState();bool cx=false,cy=false;long cz=SydeDex.frmLogin.GlobalTimer.ElapsedMilliseconds;while(!cx && !cy){if(Myself.EventString==StringTable.ban()){Myself.XayDungFinished=true;cx=true;Myself.actionCounter=0;}
-// da/db are throwaway; only the quest refresh matters here.
-if(Myself.PacketMsg==StringTable.bcp()||Myself.actionCounter>=2||Myself.isQuestFrameShow==1){Myself.XayDungCheckQ=false;int da=0,db=0;HandleBuildingQuest(ref da,ref db);break;}
-System.Threading.Thread.Sleep(500);if(SydeDex.frmLogin.GlobalTimer.ElapsedMilliseconds-cz>=2000){Myself.actionCounter++;break;}}}}
+if(((Myself.MapID==Myself.NhiemVuMapID&&!Myself.JustWarped))||Myself.XayDungDichChuyen){if(Myself.HPPercent>0&&!Myself.XayDungFinished){if(!Myself.XayDungDichChuyen){double targetDistance=GameHelper.MyDistance(Myself.PosX,Myself.PosY,Myself.NhiemVuPosX,Myself.NhiemVuPosY);if(targetDistance>5){if(targetDistance>35){MountHorseIfNeeded();}
+MoveToPoint(Myself.NhiemVuPosX,Myself.NhiemVuPosY,false);}else if(Myself.XayDungDanhQuai){Myself.XayDungDichChuyen=true;}else{System.Threading.Thread.Sleep(2000);TalkToNearestNpc(0,0,Myself.NhiemVuPosX,Myself.NhiemVuPosY,true);System.Threading.Thread.Sleep(500);ResetPacket();ResetEventState();bool questFinished=false,stopTalking=false;long talkStart=SydeDex.frmLogin.GlobalTimer.ElapsedMilliseconds;while(!questFinished && !stopTalking){if(Myself.EventString==StringTable.ban()){Myself.XayDungFinished=true;questFinished=true;Myself.actionCounter=0;}
+// ignoredX/ignoredY are throwaway; only the quest refresh matters here.
+if(Myself.PacketMsg==StringTable.bcp()||Myself.actionCounter>=2||Myself.isQuestFrameShow==1){Myself.XayDungCheckQ=false;int ignoredX=0,ignoredY=0;HandleBuildingQuest(ref ignoredX,ref ignoredY);break;}
+System.Threading.Thread.Sleep(500);if(SydeDex.frmLogin.GlobalTimer.ElapsedMilliseconds-talkStart>=2000){Myself.actionCounter++;break;}}}}
 // The fight loop runs only outside the building map and is capped at 5 minutes (300000 ms).
-if(Myself.XayDungDichChuyen){ResetEventState();bool dc=false,dd=false;long de=SydeDex.frmLogin.GlobalTimer.ElapsedMilliseconds;while(!dc&&!dd&&Myself.IsXayDung&&IsAIEnabled&&Myself.IsXayDung&&!GameHelper.IsHangsu(Myself.MapID)){if(Myself.XayDungCongTruong&&!GameHelper.IsHangsu(Myself.MapID)){Myself.XayDungVaoCongTruong=true;ProcessPath(Myself.MapID,false);}
+if(Myself.XayDungDichChuyen){ResetEventState();bool fightFinished=false,stopFighting=false;long fightStart=SydeDex.frmLogin.GlobalTimer.ElapsedMilliseconds;while(!fightFinished&&!stopFighting&&Myself.IsXayDung&&IsAIEnabled&&Myself.IsXayDung&&!GameHelper.IsHangsu(Myself.MapID)){if(Myself.XayDungCongTruong&&!GameHelper.IsHangsu(Myself.MapID)){Myself.XayDungVaoCongTruong=true;ProcessPath(Myself.MapID,false);}
 if(Myself.HorseType!=-1){ToggleMount();}
 UseHealingItems();DestroyUnwantedItems(true);ManageInventoryItems(true);TryFeedPet();UseNgaMiBuffs();ClearNgaBuffStatus();if(MyPet.ActivePetID==0){SummonPet(MyPet.AlwaysActivePetName);}
-if(!dc){AutoFight(3000);}
-if(MyQuai.TargetID!=-1){Myself.LastNullTargetStamp=(long)SydeDex.frmLogin.GlobalTimer.ElapsedMilliseconds;}
+if(!fightFinished){AutoFight(3000);}
+if(MyQuai.TargetID!=-1){Myself.LastNullTargetStamp=SydeDex.frmLogin.GlobalTimer.ElapsedMilliseconds;}
 // The list is scanned from the end, taking the first type-5000 chest with a nonzero ID. Any
 // exception during the scan leaves chest null.
-Boc chest=null;if(MyBoc.AllBocs.Count>0){try{for(int df=MyBoc.AllBocs.Count-1;df>=0;df--){Boc item=MyBoc.AllBocs[df];if(item.BocType==5000&&item.BocID!=0){chest=item;break;}}}catch(Exception){}}
+Boc chest=null;if(MyBoc.AllBocs.Count>0){try{for(int i=MyBoc.AllBocs.Count-1;i>=0;i--){Boc item=MyBoc.AllBocs[i];if(item.BocType==5000&&item.BocID!=0){chest=item;break;}}}catch(Exception){}}
 if(chest!=null){LootNearbyBocs(5000);System.Threading.Thread.Sleep(1000);}
-if(Myself.flagXayDungFinished||Myself.EventString==StringTable.ban()||Myself.EventString==StringTable.bak()){Myself.OldQuestInfo=StringTable.d();Myself.XayDungDanhQuai=false;Myself.XayDungDichChuyen=false;dc=true;}
+if(Myself.flagXayDungFinished||Myself.EventString==StringTable.ban()||Myself.EventString==StringTable.bak()){Myself.OldQuestInfo=StringTable.d();Myself.XayDungDanhQuai=false;Myself.XayDungDichChuyen=false;fightFinished=true;}
 // Map IDs up to 2, or restricted maps, end the fight and clear the taken flag, so the quest is
 // accepted again.
 if(Myself.MapID<=2||IsInRestrictedMap()){Myself.XayDungNhanQ=false;break;}
 if(Myself.MapID!=Myself.NhiemVuMapID&&Myself.NhiemVuMapID!=-1&&!Myself.XayDungCongTruong){break;}
 if(Myself.EventString==StringTable.bao()){Myself.XayDungFinished=true;ResetEventState();break;}
-if(SydeDex.frmLogin.GlobalTimer.ElapsedMilliseconds-de>=300000){break;}
+if(SydeDex.frmLogin.GlobalTimer.ElapsedMilliseconds-fightStart>=300000){break;}
 System.Threading.Thread.Sleep(500);HandleWarpArrival();}
 // The finished quest text is kept as OldQuestInfo.
-if(dc){Myself.OldQuestInfo=Myself.QuestInfo;Myself.XayDungCheckQ=false;int df=0,dh=0;if(!Myself.XayDungCongTruong){HandleBuildingQuest(ref df,ref dh);}else{Myself.XayDungFinished=true;}
+if(fightFinished){Myself.OldQuestInfo=Myself.QuestInfo;Myself.XayDungCheckQ=false;int ignoredX=0,ignoredY=0;if(!Myself.XayDungCongTruong){HandleBuildingQuest(ref ignoredX,ref ignoredY);}else{Myself.XayDungFinished=true;}
 if(!GameHelper.IsMapCauHon(Myself.MapID,this)||Myself.MapID==39){if(!GameHelper.IsHangsu(Myself.MapID)){AutoMoveToSpot(321,263,1);}}}}}}}
 if(!Myself.XayDungFinished){return;}
-if(!br){if(Myself.MapID<=2){bool di=false;if(Settings.cboxXDHoiMau){di=RecoverAtTown(false);}
+if(!onBuildingMap){if(Myself.MapID<=2){bool recovered=false;if(Settings.cboxXDHoiMau){recovered=RecoverAtTown(false);}
 // With recovery on, travel waits until RecoverAtTown reports success.
-if(!Settings.cboxXDHoiMau||(Settings.cboxXDHoiMau&di)){NavigateToBuildingMap(true);}}
+if(!Settings.cboxXDHoiMau||(Settings.cboxXDHoiMau&recovered)){NavigateToBuildingMap(true);}}
 else if(!GameHelper.IsMapCauHon(Myself.MapID,this)||Myself.MapID==39){AutoMoveToSpot(321,263,1);}}
-if(!br){return;}
-bs=99;bt=54;if(GameHelper.MyDistance(Myself.PosX,Myself.PosY,bs,bt)>3){MoveToPoint(bs,bt,false);return;}
+if(!onBuildingMap){return;}
+targetX=99;targetY=54;if(GameHelper.MyDistance(Myself.PosX,Myself.PosY,targetX,targetY)>3){MoveToPoint(targetX,targetY,false);return;}
 if(!Myself.XayDungFinished){return;}
 // Each turn-in attempt lasts 3 s and tries every construction NPC ID in turn.
-ResetPacket();ResetEventState();Myself.actionFlag=0;bool dj=false,dk=false;long dl=SydeDex.frmLogin.GlobalTimer.ElapsedMilliseconds;while(!dj && !dk && Myself.IsXayDung){if(Myself.isQuestFrameShow==0&&Myself.actionFlag==0){TalkToNearestNpc(0,0,bs,bt,true);System.Threading.Thread.Sleep(500);TalkToNearestNpc(600036,-1,bs,bt,true);System.Threading.Thread.Sleep(200);TalkToNearestNpc(600037,-1,bs,bt,false);System.Threading.Thread.Sleep(200);TalkToNearestNpc(600039,-1,bs,bt,false);System.Threading.Thread.Sleep(200);TalkToNearestNpc(600038,-1,bs,bt,false);}
+ResetPacket();ResetEventState();Myself.actionFlag=0;bool turnInTimedOut=false,stopTurnIn=false;long turnInStart=SydeDex.frmLogin.GlobalTimer.ElapsedMilliseconds;while(!turnInTimedOut && !stopTurnIn && Myself.IsXayDung){if(Myself.isQuestFrameShow==0&&Myself.actionFlag==0){TalkToNearestNpc(0,0,targetX,targetY,true);System.Threading.Thread.Sleep(500);TalkToNearestNpc(600036,-1,targetX,targetY,true);System.Threading.Thread.Sleep(200);TalkToNearestNpc(600037,-1,targetX,targetY,false);System.Threading.Thread.Sleep(200);TalkToNearestNpc(600039,-1,targetX,targetY,false);System.Threading.Thread.Sleep(200);TalkToNearestNpc(600038,-1,targetX,targetY,false);}
 System.Threading.Thread.Sleep(500);if(Myself.isQuestFrameShow==1){ConfirmBox4();System.Threading.Thread.Sleep(500);ConfirmBox4();System.Threading.Thread.Sleep(500);Myself.actionFlag=1;}
 // actionCounter survives between ticks. After two timed-out attempts the round is closed and
 // counted without a confirmation event.
-if(Myself.actionCounter>=2){dj=true;Myself.actionFlag=0;}
-if(Myself.EventString==StringTable.ban()||dj){Myself.XayDungFinished=false;Myself.XayDungNhanQ=false;Myself.XayDungInMap=false;Myself.XayDungDichChuyen=false;Myself.XayDungCheckQ=false;Myself.XayDungDanhQuai=false;Myself.OldQuestInfo=StringTable.d();Myself.XayDungCongTruong=false;Myself.XayDungVaoCongTruong=false;Myself.actionCounter=0;ResetPacket();ResetEventState();WaitForQuestClear();Myself.xaydungCounter++;GameHelper.Log(SydeDex.frmMain.langQXDRounds,this,Myself.xaydungCounter);break;}
-if(SydeDex.frmLogin.GlobalTimer.ElapsedMilliseconds-dl>=3000){Myself.actionCounter++;break;}}}}}
+if(Myself.actionCounter>=2){turnInTimedOut=true;Myself.actionFlag=0;}
+if(Myself.EventString==StringTable.ban()||turnInTimedOut){Myself.XayDungFinished=false;Myself.XayDungNhanQ=false;Myself.XayDungInMap=false;Myself.XayDungDichChuyen=false;Myself.XayDungCheckQ=false;Myself.XayDungDanhQuai=false;Myself.OldQuestInfo=StringTable.d();Myself.XayDungCongTruong=false;Myself.XayDungVaoCongTruong=false;Myself.actionCounter=0;ResetPacket();ResetEventState();WaitForQuestClear();Myself.xaydungCounter++;GameHelper.Log(SydeDex.frmMain.langQXDRounds,this,Myself.xaydungCounter);break;}
+if(SydeDex.frmLogin.GlobalTimer.ElapsedMilliseconds-turnInStart>=3000){Myself.actionCounter++;break;}}}}}
