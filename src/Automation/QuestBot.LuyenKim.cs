@@ -11,14 +11,14 @@ namespace Automation
     {
 		public void ProcessLuyenKim()
         {
-            bool flag = false;
+            bool isAlive = false;
             if (Myself.HPPercent > 0 && Myself.ID > 0)
             {
-                flag = true;
+                isAlive = true;
             }
             // Runs at most once every 200 ms, and only while the character is alive and has an ID.
             // The stamp is set only after this check passes.
-            if (!flag || frmLogin.GlobalTimer.ElapsedMilliseconds - Myself.LuyenKimStamp < 200L)
+            if (!isAlive || frmLogin.GlobalTimer.ElapsedMilliseconds - Myself.LuyenKimStamp < 200L)
             {
                 return;
             }
@@ -29,15 +29,15 @@ namespace Automation
             }
 
             Myself.LuyenKimStamp = frmLogin.GlobalTimer.ElapsedMilliseconds;
-            bool flag2 = GameHelper.IsHangsu(Myself.MapID);
-			int numArray = 238;
-            int num = 236;
-            if (!flag2)
+            bool onBuildingMap = GameHelper.IsHangsu(Myself.MapID);
+			int targetX = 238;
+            int targetY = 236;
+            if (!onBuildingMap)
             {
                 NavigateToBuildingMap(true);
                 return;
             }
-            if (!flag2)
+            if (!onBuildingMap)
             {
                 return;
             }
@@ -55,22 +55,22 @@ namespace Automation
                 {
                     if (Settings.cboxLKTuNhanNV)
                     {
-                        numArray = 66;
-                        num = 134;
+                        targetX = 66;
+                        targetY = 134;
                         // Each call advances one step. The method returns after issuing a move and
                         // is called again until the character is within 2.5 units of the giver.
-                        if (GameHelper.MyDistance(Myself.PosX, Myself.PosY, numArray, num) > 2.5)
+                        if (GameHelper.MyDistance(Myself.PosX, Myself.PosY, targetX, targetY) > 2.5)
                         {
-                            MoveToPoint(numArray, num, false);
+                            MoveToPoint(targetX, targetY, false);
                             return;
                         }
                         ResetPacket();
                         ResetMountState();
-                        bool flag4 = false;
-                        bool flag5 = false;
+                        bool takeTimedOut = false;
+                        bool exitLoop = false;
                         long lastActionTime = frmLogin.GlobalTimer.ElapsedMilliseconds;
                         long lastRetryTime = frmLogin.GlobalTimer.ElapsedMilliseconds;
-                        while (!flag4 && !flag5 && Myself.IsLuyenKim)
+                        while (!takeTimedOut && !exitLoop && Myself.IsLuyenKim)
                         {
                             // actionFlag=1 blocks new talk requests until the loop exits and sets
                             // it back to 0.
@@ -78,13 +78,13 @@ namespace Automation
                             {
                                 TalkToNearestNpcQuick(600059, skillid, 66, 135, false);
                             }
-                            long num5 = frmLogin.GlobalTimer.ElapsedMilliseconds;
+                            long waitStart = frmLogin.GlobalTimer.ElapsedMilliseconds;
                             // Waits up to 2 s for the quest frame. The loop continues even if the
                             // frame never appears.
                             while (Myself.isQuestFrameShow == 0)
                             {
                                 Thread.Sleep(200);
-                                if (frmLogin.GlobalTimer.ElapsedMilliseconds - num5 > 2000L)
+                                if (frmLogin.GlobalTimer.ElapsedMilliseconds - waitStart > 2000L)
                                 {
                                     break;
                                 }
@@ -134,7 +134,7 @@ namespace Automation
                                 }
                                 lastRetryTime = frmLogin.GlobalTimer.ElapsedMilliseconds;
                             }
-                            // After 12 s the quest is treated as taken anyway, because flag4
+                            // After 12 s the quest is treated as taken anyway, because takeTimedOut
                             // forces the exit below. The alert is raised with a cooldown of
                             // 21600000 ms, which is 6 hours.
                             if ((frmLogin.GlobalTimer.ElapsedMilliseconds - lastActionTime) >= 12000L)
@@ -143,11 +143,11 @@ namespace Automation
                                 {
                                     GameHelper.Log(frmMain.langAutoALTQ, this);
                                 }
-                                flag4 = true;
+                                takeTimedOut = true;
                             }
                             // Setting the taken flag while HasInfo stays false sends the next call
                             // into the quest-reading branch below.
-                            if ((Myself.PacketMsg == StringTable.bMO() || Myself.PacketMsg == StringTable.bDb() || (Myself.QLKF1 >= 1766 && Myself.QLKF1 <= 1769)) || flag4)
+                            if ((Myself.PacketMsg == StringTable.bMO() || Myself.PacketMsg == StringTable.bDb() || (Myself.QLKF1 >= 1766 && Myself.QLKF1 <= 1769)) || takeTimedOut)
                             {
                                 Myself.LuyenKimNhanQ = true;
                                 Myself.actionFlag = 0;
@@ -159,12 +159,12 @@ namespace Automation
                 }
                 else if (Myself.LuyenKimNhanQ && !Myself.LuyenKimHasInfo)
                 {
-                    bool flag5 = false;
+                    bool questRead = false;
                     long lastActionTime = frmLogin.GlobalTimer.ElapsedMilliseconds;
                     WaitForQuestClear();
                     // Also bounded by the 2 s check at the end of each pass. Even with no success,
                     // this call returns and the next call tries again.
-                    while (!flag5)  // Exit immediately when read quest is successful.
+                    while (!questRead)  // Exit immediately when read quest is successful.
                     {
                         // An empty quest text is refreshed by toggling mission panel 1 and then
                         // panel 2.
@@ -177,7 +177,7 @@ namespace Automation
                         }
                         if (Myself.QuestInfo != StringTable.d())
                         {
-                            int num4 = 0;
+                            int attempts = 0;
                             bool success = false;
                             // The coordinates sit between the first bMo marker and the first aQ
                             // marker. For example, "120,85" gives x=120 and z=85. A part that
@@ -185,31 +185,32 @@ namespace Automation
                             // is logged, and counts as a retry.
                             while (Myself.QuestInfo.Contains(StringTable.bMP()))
                             {
-                                int num5 = Myself.QuestInfo.IndexOf(StringTable.bMo());
-                                int num6 = Myself.QuestInfo.IndexOf(StringTable.aQ());
-                                int num7 = Myself.QuestInfo.LastIndexOf(StringTable.bMo());
-                                int num8 = Myself.QuestInfo.LastIndexOf(StringTable.aQ());
+                                int startIndex = Myself.QuestInfo.IndexOf(StringTable.bMo());
+                                int endIndex = Myself.QuestInfo.IndexOf(StringTable.aQ());
+                                int lastStartIndex = Myself.QuestInfo.LastIndexOf(StringTable.bMo());
+                                int lastEndIndex = Myself.QuestInfo.LastIndexOf(StringTable.aQ());
                                 // A bMo marker that occurs exactly once counts as success without
-                                // coordinates. If no marker is found, num5 and num7 are both -1,
-                                // so neither branch runs and the pass only counts as a retry.
-                                if (num5 == num7 && num5 != -1)
+                                // coordinates. If no marker is found, startIndex and lastStartIndex
+                                // are both -1, so neither branch runs and the pass only counts as a
+                                // retry.
+                                if (startIndex == lastStartIndex && startIndex != -1)
                                 {
-                                    flag5 = true;
+                                    questRead = true;
                                     success = true;
                                     break;
                                 }
-                                else if (num5 != num7 && num6 != -1 && !string.IsNullOrEmpty(Myself.QuestInfo))
+                                else if (startIndex != lastStartIndex && endIndex != -1 && !string.IsNullOrEmpty(Myself.QuestInfo))
                                 {
                                     try
                                     {
-                                        string[] array = Myself.QuestInfo.Substring(num5 + 1, num6 - num5 - 1).Split(new char[] { ',' });
+                                        string[] coords = Myself.QuestInfo.Substring(startIndex + 1, endIndex - startIndex - 1).Split(new char[] { ',' });
                                         Myself.LuyenKimVanChuyen = true;
-                                        int x1 = 0;
-                                        int z1 = 0;
-                                        int.TryParse(array[0], out x1);
-                                        int.TryParse(array[1], out z1);
-                                        WaitQuestPosition(x1, z1, -1, -1);
-                                        flag5 = true;
+                                        int questX = 0;
+                                        int questZ = 0;
+                                        int.TryParse(coords[0], out questX);
+                                        int.TryParse(coords[1], out questZ);
+                                        WaitQuestPosition(questX, questZ, -1, -1);
+                                        questRead = true;
                                         Myself.LuyenKimCheckMap = true;
                                         success = true;
                                         break;
@@ -221,10 +222,10 @@ namespace Automation
                                 }
                                 // Allows at most four passes, one second apart, with the mission
                                 // panel refreshed between passes.
-                                num4++;
+                                attempts++;
                                 ToggleMission(2);
                                 System.Threading.Thread.Sleep(1000);
-                                if (num4 > 3)
+                                if (attempts > 3)
                                 {
                                     break;
                                 }
@@ -242,7 +243,7 @@ namespace Automation
                             break;
                         }
                     }
-                    if (flag5)
+                    if (questRead)
                     {
                         Myself.LuyenKimHasInfo = true;
                     }
@@ -250,7 +251,7 @@ namespace Automation
             }
             if (Myself.LuyenKimHasInfo)
             {
-                double num9 = GameHelper.MyDistance(Myself.PosX, Myself.PosY, numArray, num);
+                double distance = GameHelper.MyDistance(Myself.PosX, Myself.PosY, targetX, targetY);
                 // Only IntraTour values below 2 allow a new target to be fetched. The shown code
                 // only ever resets it to 0.
                 if (Myself.LuyenKimNhanQ && !Myself.LuyenKimFinished && Myself.LuyenKimIntraTour < 2)
@@ -291,16 +292,16 @@ namespace Automation
                 {
                     if (!Myself.LuyenKimVanChuyen)
                     {
-                        numArray = Myself.NhiemVuPosX;
-                        num = Myself.NhiemVuPosY;
-                        num9 = GameHelper.MyDistance(Myself.PosX, Myself.PosY, numArray, num);
+                        targetX = Myself.NhiemVuPosX;
+                        targetY = Myself.NhiemVuPosY;
+                        distance = GameHelper.MyDistance(Myself.PosX, Myself.PosY, targetX, targetY);
                         // The distance thresholds differ: 4 units for acting on an object, 5 for
                         // delivery, and 2.5 for the giver.
-                        if (num9 > 4d)
+                        if (distance > 4d)
                         {
-                            MoveToPoint(numArray, num, false);
+                            MoveToPoint(targetX, targetY, false);
                         }
-                        else if (num9 <= 4d)
+                        else if (distance <= 4d)
                         {
                             if (!Myself.LuyenKimPlaySkill)
                             {
@@ -314,12 +315,12 @@ namespace Automation
                                 // below.
                                 if (Myself.ActionStatus == 6 || Myself.ActionStatus == 5)
                                 {
-                                    bool flag9 = false;
-                                    while (!flag9 && Myself.IsLuyenKim)
+                                    bool actionEnded = false;
+                                    while (!actionEnded && Myself.IsLuyenKim)
                                     {
                                         if (Myself.ActionStatus != 6 && Myself.ActionStatus != 5)
                                         {
-                                            flag9 = true;
+                                            actionEnded = true;
                                         }
                                         Thread.Sleep(1000);
                                     }
@@ -340,46 +341,46 @@ namespace Automation
                     }
                     if (Myself.LuyenKimVanChuyen && Myself.NhiemVuPosX != 0 && Myself.NhiemVuPosY != 0)
                     {
-                        numArray = Myself.NhiemVuPosX;
-                        num = Myself.NhiemVuPosY;
-                        num9 = GameHelper.MyDistance(Myself.PosX, Myself.PosY, numArray, num);
+                        targetX = Myself.NhiemVuPosX;
+                        targetY = Myself.NhiemVuPosY;
+                        distance = GameHelper.MyDistance(Myself.PosX, Myself.PosY, targetX, targetY);
                         // Mounts only for the longer trip, then walks one step per call.
-                        if (num9 > 5d)
+                        if (distance > 5d)
                         {
                             MountHorseIfNeeded();
-                            MoveToPoint(numArray, num, false);
+                            MoveToPoint(targetX, targetY, false);
                             return;
                         }
-                        if (num9 <= 5d)
+                        if (distance <= 5d)
                         {
                             WaitForQuestClear();
                             ResetMountState();
-                            bool flag9 = false;
+                            bool deliveryDone = false;
                             long lastActionTime = frmLogin.GlobalTimer.ElapsedMilliseconds;
                             // The loop ends after 10 s even without the bBn reply. Either way the
                             // quest is marked finished.
-                            while (!flag9 && Myself.IsLuyenKim)
+                            while (!deliveryDone && Myself.IsLuyenKim)
                             {
                                 // Which NPC receives the delivery depends on the same setting that
                                 // picks option 11.
                                 if (!Settings.cboxLuyenKimCham)
                                 {
-                                    TalkToNearestNpc(891017, 12, numArray, num, true);
+                                    TalkToNearestNpc(891017, 12, targetX, targetY, true);
                                 }
                                 else
                                 {
-                                    TalkToNearestNpc(600060, 12, numArray, num, true);
+                                    TalkToNearestNpc(600060, 12, targetX, targetY, true);
                                 }
                                 Thread.Sleep(300);
                                 if (frmLogin.GlobalTimer.ElapsedMilliseconds - lastActionTime >= 10000L)
                                 {
-                                    flag9 = true;
+                                    deliveryDone = true;
                                 }
-                                if ((Myself.EventString == StringTable.bBn() || Myself.PacketMsg == StringTable.bBn()) || flag9)
+                                if ((Myself.EventString == StringTable.bBn() || Myself.PacketMsg == StringTable.bBn()) || deliveryDone)
                                 {
                                     Myself.LuyenKimFinished = true;
                                     Myself.LuyenKimHetBoc = true;
-                                    flag9 = true;
+                                    deliveryDone = true;
                                 }
                             }
                         }
@@ -398,10 +399,10 @@ namespace Automation
                                 {
                                     for (int i = MyBoc.AllBocs.Count - 1; i >= 0; i--)
                                     {
-                                        Boc h = MyBoc.AllBocs[i];
-                                        if (h.BocType == 5000 && h.BocID != 0)
+                                        Boc candidate = MyBoc.AllBocs[i];
+                                        if (candidate.BocType == 5000 && candidate.BocID != 0)
                                         {
-                                            boc = h;
+                                            boc = candidate;
                                             break;
                                         }
                                     }
@@ -451,25 +452,25 @@ namespace Automation
 			if (!Myself.LuyenKimFinished)
 				return;
 				
-            bool flag7 = false;
+            bool skillUsed = false;
             if (Myself.QLKF1 >= 1766 && Myself.QLKF1 <= 1769)
             {
                 AttackTarget(-1, 143, 0, 0, false, false);
-                flag7 = true;
+                skillUsed = true;
             }
-            numArray = 66;
-            num = 134;
-            double num10 = GameHelper.MyDistance(Myself.PosX, Myself.PosY, numArray, num);
+            targetX = 66;
+            targetY = 134;
+            double giverDistance = GameHelper.MyDistance(Myself.PosX, Myself.PosY, targetX, targetY);
             // Mounts only when the trip is longer than 20 units and QLKF1 was in range for the
             // call above. It waits 1.5 s first.
-            if (num10 > 20 && flag7)
+            if (giverDistance > 20 && skillUsed)
             {
 				Thread.Sleep(1500);
 				MountHorseIfNeeded();
             }
-            if (num10 > 2.5)
+            if (giverDistance > 2.5)
             {
-                MoveToPoint(numArray, num, false);
+                MoveToPoint(targetX, targetY, false);
                 return;
             }
 			if (!Myself.LuyenKimFinished)
@@ -477,13 +478,13 @@ namespace Automation
             ResetPacket();
 			ResetEventState();
             WaitForQuestClear();
-            bool flag10 = false;
+            bool handInTimedOut = false;
             bool exitCounter = false;
             long actionCounter = frmLogin.GlobalTimer.ElapsedMilliseconds;
             long moveCounter = frmLogin.GlobalTimer.ElapsedMilliseconds;
             // The hand-in loop gives up after 10 s. A timeout is still counted as a completed
             // round below.
-            while (!flag10 && !exitCounter && Myself.IsLuyenKim)
+            while (!handInTimedOut && !exitCounter && Myself.IsLuyenKim)
             {
                 if (Myself.isQuestFrameShow == 0 && Myself.actionFlag == 0)
                 {
@@ -506,10 +507,10 @@ namespace Automation
                 }
                 if (frmLogin.GlobalTimer.ElapsedMilliseconds - actionCounter >= 10000L)
                 {
-                    flag10 = true;
+                    handInTimedOut = true;
                 }
 
-                if ((Myself.EventString == StringTable.bBn() || Myself.PacketMsg == StringTable.bBn()) || flag10)
+                if ((Myself.EventString == StringTable.bBn() || Myself.PacketMsg == StringTable.bBn()) || handInTimedOut)
                 {
                     // Clears every per-round flag so that the next call starts again by taking the
                     // quest. The counter also counts rounds that ended on the timeout.
