@@ -160,10 +160,10 @@ namespace Automation
 
 		/// <summary>
 		/// Refreshes the quest panel and reads the construction target "x,y,map" from the quest
-		/// text between its markers; the target's spot comes back in bs and bt. The text that the
+		/// text between its markers; the target's spot comes back in targetX and targetY. The text that the
 		/// refresh brings is read on a later call.
 		/// </summary>
-		public void HandleBuildingQuest(ref int bs, ref int bt)
+		public void HandleBuildingQuest(ref int targetX, ref int targetY)
 		{
 			this.ToggleMission(1);
 			this.ToggleMission(2);
@@ -176,8 +176,8 @@ namespace Automation
 			if (parts.Length >= 3 && int.TryParse(parts[0], out x) && int.TryParse(parts[1], out y) && int.TryParse(parts[2], out map))
 			{
 				this.WaitQuestPosition(x, y, map, -1);
-				bs = x;
-				bt = y;
+				targetX = x;
+				targetY = y;
 				this.Myself.XayDungCheckQ = true;
 			}
 		}

@@ -9,27 +9,27 @@ namespace Automation
 {
 	public partial class QuestBot : BotBase
 	{
-		public void OnActionLeftClicked(object listItemToUse, EventArgs arg1)
+		public void OnActionLeftClicked(object listItemToUse, EventArgs e)
 		{
 			LogUseItems((NotifyingList<ItemToUse>)listItemToUse);
 		}
 
-		public void OnActionLeftRepeatClicked(object listItemToUse, EventArgs arg1)
+		public void OnActionLeftRepeatClicked(object listItemToUse, EventArgs e)
 		{
 			LogUseItems((NotifyingList<ItemToUse>)listItemToUse);
 		}
 
-		public void OnSkillListRefreshed(object skillIndexList, EventArgs arg1)
+		public void OnSkillListRefreshed(object skillIndexList, EventArgs e)
 		{
 			DropDisabledSkills((NotifyingList<SkillEntry>)skillIndexList);
 		}
 
-		public void OnSkillOneClicked(object skillIndexList, EventArgs arg1)
+		public void OnSkillOneClicked(object skillIndexList, EventArgs e)
 		{
 			DropDisabledSkills((NotifyingList<SkillEntry>)skillIndexList);
 		}
 
-		public void OnSkillTwoRepeatClicked(object skillIndexList, EventArgs arg1)
+		public void OnSkillTwoRepeatClicked(object skillIndexList, EventArgs e)
 		{
 			DropDisabledSkills((NotifyingList<SkillEntry>)skillIndexList);
 		}

@@ -22,10 +22,10 @@ namespace Automation
             {
                 return;
             }
-            int skillid = 14;
+            int menuIndex = 14;
             if (Settings.cboxLuyenKimCham)
             {
-                skillid = 11;
+                menuIndex = 11;
             }
 
             Myself.LuyenKimStamp = frmLogin.GlobalTimer.ElapsedMilliseconds;
@@ -76,7 +76,7 @@ namespace Automation
                             // it back to 0.
                             if (Myself.isQuestFrameShow == 0 && Myself.actionFlag == 0)
                             {
-                                TalkToNearestNpcQuick(600059, skillid, 66, 135, false);
+                                TalkToNearestNpcQuick(600059, menuIndex, 66, 135, false);
                             }
                             long waitStart = frmLogin.GlobalTimer.ElapsedMilliseconds;
                             // Waits up to 2 s for the quest frame. The loop continues even if the
@@ -96,14 +96,14 @@ namespace Automation
                             }
                             else if (Myself.PacketMsg == StringTable.bDD())
                             {
-                                // This reply is answered with option 12 instead of skillid, and
+                                // This reply is answered with option 12 instead of menuIndex, and
                                 // the periodic retry below makes the same choice.
                                 TalkToNearestNpcQuick(600059, 12, 66, 135, true);
                                 Myself.actionFlag = 1;
                             }
                             else if (Myself.PacketMsg == StringTable.bDd())
                             {
-                                TalkToNearestNpcQuick(600059, skillid, 66, 135, true);
+                                TalkToNearestNpcQuick(600059, menuIndex, 66, 135, true);
                                 Myself.actionFlag = 1;
                             }
                             else if (Myself.PacketMsg == StringTable.bcz())
@@ -130,7 +130,7 @@ namespace Automation
                                 }
                                 else
                                 {
-                                    TalkToNearestNpc(600059, skillid, 66, 135, true);
+                                    TalkToNearestNpc(600059, menuIndex, 66, 135, true);
                                 }
                                 lastRetryTime = frmLogin.GlobalTimer.ElapsedMilliseconds;
                             }
@@ -488,7 +488,7 @@ namespace Automation
             {
                 if (Myself.isQuestFrameShow == 0 && Myself.actionFlag == 0)
                 {
-                    TalkToNearestNpc(600059, skillid, 66, 135, true);
+                    TalkToNearestNpc(600059, menuIndex, 66, 135, true);
                 }
                 Thread.Sleep(500);
                 // Confirms twice, 700 ms apart, then blocks further talk requests until the round
@@ -502,7 +502,7 @@ namespace Automation
                 }
                 if ((frmLogin.GlobalTimer.ElapsedMilliseconds - moveCounter) >= 3000L)
                 {
-                    TalkToNearestNpc(600059, skillid, 66, 135, true);
+                    TalkToNearestNpc(600059, menuIndex, 66, 135, true);
                     moveCounter = frmLogin.GlobalTimer.ElapsedMilliseconds;
                 }
                 if (frmLogin.GlobalTimer.ElapsedMilliseconds - actionCounter >= 10000L)

@@ -186,14 +186,14 @@ namespace SydeDex
 		/// taken only where the session allows its tab; the trader mode also needs a free trader
 		/// slot.
 		/// </summary>
-		public void SwitchMode(int arg0)
+		public void SwitchMode(int modeIndex)
 		{
 			QuestBot auto = frmLogin.GAuto.CurrentAuto;
 			if (auto == null)
 			{
 				return;
 			}
-			BotBase.AIMode2 mode = (BotBase.AIMode2)arg0;
+			BotBase.AIMode2 mode = (BotBase.AIMode2)modeIndex;
 			if ((mode == BotBase.AIMode2.NHIEMVU && !SessionManager.CanUseNhiemVuTab())
 				|| (mode == BotBase.AIMode2.THUONGNHAN && (!SessionManager.CanUseThuongNhanTab()
 				|| CountMatchingAccounts(auto, StringTable.TraderLicenseKind()) >= frmLogin.GAuto.Settings.Account.MyLicense.CountSlots(StringTable.TraderLicenseKind()))))

@@ -141,9 +141,9 @@ namespace App.Core
         /// <summary>
         /// The buffer is empty when everything the client wrote has been read.
         /// </summary>
-        public static void UpdateBufferEmptyFlag(QuestBot w)
+        public static void UpdateBufferEmptyFlag(QuestBot account)
         {
-            w.Target.bufferEmpty = w.Myself.PacketWriteIndex <= w.Myself.PacketReadIndex;
+            account.Target.bufferEmpty = account.Myself.PacketWriteIndex <= account.Myself.PacketReadIndex;
         }
     }
 }

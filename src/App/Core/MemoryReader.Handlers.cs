@@ -62,156 +62,156 @@ namespace App.Core
             return ids;
         }
 
-        private static void RemoveObject(QuestBot w, int id)
+        private static void RemoveObject(QuestBot account, int id)
         {
-            w.MyQuai.AllQuai.RemoveAll(m => m.ID == id);
-            w.MyBoc.AllBocs.RemoveAll(b => b.BocID == id);
+            account.MyQuai.AllQuai.RemoveAll(m => m.ID == id);
+            account.MyBoc.AllBocs.RemoveAll(b => b.BocID == id);
         }
 
-        private static void SetParty(QuestBot w, List<int> ids)
+        private static void SetParty(QuestBot account, List<int> ids)
         {
-            w.MyParty.AllMembers.Clear();
+            account.MyParty.AllMembers.Clear();
             foreach (int id in ids)
             {
-                w.MyParty.AllMembers.Add(new PartyMember { DatabaseID = id });
+                account.MyParty.AllMembers.Add(new PartyMember { DatabaseID = id });
             }
-            w.MyParty.PartyNumbers = w.MyParty.AllMembers.Count;
+            account.MyParty.PartyNumbers = account.MyParty.AllMembers.Count;
         }
 
-        public static void CheckMoveStuck(QuestBot w, int wORD2, int trueSize)
+        public static void CheckMoveStuck(QuestBot account, int bodyLength, int trueSize)
         {
-            byte[] p = w.Target.tempNewPacket;
-            w.Myself.PosX = ByteReader.ReadUInt16(p, MoveStuckPacket.PosX);
-            w.Myself.PosY = ByteReader.ReadUInt16(p, MoveStuckPacket.PosY);
+            byte[] p = account.Target.tempNewPacket;
+            account.Myself.PosX = ByteReader.ReadUInt16(p, MoveStuckPacket.PosX);
+            account.Myself.PosY = ByteReader.ReadUInt16(p, MoveStuckPacket.PosY);
         }
 
         /// <summary>
         /// Records the account's own next chat line, unless one is recorded already.
         /// </summary>
-        public static void HandleChatMessage(QuestBot w, int wORD2, int trueSize)
+        public static void HandleChatMessage(QuestBot account, int bodyLength, int trueSize)
         {
-            byte[] p = w.Target.tempNewPacket;
+            byte[] p = account.Target.tempNewPacket;
             string name = ReadText(p, ChatPacket.Name);
-            if (!w.MyFlag.ChatRecorded && name == w.Myself.Name)
+            if (!account.MyFlag.ChatRecorded && name == account.Myself.Name)
             {
-                w.Myself.ChatRecordedMessage = ReadText(p, ChatPacket.Name + 1 + p[ChatPacket.Name]);
-                w.MyFlag.ChatRecorded = true;
+                account.Myself.ChatRecordedMessage = ReadText(p, ChatPacket.Name + 1 + p[ChatPacket.Name]);
+                account.MyFlag.ChatRecorded = true;
             }
         }
 
-        public static void HandleCombatPacket(QuestBot w, int wORD2, int trueSize)
+        public static void HandleCombatPacket(QuestBot account, int bodyLength, int trueSize)
         {
-            byte[] p = w.Target.tempNewPacket;
+            byte[] p = account.Target.tempNewPacket;
             int id = BitConverter.ToInt32(p, CombatPacket.ID);
             float hp = p[CombatPacket.HP];
-            if (id == w.Myself.ID)
+            if (id == account.Myself.ID)
             {
-                w.Myself.HPPercent = hp;
+                account.Myself.HPPercent = hp;
                 return;
             }
-            if (id == w.MyQuai.TargetID)
+            if (id == account.MyQuai.TargetID)
             {
-                w.MyQuai.TargetHPPercent = hp;
+                account.MyQuai.TargetHPPercent = hp;
             }
-            Monster monster = w.MyQuai.AllQuai.Find(m => m.ID == id);
+            Monster monster = account.MyQuai.AllQuai.Find(m => m.ID == id);
             if (monster != null)
             {
                 monster.HPPercent = hp;
             }
         }
 
-        public static void HandlePacket(QuestBot w, int wORD2, int trueSize)
+        public static void HandlePacket(QuestBot account, int bodyLength, int trueSize)
         {
-            w.Myself.PacketMsg = GameHelper.BytesToString(w.Target.tempNewPacket, MessagePacket.Text, wORD2);
+            account.Myself.PacketMsg = GameHelper.BytesToString(account.Target.tempNewPacket, MessagePacket.Text, bodyLength);
         }
 
-        public static void LoadCaptchaImage(QuestBot w, int wORD2, int trueSize)
+        public static void LoadCaptchaImage(QuestBot account, int bodyLength, int trueSize)
         {
-            w.CaptchaImage = new byte[wORD2];
-            Array.Copy(w.Target.tempNewPacket, CaptchaImagePacket.Image, w.CaptchaImage, 0, wORD2);
+            account.CaptchaImage = new byte[bodyLength];
+            Array.Copy(account.Target.tempNewPacket, CaptchaImagePacket.Image, account.CaptchaImage, 0, bodyLength);
         }
 
-        public static void ParseBocItems(QuestBot w, int wORD2, int trueSize)
+        public static void ParseBocItems(QuestBot account, int bodyLength, int trueSize)
         {
-            byte[] p = w.Target.tempNewPacket;
+            byte[] p = account.Target.tempNewPacket;
             for (int i = 0; i < p[BocPacket.Count]; i++)
             {
                 int at = BocPacket.Bocs + i * BocPacket.BocSize;
                 int id = BitConverter.ToInt32(p, at);
-                if (!w.MyBoc.AllBocs.Exists(b => b.BocID == id))
+                if (!account.MyBoc.AllBocs.Exists(b => b.BocID == id))
                 {
-                    w.MyBoc.AllBocs.Add(new Boc { BocID = id, BocType = ByteReader.ReadUInt16(p, at + 4) });
+                    account.MyBoc.AllBocs.Add(new Boc { BocID = id, BocType = ByteReader.ReadUInt16(p, at + 4) });
                 }
             }
         }
 
-        public static void ParseNpcShop(QuestBot w, int wORD2, int trueSize)
+        public static void ParseNpcShop(QuestBot account, int bodyLength, int trueSize)
         {
-            w.NpcShopItems = ReadIds(w.Target.tempNewPacket, NpcShopPacket.Count, NpcShopPacket.Items);
+            account.NpcShopItems = ReadIds(account.Target.tempNewPacket, NpcShopPacket.Count, NpcShopPacket.Items);
         }
 
-        public static void ParsePartyInvite(QuestBot w, int wORD2, int trueSize)
+        public static void ParsePartyInvite(QuestBot account, int bodyLength, int trueSize)
         {
-            SetParty(w, new List<int> { BitConverter.ToInt32(w.Target.tempNewPacket, PartyInvitePacket.Leader), w.Myself.DatabaseID });
+            SetParty(account, new List<int> { BitConverter.ToInt32(account.Target.tempNewPacket, PartyInvitePacket.Leader), account.Myself.DatabaseID });
         }
 
-        public static void ParsePartyRequest(QuestBot w, int wORD2, int trueSize)
+        public static void ParsePartyRequest(QuestBot account, int bodyLength, int trueSize)
         {
-            SetParty(w, ReadIds(w.Target.tempNewPacket, PartyListPacket.Count, PartyListPacket.Members));
+            SetParty(account, ReadIds(account.Target.tempNewPacket, PartyListPacket.Count, PartyListPacket.Members));
         }
 
-        public static void ParsePartyRequestAlt(QuestBot w, int wORD2, int trueSize)
+        public static void ParsePartyRequestAlt(QuestBot account, int bodyLength, int trueSize)
         {
-            int id = BitConverter.ToInt32(w.Target.tempNewPacket, PartyJoinPacket.Member);
-            if (!w.MyParty.AllMembers.Exists(m => m.DatabaseID == id))
+            int id = BitConverter.ToInt32(account.Target.tempNewPacket, PartyJoinPacket.Member);
+            if (!account.MyParty.AllMembers.Exists(m => m.DatabaseID == id))
             {
-                w.MyParty.AllMembers.Add(new PartyMember { DatabaseID = id });
-                w.MyParty.PartyNumbers = w.MyParty.AllMembers.Count;
+                account.MyParty.AllMembers.Add(new PartyMember { DatabaseID = id });
+                account.MyParty.PartyNumbers = account.MyParty.AllMembers.Count;
             }
         }
 
-        public static void RemoveDisappearedObjects(QuestBot w, int wORD2, int trueSize)
+        public static void RemoveDisappearedObjects(QuestBot account, int bodyLength, int trueSize)
         {
-            foreach (int id in ReadIds(w.Target.tempNewPacket, DisappearPacket.Count, DisappearPacket.IDs))
+            foreach (int id in ReadIds(account.Target.tempNewPacket, DisappearPacket.Count, DisappearPacket.IDs))
             {
-                RemoveObject(w, id);
+                RemoveObject(account, id);
             }
         }
 
-        public static void RemoveObjectOnLeave(QuestBot w, int wORD2, int trueSize)
+        public static void RemoveObjectOnLeave(QuestBot account, int bodyLength, int trueSize)
         {
-            RemoveObject(w, BitConverter.ToInt32(w.Target.tempNewPacket, LeavePacket.ID));
+            RemoveObject(account, BitConverter.ToInt32(account.Target.tempNewPacket, LeavePacket.ID));
         }
 
-        public static void SetCaptchaTimeout(QuestBot w, int wORD2, int trueSize)
+        public static void SetCaptchaTimeout(QuestBot account, int bodyLength, int trueSize)
         {
-            w.Myself.CaptchaRemaining = ByteReader.ReadUInt16(w.Target.tempNewPacket, CaptchaTimePacket.Seconds);
+            account.Myself.CaptchaRemaining = ByteReader.ReadUInt16(account.Target.tempNewPacket, CaptchaTimePacket.Seconds);
         }
 
-        public static void SetPartyFollowFlag(QuestBot w, int wORD2, int trueSize)
+        public static void SetPartyFollowFlag(QuestBot account, int bodyLength, int trueSize)
         {
-            w.Myself.IsPartyFollowed = w.Target.tempNewPacket[PartyFollowPacket.Flag];
+            account.Myself.IsPartyFollowed = account.Target.tempNewPacket[PartyFollowPacket.Flag];
         }
 
-        public static void UpdateInventoryFromPacket(QuestBot w, int wORD2, int trueSize)
+        public static void UpdateInventoryFromPacket(QuestBot account, int bodyLength, int trueSize)
         {
-            byte[] p = w.Target.tempNewPacket;
-            InventoryItem item = w.MyInventory.AllItems[p[InventoryPacket.Slot]];
+            byte[] p = account.Target.tempNewPacket;
+            InventoryItem item = account.MyInventory.AllItems[p[InventoryPacket.Slot]];
             item.ItemID = BitConverter.ToInt32(p, InventoryPacket.ItemID);
             item.ItemCount = ByteReader.ReadUInt16(p, InventoryPacket.Count);
             item.ItemName = ReadText(p, InventoryPacket.Name);
             item.ItemType = ReadText(p, InventoryPacket.Name + 1 + p[InventoryPacket.Name]);
         }
 
-        public static void UpdateMonsterInfo(QuestBot w, int wORD2, int trueSize)
+        public static void UpdateMonsterInfo(QuestBot account, int bodyLength, int trueSize)
         {
-            byte[] p = w.Target.tempNewPacket;
+            byte[] p = account.Target.tempNewPacket;
             int id = BitConverter.ToInt32(p, MonsterPacket.ID);
-            Monster monster = w.MyQuai.AllQuai.Find(m => m.ID == id);
+            Monster monster = account.MyQuai.AllQuai.Find(m => m.ID == id);
             if (monster == null)
             {
                 monster = new Monster { ID = id };
-                w.MyQuai.AllQuai.Add(monster);
+                account.MyQuai.AllQuai.Add(monster);
             }
             monster.PosX = ByteReader.ReadUInt16(p, MonsterPacket.PosX);
             monster.PosY = ByteReader.ReadUInt16(p, MonsterPacket.PosY);
