@@ -37,22 +37,22 @@ namespace App.Core
                 // Header fields start one byte past the read index and wrap at the ring size: the
                 // opcode is at read+1 and the length at read+3. PacketSize adds 6 to the length
                 // field, so a length of 20 consumes 26 bytes.
-                int tempArrIndex1 = (int)((PArrIndex + 0 + 1) % (uint)account.Target.RingPacketSize);
+                int tempArrIndex1 = (int)((PArrIndex + 0 + 1) % account.Target.RingPacketSize);
                 int opcode = ByteReader.ReadUInt16(account.Target._RingRef, tempArrIndex1);
-                tempArrIndex1 = (int)((PArrIndex + 2 + 1) % (uint)account.Target.RingPacketSize);
+                tempArrIndex1 = (int)((PArrIndex + 2 + 1) % account.Target.RingPacketSize);
                 int bodyLength = ByteReader.ReadUInt16(account.Target._RingRef, tempArrIndex1);
                 int PacketSize = bodyLength + 6;
                 int trueSize = PacketSize;
                 pTotal = account.Myself.PacketWriteIndex - account.Myself.PacketReadIndex;
-                int tempArrIndex = (int)((account.Myself.PacketReadIndex + 0 + 1) % (uint)account.Target.RingPacketSize);
+                int tempArrIndex = (int)((account.Myself.PacketReadIndex + 0 + 1) % account.Target.RingPacketSize);
                 // Bytes left between the packet start and the ring end. CopyPacketToBuffer uses
                 // this to split a wrapped packet.
-                int maxBeforeRefresh = (int)(uint)account.Target.RingPacketSize - tempArrIndex;
+                int maxBeforeRefresh = account.Target.RingPacketSize - tempArrIndex;
                 bool hasError = false;
                 // Any of these header faults starts a 7-second error window. hasError is set only
                 // when the window opens, so only that one pass skips dispatch. In this method the
                 // stamp is cleared only by the reset below.
-                if (opcode == 456 || opcode == 0x00 || PacketSize > 4000 || pTotal > (long)(ulong)account.Target.RingPacketSize)
+                if (opcode == 456 || opcode == 0x00 || PacketSize > 4000 || pTotal > account.Target.RingPacketSize)
                 {
                     if (account.Myself.stampErrorPacket == 0)
                     {
