@@ -160,8 +160,8 @@ namespace Automation
 
 		/// <summary>
 		/// Refreshes the quest panel and reads the construction target "x,y,map" from the quest
-		/// text between its markers; the target's spot comes back in targetX and targetY. The text that the
-		/// refresh brings is read on a later call.
+		/// text between its markers; the target's spot comes back in targetX and targetY. The
+		/// text that the refresh brings is read on a later call.
 		/// </summary>
 		public void HandleBuildingQuest(ref int targetX, ref int targetY)
 		{
